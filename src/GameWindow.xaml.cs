@@ -1,0 +1,337 @@
+using IslandGolf.Services;
+using IslandGolf.ViewModels;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Effects;
+using System.Windows.Shapes;
+using System.Windows.Threading;
+
+namespace IslandGolf
+{
+    public partial class GameWindow : Window
+    {
+        private void WakeOwl(Canvas owl, int showing)
+        {
+            double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
+
+            static TimeSpan At(double seconds) => TimeSpan.FromSeconds(seconds);
+
+            var owls = owl.Tag is "Owl";
+            var victim = (Canvas)owl.Children[1];
+            var bird = victim.Children[1];
+            var legs = victim.Children[2];
+            var moves = (TransformGroup)victim.RenderTransform;
+
+            var stretch = owls ? Between(4.5, 7) : Between(3, 5.5);
+            var flying = new DoubleAnimationUsingKeyFrames();
+            var wings = new DoubleAnimationUsingKeyFrames();
+            flying.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
+            flying.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(0.25)));
+            wings.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
+            wings.KeyFrames.Add(new EasingDoubleKeyFrame(1, At(0.5), new SineEase()));
+            for (var beat = Between(BarrelSize, DiggerScale); beat < stretch - 0.8; beat += Between(BaronLag, DiggerScale))
+            {
+                flying.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, At(beat)));
+                flying.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, At(beat + 0.14)));
+            }
+            flying.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(stretch)));
+            flying.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(stretch + 0.3)));
+            wings.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(stretch)));
+            wings.KeyFrames.Add(new EasingDoubleKeyFrame(0, At(stretch + RocketAcceleration), new SineEase()));
+            foreach (var animation in new[] { flying, wings })
+                Timeline.SetDesiredFrameRate(animation, 20);
+            legs.BeginAnimation(UIElement.OpacityProperty, flying);
+            bird.BeginAnimation(UIElement.OpacityProperty, wings);
+
+            var lean = new DoubleAnimationUsingKeyFrames();
+            lean.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
+            var sway = owls ? SnakeLongest : 28;
+            for (var bend = Between(0.6, 1.2); bend < stretch - 0.4; bend += Between(1.2, DragonSize))
+                lean.KeyFrames.Add(new EasingDoubleKeyFrame(Between(-sway, sway), KeyTime.FromTimeSpan(At(bend)), new SineEase { EasingMode = EasingMode.EaseInOut }));
+            lean.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(At(stretch + 0.6)), new SineEase { EasingMode = EasingMode.EaseInOut }));
+            Timeline.SetDesiredFrameRate(lean, 20);
+
+            ((RotateTransform)moves.Children[0]).BeginAnimation(RotateTransform.AngleProperty, lean);
+            var again = Between(1.0, Math.Max(BiplaneSize, stretch - 2.8));
+            var start = DateTime.Now + At(again);
+            if (owls)
+            {
+                if (Math.Abs((start - _lastHoot).TotalSeconds) > 4)
+                {
+                    _lastHoot = start;
+                    BackdropSound("Night", SoundEffects.Kind.Owl, At(again), 0.3);
+                    var hoots = new DoubleAnimationUsingKeyFrames();
+                    hoots.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
+                    foreach (var beat in Hoos)
+                    {
+                        hoots.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(again + beat)));
+                        hoots.KeyFrames.Add(new EasingDoubleKeyFrame(DragonSize, At(again + beat + 0.08), new SineEase()));
+                        hoots.KeyFrames.Add(new EasingDoubleKeyFrame(0, At(again + beat + 0.2), new SineEase()));
+                    }
+                    Timeline.SetDesiredFrameRate(hoots, 24);
+                    ((TranslateTransform)moves.Children[1]).BeginAnimation(TranslateTransform.YProperty, hoots);
+                }
+            }
+            OwlAfter(stretch + Between(owls ? 14 : 9, owls ? 30 : 22), showing, owl, WakeOwl);
+        }
+        private Rect InView()
+        {
+            var view = _gameVm.CameraView;
+            return view ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
+        }
+        private PathGeometry AcrossView(double beyond, double bend)
+        {
+            double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
+
+            var view = InView();
+            var towards = Between(0, 2 * Math.PI);
+            var along = new Vector(Math.Cos(towards), Math.Sin(towards));
+            var across = new Vector(-along.Y, along.X);
+            var middle = new Point(view.Left + view.Width * Between(0.25, 0.75),
+                                   view.Top + view.Height * Between(0.25, 0.75));
+            var reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2 + beyond;
+            var glide = new PathGeometry();
+            glide.Figures.Add(new PathFigure(middle - along * reach,
+                new[] { new QuadraticBezierSegment(
+                    middle + across * reach * Between(-bend, bend),
+                    middle + along * reach, isStroked: true) }, false));
+            glide.Freeze();
+            return glide;
+        }
+        private static void Along(Canvas thing, PathGeometry path, double seconds,
+            TimeSpan delay, Action then, int frameRate = 30)
+        {
+            var distance = TimeSpan.FromSeconds(seconds);
+            var x = new DoubleAnimationUsingPath { PathGeometry = path, Source = PathAnimationSource.X, Duration = distance, BeginTime = delay };
+            var y = new DoubleAnimationUsingPath { PathGeometry = path, Source = PathAnimationSource.Y, Duration = distance, BeginTime = delay };
+            var heading = new DoubleAnimationUsingPath { PathGeometry = path, Source = PathAnimationSource.Angle, Duration = distance, BeginTime = delay };
+            foreach (var animation in new Timeline[] { x, y, heading })
+                Timeline.SetDesiredFrameRate(animation, frameRate);
+
+            thing.BeginAnimation(Canvas.LeftProperty, x);
+            thing.BeginAnimation(Canvas.TopProperty, y);
+            var tilt = thing.RenderTransform as RotateTransform
+                ?? (RotateTransform)((TransformGroup)thing.RenderTransform).Children[^1];
+            tilt.BeginAnimation(RotateTransform.AngleProperty, heading);
+
+            var outside = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+            outside.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            outside.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(distance)));
+            outside.Completed += (_, _) => then();
+            thing.BeginAnimation(UIElement.OpacityProperty, outside);
+        }
+        private static double Length(PathGeometry path)
+        {
+            var flat = path.GetFlattenedPathGeometry();
+            double total = 0;
+            foreach (var figure in flat.Figures)
+            {
+                var here = figure.StartPoint;
+                foreach (var pen in figure.Segments.OfType<PolyLineSegment>())
+                    foreach (var next in pen.Points)
+                    { total += (next - here).Length; here = next; }
+                foreach (var line in figure.Segments.OfType<LineSegment>())
+                { total += (line.Point - here).Length; here = line.Point; }
+            }
+            return total;
+        }
+        private static IEnumerable<Canvas> Barges(Canvas ship) =>
+                    ship.Children.OfType<Canvas>()
+                                 .SelectMany(part => part.Children.OfType<Canvas>())
+                                 .Where(part => part.Name == "Barge");
+
+        private static ShipKind KindOf(Canvas ship) => (ship.Tag as string) switch
+        {
+            "CruiseLiner" => Liner,
+            "Freighter" => Freighter,
+            _ => Barges(ship).Any(barge => barge.Visibility == Visibility.Visible) ? TugTowing : Tug,
+        };
+
+        private void LaunchShips()
+        {
+            _ships.Clear();
+            _lastShip = null;
+            foreach (var ship in new[] { MakeCruiseLiner(), MakeFreighter(), MakeTugboat() })
+            {
+                _ships.Add(ship);
+                WhaleLayer.Children.Add(ship);
+            }
+            SailNext(TimeSpan.FromSeconds(15 + _birdRandom.NextDouble() * 15));
+        }
+        private void SailNext(TimeSpan delay)
+        {
+            if (!_whalesSwimming || _ships.Count == 0 || !ReferenceEquals(_ships[0].Parent, WhaleLayer)) return;
+            var others = _ships.Where(ship => !ReferenceEquals(ship, _lastShip))
+                               .ToList();
+            var ship = others[_birdRandom.Next(others.Count)];
+            _lastShip = ship;
+            Steam(ship, delay);
+        }
+
+        private (Point From, Point To)? ShipRoute(Rect view, ShipKind kind)
+        {
+            double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
+
+            var reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2;
+            for (int t = 0; t < 60; t++)
+            {
+                var towards = (_birdRandom.Next(2) == 0 ? 0 : Math.PI) + Between(-0.5, 0.5);
+                var along = new Vector(Math.Cos(towards), Math.Sin(towards));
+                var middle = new Point(view.Left + view.Width * Between(0.15, 0.85),
+                                       view.Top + view.Height * Between(0.15, 0.85));
+                var entry = middle - along * (reach + kind.Ahead * kind.Size + 20);
+                var exit = middle + along * (reach + kind.Behind * kind.Size + 20);
+
+                bool clear = true;
+                int steps = (int)((exit - entry).Length / 15);
+                for (int s = 0; s <= steps && clear; s++)
+                {
+                    var point = entry + (exit - entry) * s / (double)steps;
+                    var beam = (kind.Beam + 5) * kind.Size;
+                    if (view.Contains(point) && (!_gameVm.IsOpenWater(point, beam) || !_gameVm.IsClearOfScenery(point, beam)))
+                        clear = false;
+                }
+                if (clear) return (entry, exit);
+            }
+            return null;
+        }
+
+        private void Steam(Canvas ship, TimeSpan delay)
+        {
+            var view = _gameVm.CameraView ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
+            var tug = ship.Tag is "Tugboat";
+            if (tug)
+            {
+                var towing = _birdRandom.Next(2) == 0 ? Visibility.Visible : Visibility.Collapsed;
+                foreach (var barge in Barges(ship)) barge.Visibility = towing;
+            }
+            var kind = KindOf(ship);
+            var route = ShipRoute(view, kind);
+            if (route is not var (from, to))
+            {
+                var vanish = new DoubleAnimation(0, 0, StepDuration(10)) { BeginTime = delay };
+                vanish.Completed += (_, _) => SailNext(TimeSpan.Zero);
+                ship.BeginAnimation(UIElement.OpacityProperty, vanish);
+                return;
+            }
+            var way = to - from;
+            var time = way.Length / kind.Speed;
+            way.Normalize();
+            var side = new Vector(-way.Y, way.X);
+
+            var heading = Math.Atan2(way.Y, way.X) * 180 / Math.PI;
+            foreach (Canvas part in ship.Children)
+                ((RotateTransform)((TransformGroup)part.RenderTransform).Children[1]).Angle = heading;
+            if (ship.Tag is "CruiseLiner")
+                StartParty((Canvas)ship.Children[1]);
+
+            var along = new DoubleAnimation(from.X, to.X, StepDuration(time)) { BeginTime = delay };
+            var across = new DoubleAnimation(from.Y, to.Y, StepDuration(time)) { BeginTime = delay };
+            Timeline.SetDesiredFrameRate(along, 30);
+            Timeline.SetDesiredFrameRate(across, 30);
+            ship.BeginAnimation(Canvas.LeftProperty, along);
+            ship.BeginAnimation(Canvas.TopProperty, across);
+            var show = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+            show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(StepDuration(time))));
+            show.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(StepDuration(time + 0.1))));
+            show.Completed += (_, _) => SailNext(StepDuration(Between(15, 40)));
+            ship.BeginAnimation(UIElement.OpacityProperty, show);
+
+            var visibleFrom = 0.0; var visibleTill = time;
+            for (var t = 0.0; t < time; t += 0.5)
+                if (view.Contains(from + way * kind.Speed * t)) { visibleFrom = t; break; }
+            for (var t = time; t > 0; t -= 0.5)
+                if (view.Contains(from + way * kind.Speed * t)) { visibleTill = t; break; }
+            BackdropSound("Ocean", tug
+                ? SoundEffects.Kind.TugboatHorn
+                : SoundEffects.Kind.ShipHorn, delay + StepDuration(Math.Max(0, visibleFrom - (tug ? 1 : 4))), tug ? 0.35 : 0.5);
+            if (ship.Tag is "CruiseLiner")
+            {
+                BackdropSound("Ocean", SoundEffects.Kind.CruiseParty,
+                    delay + StepDuration(Math.Max(0, (visibleFrom + visibleTill) / 2 - 6)), 0.4);
+
+                for (var shot = visibleFrom + Between(2, 5); shot < visibleTill - 1; shot += Between(3, 7))
+                {
+                    var at = from + way * kind.Speed * shot
+                               + side * Between(-30, 30) + way * Between(-80, 60);
+                    Firework(at, delay + StepDuration(shot), Between(26, 42));
+                    BackdropSound("Ocean", SoundEffects.Kind.Firework, delay + StepDuration(shot), 0.3);
+                }
+            }
+            AddWake(ship, kind, way, time, delay);
+        }
+
+        private void AddWake(Canvas ship, ShipKind kind, Vector way, double time, TimeSpan delay)
+        {
+            var side = new Vector(-way.Y, way.X);
+            var foam = new RadialGradientBrush
+            {
+                GradientStops =
+                {
+                    new GradientStop(Color.FromArgb(224, 244, 250, 255), 0),
+                    new GradientStop(Color.FromArgb(144, 220, 238, 248), 0.55),
+                    new GradientStop(Color.FromArgb(0, 208, 230, 244), 1),
+                },
+            };
+            foam.Freeze();
+            var beam = kind.Stern.Y * kind.Size;
+            var quarters = new[] { new Vector(kind.Stern.X, -kind.Stern.Y),
+                                   kind.Stern, new Vector(kind.Stern.X - kind.Stern.Y * 0.8, 0) };
+            var every = TimeSpan.FromSeconds(26 / kind.Speed);
+            var started = DateTime.Now + delay;
+
+            var timer = new DispatcherTimer { Interval = delay > TimeSpan.Zero ? delay : every };
+            timer.Tick += (_, _) =>
+            {
+                if ((DateTime.Now - started).TotalSeconds > TimeSpan.FromMinutes(2).TotalSeconds ||
+                    ship.Opacity == 0) { timer.Stop(); return; }
+                for (int i = 0; i < 1; i++)
+                {
+                    var stern = new Ellipse
+                    {
+                        Width = beam,
+                        Height = 3,
+                        Fill = foam,
+                    };
+                    var heading = new RotateTransform();
+                    stern.RenderTransform = new TransformGroup
+                    {
+                        Children =
+                        {
+                            new TranslateTransform(),
+                            heading,
+                        },
+                    };
+                    var radius = Between((beam / 2 - 3) , (beam / 2));
+                    var spin = Between(0, 2 * Math.PI);
+                    var offset = side * Math.Sin(spin) * radius
+                               + way * Math.Cos(spin) * radius
+                               + quarters[_birdRandom.Next(quarters.Length)];
+                    _obsticle(stern, null, was: offset);
+                    var glide = StepDuration(9);
+                    ((TranslateTransform)((TransformGroup)stern.RenderTransform)
+                        .Children[0]).BeginAnimation(TranslateTransform.XProperty,
+                                new DoubleAnimation(0, 14, glide));
+                    var fade = Between(0.21, 0.35) * ship.Opacity;
+                    var from = new DoubleAnimationUsingKeyFrames();
+                    if (delay > TimeSpan.Zero)
+                        from.KeyFrames.Add(new DiscreteDoubleKeyFrame(0,
+                            KeyTime.FromTimeSpan(TimeSpan.Zero)));
+                    from.KeyFrames.Add(new LinearDoubleKeyFrame(fade, KeyTime.FromTimeSpan(delay)));
+                    from.KeyFrames.Add(new EasingDoubleKeyFrame(0,
+                        KeyTime.FromTimeSpan(delay + glide),
+                        new SineEase { EasingMode = EasingMode.EaseOut }));
+                    stern.BeginAnimation(UIElement.OpacityProperty, from);
+                }
+                timer.Interval = every;
+            };
+            timer.Start();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace IslandGolf
+{
+    public partial class GameWindow
+    {
+        enum CameraMove
+        {
+            Cut,
+            Glide,
+            ViaCourse,
+        }
+    }
+}

@@ -1,0 +1,292 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using IslandGolf.Services;
+
+namespace IslandGolf;
+
+public partial class GameWindow
+{
+    private void Wander(Canvas animal, TimeSpan delay, bool peacock)
+    {
+        if (!EdenHere(animal, EdenLayer)) return;
+        var walker = (Walker)animal.Tag;
+        double speed = peacock ? PeacockSpeed : DeerSpeed;
+        var body = (Canvas)animal.Children[1];
+        var room = new Rect(GhostGap, GhostGap,
+            _gameVm.ScreenWidth - BarrelSpeed, _gameVm.ScreenHeight - BarrelSpeed);
+
+        // Up to a dozen random tries for somewhere to walk: a turn of up to
+        // 110 degrees either way, 40 to 140 units on, inside the island and
+        // with a clear way there.
+        Point? bearing = null;
+        double heading = walker.Heading;
+        if (!double.IsNaN(walker.At.X))
+        {
+            for (var candidate = 0; candidate < 12 && bearing is null; candidate++)
+            {
+                double turn = walker.Heading + NextDouble(-110, 110);
+                double length = NextDouble(40, TreeRoom);
+                var point = walker.At + new Vector(
+                    Math.Cos(turn * Math.PI / 180), Math.Sin(turn * Math.PI / 180)) * length;
+                if (room.Contains(point) && _gameVm.IsClearWay(walker.At, point, DeerSpeed))
+                {
+                    bearing = point;
+                    heading = turn;
+                }
+            }
+        }
+
+        if (bearing is not { } destination)
+        {
+            // Nowhere to go: out with a fade, back later.
+            var fade = new DoubleAnimation(0, TimeSpan.FromSeconds(animal.Opacity > 0 ? 1 : 0)) 
+                { BeginTime = delay };
+            fade.Completed += (_, _) =>
+            {
+                animal.Visibility = Visibility.Collapsed;
+                body.RenderTransform = walker.Start;
+                walker.At = new Point(double.NaN, double.NaN);
+                walker.Heading = walker.Start.Angle;
+                animal.Opacity = 0;
+                var timer = new System.Windows.Threading.DispatcherTimer
+                    { Interval = delay + TimeSpan.FromSeconds(2) };
+                timer.Tick += (_, _) => { timer.Stop(); BackdropRun(); };
+                timer.Start();
+            };
+            animal.BeginAnimation(OpacityProperty, fade);
+            return;
+        }
+
+        // Turn to face the new heading, walk there in a straight line, then
+        // pause before the next leg. It all runs on animations, so repeating
+        // it needs nothing from the tick.
+        double turning = (((heading - walker.Heading) % 360) + 540) % 360 - 180;
+        var pivoting = TimeSpan.FromSeconds(Math.Abs(turning) / 150 + 0.1);
+        foreach (var turn in Turns(animal))
+            turn.BeginAnimation(RotateTransform.AngleProperty,
+                new DoubleAnimation(walker.Heading, walker.Heading + turning, pivoting)
+                    { BeginTime = delay, EasingFunction = new SineEase() });
+        var walk = destination - walker.At;
+        var walking = TimeSpan.FromSeconds(walk.Length / speed);
+        var moveX = new DoubleAnimation(walker.At.X, destination.X, walking)
+            { BeginTime = delay + pivoting };
+        var moveY = new DoubleAnimation(walker.At.Y, destination.Y, walking)
+            { BeginTime = delay + pivoting };
+        Timeline.SetDesiredFrameRate(moveX, 20);
+        Timeline.SetDesiredFrameRate(moveY, 20);
+        animal.BeginAnimation(Canvas.LeftProperty, moveX);
+        animal.BeginAnimation(Canvas.TopProperty, moveY);
+        walker.At = destination;
+        walker.Heading += turning;
+        var pausing = delay + pivoting + walking;
+        var pause = TimeSpan.FromSeconds(NextDouble(4, 12));
+        var clock = new DoubleAnimationUsingKeyFrames { BeginTime = pausing };
+        if (peacock)
+        {
+            // Half the time a peacock fans its tail for the pause, with a call,
+            // shivering it while open, and folds it again before the next walk.
+            var wings = (Canvas)body.Children[0];
+            var tail = (ScaleTransform)((Canvas)body.Children[^1]).RenderTransform;
+            bool display = (_birdRandom.Next(2)) == 0;
+            double tailUp = display ? 1.0 : 0.0;
+            if (display)
+            {
+                pause = TimeSpan.FromSeconds(NextDouble(7, 11));
+                BackdropSound("Eden", SoundEffects.Kind.Peacock, pausing + TimeSpan.FromSeconds(0.3), 0.35);
+            }
+            clock.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            clock.KeyFrames.Add(new EasingDoubleKeyFrame(tailUp,
+                KeyTime.FromTimeSpan(TimeSpan.FromSeconds(AirlinerSize)),
+                new BackEase { Amplitude = 0.2 }));
+            for (double at = AirlinerSize + 0.6; display && at < pause.TotalSeconds - 1.2; at += 0.12)
+                clock.KeyFrames.Add(new DiscreteDoubleKeyFrame(at % 0.24 < 0.12 ? 0.97 : 1.0,
+                    KeyTime.FromTimeSpan(TimeSpan.FromSeconds(at))));
+            clock.KeyFrames.Add(new LinearDoubleKeyFrame(tailUp,
+                KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(AirlinerSize))));
+            clock.KeyFrames.Add(new LinearDoubleKeyFrame(0,
+                KeyTime.FromTimeSpan(pause)));
+            var runs = Enumerable.Range(0, 3).Select(_ => new DoubleAnimationUsingKeyFrames
+            {
+                BeginTime = pausing,
+                KeyFrames =
+                [
+                    new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)),
+                    new DiscreteDoubleKeyFrame(1 - tailUp, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.3))),
+                    new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(0.3)))
+                ]
+            }).ToArray();
+            clock.Completed += (_, _) => Wander(animal, TimeSpan.Zero, peacock);
+            tail.BeginAnimation(ScaleTransform.ScaleYProperty, clock);
+            tail.BeginAnimation(ScaleTransform.ScaleXProperty, runs[0]);
+            var wingRuns = new DoubleAnimationUsingKeyFrames { BeginTime = pausing };
+            wingRuns.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            wingRuns.KeyFrames.Add(new DiscreteDoubleKeyFrame(1 - tailUp, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.3))));
+            wingRuns.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(0.3))));
+            wings.BeginAnimation(OpacityProperty, wingRuns);
+            foreach (var part in new[] { (Canvas)((Canvas)animal.Children[0]).Children[^1] })
+            {
+                var crown = (ScaleTransform)part.RenderTransform;
+                crown.BeginAnimation(ScaleTransform.ScaleXProperty, runs[1]);
+                crown.BeginAnimation(ScaleTransform.ScaleYProperty, runs[2]);
+            }
+        }
+        else
+        {
+            // Grazing: the head goes down, comes up every few seconds for a
+            // look round, and is up again as the pause ends.
+            var dig = (ScaleTransform)((Canvas)body.Children[^1]).RenderTransform;
+            clock.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            clock.KeyFrames.Add(new EasingDoubleKeyFrame(StagingAt, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6)),
+                new SineEase()));
+            for (double start = NextDouble(2, 4);
+                 start < pause.TotalSeconds - DiggerScale; start += NextDouble(3, 6))
+            {
+                clock.KeyFrames.Add(new LinearDoubleKeyFrame(StagingAt,
+                    KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start))));
+                clock.KeyFrames.Add(new EasingDoubleKeyFrame(1,
+                    KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start + 0.4)), new SineEase()));
+                clock.KeyFrames.Add(new LinearDoubleKeyFrame(1,
+                    KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start + BaronLag))));
+                clock.KeyFrames.Add(new EasingDoubleKeyFrame(StagingAt,
+                    KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start + 1.9)), new SineEase()));
+            }
+            clock.KeyFrames.Add(new LinearDoubleKeyFrame(StagingAt,
+                KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(0.6))));
+            clock.KeyFrames.Add(new EasingDoubleKeyFrame(1,
+                KeyTime.FromTimeSpan(pause), new SineEase()));
+            Timeline.SetDesiredFrameRate(clock, 20);
+            clock.Completed += (_, _) => Wander(animal, TimeSpan.Zero, peacock);
+            dig.BeginAnimation(ScaleTransform.ScaleXProperty, clock);
+        }
+    }
+
+    private static Canvas MakeRabbit()
+    {
+        var rabbit = WithShadow((c, shade) =>
+        {
+            // White tail tuft at the back.
+            Add(c, new EllipseGeometry(new Point(-6.4, 0), 2, 2), shade(Solid(248, 246, 240)));
+            // Body, then the head.
+            Add(c, new EllipseGeometry(new Point(-1, 0), 6, 4.6), shade(Solid(154, 132, 104)), shade(Solid(106, 88, 64)), 0.4);
+            Add(c, new EllipseGeometry(new Point(5.4, 0), 3.2, 2.8), shade(Solid(164, 142, 112)));
+            // Ears laid back along the body.
+            Add(c, Geometry.Parse("M4.4,-1.4 C2,-2.6 -.4,-3 -2.6,-2.6 M4.4,1.4 C2,2.6 -.4,3 -2.6,2.6"),
+                null, shade(Solid(138, 116, 90)), 1.5);
+            // Pink nose.
+            Add(c, new EllipseGeometry(new Point(8.2, 0), RocketAcceleration, RocketAcceleration), shade(Solid(216, 154, 154)));
+        }, 3, 0.3, 1.5);
+        // Tag holds the position and heading between runs, NaN until the first one.
+        rabbit.Tag = new Walker { At = new Point(double.NaN, double.NaN) };
+        rabbit.Opacity = 0;
+        return rabbit;
+    }
+
+    // A run: three to six hops in a random direction within 120 degrees of the
+    // last heading, staying on the island with a clear way. If no such run
+    // turns up in a few tries, the rabbit fades out and comes back later.
+    private void Bound(Canvas rabbit, TimeSpan delay)
+    {
+        if (!EdenHere(rabbit, EdenLayer)) return;
+        var walker = (Walker)rabbit.Tag;
+        var room = new Rect(GhostGap, GhostGap,
+            _gameVm.ScreenWidth - BarrelSpeed, _gameVm.ScreenHeight - BarrelSpeed);
+        int count = _birdRandom.Next(3, 7);
+        Point? end = null;
+        double heading = walker.Heading;
+        if (!double.IsNaN(walker.At.X))
+        {
+            for (var candidate = 0; candidate < EmberCount && end is null; candidate++)
+            {
+                double turn = walker.Heading + NextDouble(-120, DarkSpell);
+                var hop = walker.At + new Vector(
+                    Math.Cos(turn * Math.PI / 180), Math.Sin(turn * Math.PI / 180)) * 16 * count;
+                if (room.Contains(hop) && _gameVm.IsClearWay(walker.At, hop, PeacockSpeed))
+                {
+                    end = hop;
+                    heading = turn;
+                }
+            }
+        }
+        if (end is not { } finished)
+        {
+            var fade = new DoubleAnimation(0, TimeSpan.FromSeconds(rabbit.Opacity > 0 ? 0.6 : 0))
+                { BeginTime = delay };
+            fade.Completed += (_, _) =>
+            {
+                rabbit.Visibility = Visibility.Collapsed;
+                rabbit.Opacity = 0;
+                var timer = new System.Windows.Threading.DispatcherTimer
+                    { Interval = delay + TimeSpan.FromSeconds(2) };
+                timer.Tick += (_, _) => { timer.Stop(); BackdropRun(); };
+                timer.Start();
+            };
+            rabbit.BeginAnimation(OpacityProperty, fade);
+            return;
+        }
+        // Turn in place, then hop there on linear keyframes, the body growing
+        // at the top of each hop and shrinking back on landing.
+        double turning = (((heading - walker.Heading) % 360) + 540) % 360 - 180;
+        foreach (var turn in Turns(rabbit))
+            turn.BeginAnimation(RotateTransform.AngleProperty,
+                new DoubleAnimation(walker.Heading, walker.Heading + turning, TimeSpan.FromSeconds(0.2))
+                    { BeginTime = delay });
+        var hopping = delay + TimeSpan.FromSeconds(0.25);
+        var xs = new DoubleAnimationUsingKeyFrames { BeginTime = hopping };
+        var ys = new DoubleAnimationUsingKeyFrames { BeginTime = hopping };
+        var squash = new DoubleAnimationUsingKeyFrames { BeginTime = hopping };
+        var steps = (finished - walker.At) / count;
+        for (int step = 0; step <= count; step++)
+        {
+            var point = walker.At + steps * step;
+            var landed = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(step * 0.26));
+            xs.KeyFrames.Add(new LinearDoubleKeyFrame(point.X, landed));
+            ys.KeyFrames.Add(new LinearDoubleKeyFrame(point.Y, landed));
+            squash.KeyFrames.Add(new LinearDoubleKeyFrame(1.3, landed));
+            if (step < count)
+                squash.KeyFrames.Add(new LinearDoubleKeyFrame(1.55,
+                    KeyTime.FromTimeSpan(TimeSpan.FromSeconds((step + 0.5) * 0.26))));
+        }
+        rabbit.BeginAnimation(Canvas.LeftProperty, xs);
+        rabbit.BeginAnimation(Canvas.TopProperty, ys);
+        var scale = (ScaleTransform)((TransformGroup)((Canvas)rabbit.Children[1]).RenderTransform).Children[0];
+        scale.BeginAnimation(ScaleTransform.ScaleXProperty, squash);
+        scale.BeginAnimation(ScaleTransform.ScaleYProperty, squash.Clone());
+        walker.At = finished;
+        walker.Heading += turning;
+        var tick = new DoubleAnimation(1, 1, TimeSpan.FromSeconds(NextDouble(2, 7)))
+            { BeginTime = delay + TimeSpan.FromSeconds(0.25 + count * 0.26) };
+        tick.Completed += (_, _) => Bound(rabbit, TimeSpan.Zero);
+        rabbit.BeginAnimation(OpacityProperty, tick);
+    }
+
+    // A butterfly: fore and hind wings as mirrored pairs in one set that flaps
+    // as a unit, with spots, a body and antennae. Kinds differ in colour.
+    private static Canvas MakeButterfly(int kind)
+    {
+        var (wing, edge, spot) = ButterflyColours[kind % ButterflyColours.Length];
+        var wingsets = new List<Canvas>();
+        var canvas = WithShadow((c, shade) =>
+        {
+            // One wing set holding both mirrored pairs, so the wings flap as
+            // one unit off the body.
+            var set = new Canvas { RenderTransform = new ScaleTransform(1, 1) };
+            Add(set, Geometry.Parse("M0,0 C2,-4 6,-8 4,-10 C0,-11 -2,-6 0,0 Z M0,0 C2,4 6,8 4,10 C0,11 -2,6 0,0 Z"), shade(new SolidColorBrush(wing)), shade(new SolidColorBrush(edge)), 0.8);
+            Add(set, Geometry.Parse("M0,0 C-1,-4 -5,-7 -6,-5 C-6,-2 -3,-1 0,0 Z M0,0 C-1,4 -5,7 -6,5 C-6,2 -3,1 0,0 Z"), shade(new SolidColorBrush(wing)), shade(new SolidColorBrush(edge)), 0.8);
+            foreach (var dot in new[] { new Point(3.4, -8.4), new Point(3.4, 8.4), new Point(-4.4, -4.6), new Point(-4.4, 4.6) })
+                Add(set, new EllipseGeometry(dot, AirlinerSize, AirlinerSize), shade(new SolidColorBrush(spot)));
+            c.Children.Add(set);
+            wingsets.Add(set);
+            Add(c, Geometry.Parse("M-4,0 L3.4,0"), null, shade(new SolidColorBrush(edge)), 1.2);
+            Add(c, Geometry.Parse("M3.4,0 L6,-2 M3.4,0 L6,2"), null, shade(new SolidColorBrush(edge)), 0.4);
+        }, 22, 0.18, 1.3);
+        var flap = new DoubleAnimation(1, 0.15, TimeSpan.FromSeconds(SnakeStep))
+            { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever };
+        Timeline.SetDesiredFrameRate(flap, 30);
+        foreach (var set in wingsets)
+            ((ScaleTransform)set.RenderTransform).BeginAnimation(ScaleTransform.ScaleYProperty, flap);
+        canvas.Opacity = 0;
+        return canvas;
+    }
+}

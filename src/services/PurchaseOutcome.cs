@@ -1,0 +1,3 @@
+namespace IslandGolf.Services;
+
+public enum PurchaseOutcome { Purchased, Cancelled, Failed, NotAvailable }
