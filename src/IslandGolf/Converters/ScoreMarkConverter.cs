@@ -29,7 +29,7 @@ public class ContestMarkConverter : IMultiValueConverter
 {
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {
-        if (values.Length < 3 || values[0] is not Models.Hole hole || hole.Contest == GameVocabulary.Contests.Ranked || values[2] is not int place
+        if (values.Length < 3 || values[0] is not Models.Hole hole || hole.Contest == Models.Contest.None || values[2] is not int place
             || !int.TryParse(parameter?.ToString(), out var contest) || contest >= hole.Results.Length || hole.Results[contest] is not { } feet) return null;
         return feet < 0 ? new ContestMark("–", false, false) : new ContestMark(Models.Hole.Measured(hole.Contest, feet), true, hole.Winners(place).Contains(contest));
     }

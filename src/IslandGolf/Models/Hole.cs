@@ -61,7 +61,7 @@ public partial class Hole : ObservableObject, IMove
 
     /// <summary>The lower bound of the strongest wind condition: the least a
     /// gale blows.</summary>
-    private static readonly double GaleLow = Wind.Conditions[^1].Low;
+    private static readonly double GaleLow = Wind.Conditions[^1].Min;
 
     public bool HasWind { get; private set; }
 

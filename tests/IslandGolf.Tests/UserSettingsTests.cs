@@ -1,0 +1,50 @@
+using IslandGolf.Services;
+
+namespace IslandGolf.Tests;
+
+public class UserSettingsTests
+{
+    private static string File_ => Path.Combine(TestFolder.Game, "settings.json");
+
+    [Fact]
+    public void Settings_are_kept_between_runs()
+    {
+        File.Delete(File_);
+        var first = new UserSettings();
+        first.Background = UserSettings.MoonBackground;
+        first.EffectVolume = 0.7;
+        first.SetPlayers(["Ann", "Bo"], ["Red", "Blue"], [false, true]);
+
+        var next = new UserSettings();
+        Assert.Equal(UserSettings.MoonBackground, next.Background);
+        Assert.Equal(0.7, next.EffectVolume);
+        Assert.Equal(["Ann", "Bo"], next.PlayerNames);
+        Assert.Equal([false, true], next.PlayerComputers);
+    }
+
+    [Fact]
+    public void A_damaged_settings_file_falls_back_to_defaults()
+    {
+        Directory.CreateDirectory(TestFolder.Game);
+        File.WriteAllText(File_, "{ not json");
+        var settings = new UserSettings();
+        Assert.Equal(UserSettings.DefaultEffectVolume, settings.EffectVolume);
+        Assert.Equal(UserSettings.DefaultBackground, settings.Background);
+    }
+
+    [Fact]
+    public void Reset_returns_settings_to_their_defaults_and_keeps_the_players()
+    {
+        File.Delete(File_);
+        var settings = new UserSettings();
+        settings.SetPlayers(["Cy"], ["Green"], [false]);
+        settings.Background = UserSettings.LavaBackground;
+        settings.MusicMuted = true;
+        settings.ResetToDefaults();
+
+        var next = new UserSettings();
+        Assert.Equal(UserSettings.DefaultBackground, next.Background);
+        Assert.False(next.MusicMuted);
+        Assert.Equal(["Cy"], next.PlayerNames);
+    }
+}
