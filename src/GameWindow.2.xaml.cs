@@ -19,26 +19,11 @@ using Point = System.Windows.Point;
 using Color = System.Windows.Media.Color;
 using Brushes = System.Windows.Media.Brushes;
 using Panel = System.Windows.Controls.Panel;
-using static Primitives;
 
 namespace IslandGolf;
 
 public partial class GameWindow : Window
 {
-    private const double GhostGap = 30;
-    private const int MarchSteps = 24;
-    private const double DeerSpeed = 24;
-    private const double BarrelSpeed = 60;
-    private const double WalkSpeed = 34;
-    private const double AirlinerSize = 0.9;
-    private const double RocketAcceleration = 0.7;
-
-    bool _spaceAlive;
-    private const double DiskSize = 240;
-
-    GameViewModel _gameVm;
-    private const double DragonSize = 2.2;
-
     internal Canvas SpaceLayer;
 
     internal ScoreCard CourseScoreCard;

@@ -462,11 +462,6 @@ public partial class GameWindow
 		return turn == _computerTurn && !_closed && _gameVm.IsComputerTurn && _gameVm.IsBetweenShots && _gameVm.SelectedClub is not null;
 	}
 
-	internal static TimeSpan Seconds(double seconds)
-	{
-		return System.TimeSpan.FromSeconds(seconds);
-	}
-
 	internal static double SmoothStep(double x)
 	{
 		return System.Math.Clamp(x, 0.0, 1.0) * System.Math.Clamp(x, 0.0, 1.0) * (3.0 - 2.0 * System.Math.Clamp(x, 0.0, 1.0));

@@ -10,7 +10,7 @@ namespace IslandGolf;
 public partial class GameWindow : Window
 {
     private static Path LimbPath(Geometry shape, double thickness,
-                                      bool mirrored, Point joint, ref cx body)
+                                      bool mirrored, Point joint, ref SolidColorBrush skin)
         {
             ScaleTransform flip = new ScaleTransform(
                 1, 1, mirrored ? -joint.X : joint.X, joint.Y);
@@ -18,7 +18,7 @@ public partial class GameWindow : Window
             Path path = new Path
             {
                 Data = shape,
-                Stroke = body.skin,
+                Stroke = skin,
                 StrokeThickness = thickness,
                 StrokeStartLineCap = PenLineCap.Round,
                 StrokeEndLineCap = PenLineCap.Round,

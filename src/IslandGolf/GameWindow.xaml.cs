@@ -33,7 +33,6 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Net.Http;
 using System.Collections.Generic;
 using System.Linq;
-using IslandGolf.Properties;
 using WinCursor = System.Windows.Input.Cursor;
 
 namespace IslandGolf;

@@ -99,10 +99,10 @@ public partial class GameWindow {
         var outline = new System.Windows.Media.SolidColorBrush(
             System.Windows.Media.Color.FromArgb(144, 110, 109, 104));
         var swings = new[] {
-            Oar(GrayLeg, BaronLag, false, new System.Windows.Point(-1.2, 14), ref skin),
-            Oar(GrayLeg, BaronLag, true, new System.Windows.Point(-1.2, 14), ref skin),
-            Oar(GrayArm, 1, false, new System.Windows.Point(-3, 2.4), ref skin),
-            Oar(GrayArm, 1, true, new System.Windows.Point(-3, 2.4), ref skin),
+            LimbPath(GrayLeg, BaronLag, false, new System.Windows.Point(-1.2, 14), ref skin),
+            LimbPath(GrayLeg, BaronLag, true, new System.Windows.Point(-1.2, 14), ref skin),
+            LimbPath(GrayArm, 1, false, new System.Windows.Point(-3, 2.4), ref skin),
+            LimbPath(GrayArm, 1, true, new System.Windows.Point(-3, 2.4), ref skin),
         };
         form.Children.Add(swings[0]);
         form.Children.Add(swings[1]);

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using IslandGolf.Helpers;
 using IslandGolf.Models;
 using IslandGolf.Services;
 using IslandGolf.ViewModels;

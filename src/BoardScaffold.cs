@@ -1,0 +1,16 @@
+// TEMPORARY, board branch only (built with -p:Board=true): empty declarations so that the compiler gets past the
+// declaration phase while GameWindow is joined. Each entry goes as soon as the real type is in the build; this
+// whole file is deleted before GameWindow comes into the default build.
+namespace IslandGolf.ViewModels { public partial class GameViewModel { } }
+namespace IslandGolf.Services { public static partial class SoundEffects { public enum Kind { } } }
+namespace IslandGolf { public static partial class MonitorDpi { public struct Rect32 { } } }
+namespace IslandGolf
+{
+    public partial class GameWindow
+    {
+        // Stands for GameWindow.xaml until it is written.
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) { }
+        public void InitializeComponent() { }
+        void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target) { }
+    }
+}
