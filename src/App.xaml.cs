@@ -63,6 +63,7 @@ public partial class App : System.Windows.Application
     {
         var services = new ServiceCollection();
 
+        services.AddSingleton<DirectLicence>();
         services.AddSingleton<StoreLicense>();
         services.AddSingleton<UserSettings>();
         services.AddSingleton<UpdateCheck>();
