@@ -2,13 +2,3 @@
 // declaration phase while GameWindow is joined. Each entry goes as soon as the real type is in the build; this
 // whole file is deleted before GameWindow comes into the default build.
 namespace IslandGolf.ViewModels { public partial class GameViewModel { } }
-namespace IslandGolf
-{
-    public partial class GameWindow
-    {
-        // Stands for GameWindow.xaml until it is written.
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) { }
-        public void InitializeComponent() { }
-        void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target) { }
-    }
-}

@@ -24,10 +24,6 @@ namespace IslandGolf;
 
 public partial class GameWindow : Window
 {
-    internal Canvas SpaceLayer;
-
-    internal ScoreCard CourseScoreCard;
-
     // A star spirals into the hole along a tightening curve, speeding up and
     // stretching as it goes, then fades; once it is done the hole goes too.
     private void FallIn(Ellipse star, Canvas hole, TimeSpan delay)

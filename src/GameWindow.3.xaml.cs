@@ -225,7 +225,7 @@ namespace IslandGolf
                     at += CameraLinger;
                     camera.KeyFrames.Add(new LinearDoubleKeyFrame(opposed, KeyTime.FromTimeSpan(at)));
                 }
-                if (move != CameraMove.None)
+                if (move != CameraMove.Cut)
                 {
                     at += CameraGlide;
                 }
@@ -299,7 +299,7 @@ namespace IslandGolf
             var meter = this._gameVm.Meter;
             if (!this.ComputersShot)
             {
-                if (meter.Phase == SwingMeter.MeterPhase.Idle)
+                if (meter.Phase == SwingPhase.Ready)
                 {
                     this.StartSwing();
                 }
@@ -384,10 +384,10 @@ namespace IslandGolf
             var lift = -((this._gameVm.PeakScale - 1) * 5);
             // The ball flies from its lie to where it lands, growing and lifting toward the peak.
             this.AddTrack(storyboard, this.BallEllipse, TimeSpan.Zero);
-            this.AddHeight(storyboard, this.BallEllipse, TimeSpan.Zero, scale, lift);
+            AddHeight(storyboard, this.BallEllipse, TimeSpan.Zero, scale, lift);
             // The shadow follows the same track beneath the ball.
             this.AddTrack(storyboard, this.BallShadow, TimeSpan.Zero);
-            this.AddHeight(storyboard, this.BallShadow, TimeSpan.Zero, 0.7, 0);
+            AddHeight(storyboard, this.BallShadow, TimeSpan.Zero, 0.7, 0);
             var xaml = this._gameVm.Settings.Background;
             var night = xaml is "Night" or "Space" or "Retro" or "Haunted"; // a dark, bright course
             for (var i = 0; i < this._trail.Count; i++)
@@ -395,7 +395,7 @@ namespace IslandGolf
                 var (rim, _, _) = this._trail[i];
                 var delay = TimeSpan.FromSeconds(0.06 * (i + 1));
                 this.AddTrack(storyboard, rim, delay);
-                this.AddHeight(storyboard, rim, delay, scale, lift);
+                AddHeight(storyboard, rim, delay, scale, lift);
                 rim.Effect = night ? NightGlow : null;
                 var dark = (night ? 0.8 - (0.15 * i) : 0.45 - (0.1 * i));
                 var fade = new DoubleAnimationUsingKeyFrames { BeginTime = TimeSpan.Zero };
@@ -403,7 +403,7 @@ namespace IslandGolf
                 fade.KeyFrames.Add(new LinearDoubleKeyFrame(dark, KeyTime.FromTimeSpan(delay + TimeSpan.FromSeconds(0.1))));
                 fade.KeyFrames.Add(new LinearDoubleKeyFrame(dark, KeyTime.FromTimeSpan(Rise + Fall - TimeSpan.FromSeconds(0.15))));
                 fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Rise + Fall + delay)));
-                this.Animate(storyboard, rim, Ellipse.OpacityProperty, fade);
+                Animate(storyboard, rim, Ellipse.OpacityProperty, fade);
             }
             // The landing, then any hazard and cup cues along the roll.
             this.AddLandingEffect(storyboard, Rise + Fall);
@@ -416,6 +416,31 @@ namespace IslandGolf
             storyboard.BeginTime = SoundEffects.SwingStrikeAt;
             storyboard.Completed += this.MyStoryboard_Completed;
             storyboard.Begin(this);
+        }
+
+        /// <summary>
+        /// The ball has come to rest: the view model ends the shot, and a holed ball or a contest shot moves the
+        /// turn, the hole or the round on. The ball is shown at its lie, and the computer plays if its turn is next.
+        /// A shot left over from an earlier round ends nothing.
+        /// </summary>
+        private async void MyStoryboard_Completed(object? sender, EventArgs e)
+        {
+            if (this._closed || this._shotRound != this._gameVm.RoundNumber)
+            {
+                return;
+            }
+            if (this._gameVm.FinishShot() is ShotResult.Holed or ShotResult.Contest)
+            {
+                if (!await this.FinishHole())
+                {
+                    return;
+                }
+            }
+            else
+            {
+                this.MoveBallToCurrent();
+            }
+            this.PlayIfComputer();
         }
 
         /// <summary>
@@ -482,9 +507,28 @@ namespace IslandGolf
             this.AddCheer(storyboard, arrival, TimeSpan.FromSeconds(0.4));
             foreach (var ball in new UIElement[] { this.BallEllipse, this.BallShadow })
             {
-                this.Animate(storyboard, ball, UIElement.OpacityProperty,
+                Animate(storyboard, ball, UIElement.OpacityProperty,
                     new DoubleAnimation(0, TimeSpan.FromSeconds(0.08)) { BeginTime = arrival });
             }
+        }
+
+        /// <summary>The caddy's cheer, a moment after the ball arrives.</summary>
+        private void AddCheer(Storyboard storyboard, TimeSpan arrival, TimeSpan after)
+        {
+            AddCue(storyboard, arrival + after, () => this.CaddySays("Great shot!"));
+        }
+
+        /// <summary>The caddy's word on a shot that went wrong.</summary>
+        private void AnnounceMiss()
+        {
+            this.CaddySays(this._gameVm.MissedTheCup ? "Lipped out!" : "Unlucky.");
+        }
+
+        /// <summary>The ball drops into the cup and is taken off the course, its shadow with it.</summary>
+        private void BallDropped()
+        {
+            this.BallEllipse.Visibility = Visibility.Collapsed;
+            this.BallShadow.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>
@@ -493,7 +537,7 @@ namespace IslandGolf
         /// </summary>
         private bool IsGoodShot()
         {
-            if (this._gameVm.Hazard != Hazard.None || this._gameVm.MissedTheCup)
+            if (this._gameVm.Hazard != LandedOn.Nothing || this._gameVm.MissedTheCup)
             {
                 return false;
             }
@@ -509,7 +553,7 @@ namespace IslandGolf
             {
                 return true;
             }
-            if (hole.Contest != ContestType.NearestHole)
+            if (hole.Contest != Contest.ClosestToPin)
             {
                 return false;
             }
@@ -528,7 +572,7 @@ namespace IslandGolf
         /// </summary>
         private bool IsMissedShot()
         {
-            if (this._gameVm.Hazard != Hazard.None || this._gameVm.MissedTheCup)
+            if (this._gameVm.Hazard != LandedOn.Nothing || this._gameVm.MissedTheCup)
             {
                 return true;
             }

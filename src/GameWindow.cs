@@ -280,7 +280,7 @@ public partial class GameWindow : Window
 
         Canvas crawler = new();
         ArcadeLayer.Children.Add(crawler);
-        Girders(crawler, TimeSpan.FromSeconds(6 + _birdRandom.NextDouble() * 10));
+        After(crawler, TimeSpan.FromSeconds(6 + _birdRandom.NextDouble() * 10), () => PlayGirders(crawler));
     }
 
     /// <summary>

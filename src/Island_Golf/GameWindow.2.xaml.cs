@@ -46,6 +46,36 @@ public partial class GameWindow : Window
         return duration;
     }
 
+    /// <summary>The ball's path through the given points, skipping those it does not pass (null) and
+    /// those it does not leave (the same point again).</summary>
+    private IReadOnlyList<Point> PathOver(Point?[] points)
+    {
+        var path = new List<Point>();
+        foreach (var point in points)
+            if (point is { } at && (path.Count == 0 || (at - path[^1]).Length > 0.01))
+                path.Add(at);
+        return path;
+    }
+
+    /// <summary>How far along the path, as a share of its length from 0 to 1, the point nearest to the given one lies.</summary>
+    private static double ShareAlong(IReadOnlyList<Point> path, Point at)
+    {
+        double length = 0, nearest = double.MaxValue, along = 0;
+        for (int i = 1; i < path.Count; i++)
+        {
+            var leg = path[i] - path[i - 1];
+            var share = leg.LengthSquared > 0 ? Math.Clamp(Vector.Multiply(at - path[i - 1], leg) / leg.LengthSquared, 0, 1) : 0;
+            var distance = (path[i - 1] + leg * share - at).Length;
+            if (distance < nearest)
+            {
+                nearest = distance;
+                along = length + leg.Length * share;
+            }
+            length += leg.Length;
+        }
+        return length > 0 ? along / length : 0;
+    }
+
     private static DoubleAnimationUsingKeyFrames RollAnimation(double from, double? via, double to, Point landed, Point? bounce, Point rest)
     {
         var animation = new DoubleAnimationUsingKeyFrames { BeginTime = TimeSpan.FromSeconds(5), Duration = TimeSpan.FromSeconds(2) };

@@ -236,14 +236,40 @@ public partial class GameWindow
             PlayIfComputer(); // the computer takes its turn
     }
 
+    /// <summary>Asks for a camera move once the changes under way have all come in: one move, the fullest asked for.</summary>
+    private void RequestCamera(CameraMove move)
+    {
+        if (_cameraWanted is { } wanted)
+        {
+            if (move > wanted) _cameraWanted = move;
+            return;
+        }
+        _cameraWanted = move;
+        Dispatcher.BeginInvoke(ApplyWantedCamera);
+    }
+
+    /// <summary>A round begun, begun again or loaded: the ball to its spot, the game-over word away, and the
+    /// computer to the tee if it is its turn.</summary>
+    private void GameVm_RoundChanged(object? sender, EventArgs e)
+    {
+        CompositionTarget.Rendering -= SwingMeter_Rendering;
+        _computerSwing = null;
+        GameOver.Visibility = Visibility.Collapsed;
+        MoveBallToCurrent();
+        RequestCamera(CameraMove.ViaCourse);
+        PlayIfComputer();
+    }
+
+    private void GameVm_RoundEnded(object? sender, EventArgs e) => ShowGameOver();
+
     private void Settings_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName is nameof(GameSettings.Camera) or nameof(GameSettings.CameraAuto) or nameof(GameSettings.Background))
+        if (e.PropertyName is nameof(UserSettings.Camera) or nameof(UserSettings.CameraAuto) or nameof(UserSettings.Background))
             RequestCamera(CameraMove.Glide);
-        if (e.PropertyName == nameof(GameSettings.ScoreCardShown)) UpdateScoreCard();
-        if (e.PropertyName == nameof(GameSettings.ScoreCardSpot) && !_cardDragging && !_cardDropping)
+        if (e.PropertyName == nameof(UserSettings.ScoreCardShown)) UpdateScoreCard();
+        if (e.PropertyName == nameof(UserSettings.ScoreCardSpot) && !_cardDragging && !_cardDropping)
             PlaceClubhouseBar();
-        if (e.PropertyName == nameof(GameSettings.Background))
+        if (e.PropertyName == nameof(UserSettings.Background))
         {
             UpdateBackdropPill();
             UpdateBirds(); // and the kind of bird out with it
@@ -266,7 +292,7 @@ public partial class GameWindow
     private void UpdateWindsock()
     {
         var swing = (RotateTransform)WindsockFlutter.RenderTransform;
-        if (Hole.AirFor(_gameVm!.Settings.Background) is HoleAir.Hot or HoleAir.Still)
+        if (Hole.AirFor(_gameVm!.Settings.Background) is HoleAir.Airless or HoleAir.Still)
         { swing.BeginAnimation(RotateTransform.AngleProperty, null); return; }
         if (swing.HasAnimatedProperties) return; // already fluttering
         var anim = new DoubleAnimation(-4, 4, TimeSpan.FromSeconds(0.5)) { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever, EasingFunction = new SineEase { EasingMode = EasingMode.EaseInOut } };

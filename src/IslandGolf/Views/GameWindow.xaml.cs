@@ -28,6 +28,94 @@ namespace IslandGolf
             _cardDropping = false;
         }
 
+        /// <summary>A press on the card starts a drag once it has moved a few pixels; a click stays a click.</summary>
+        private void CourseCard_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            _cardPressedAt = e.GetPosition(this);
+            _cardStartedAt = new Point(Canvas.GetLeft(CourseCard), Canvas.GetTop(CourseCard));
+        }
+
+        /// <summary>Drags the card, the Clubhouse bar riding on it.</summary>
+        private void CourseCard_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (_cardPressedAt is not { } pressed || e.LeftButton != MouseButtonState.Pressed) return;
+            var moved = e.GetPosition(this) - pressed;
+            if (!_cardDragging)
+            {
+                if (moved.Length < 4) return; // a press is not a drag until the cursor has gone a few pixels
+                _cardDragging = true;
+                CourseCard.CaptureMouse();
+            }
+            Canvas.SetLeft(CourseCard, _cardStartedAt.X + moved.X);
+            Canvas.SetTop(CourseCard, _cardStartedAt.Y + moved.Y);
+            PlaceClubhouseBar();
+        }
+
+        private void CourseCard_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) => EndCardDrag();
+
+        private void CourseCard_LostMouseCapture(object sender, MouseEventArgs e) => EndCardDrag();
+
+        /// <summary>
+        /// Seats the score card where it was left (top right until then) and the Clubhouse bar just above it. A card
+        /// that would cover the ball, where the camera is taking it, or the swing console crosses to the other side.
+        /// </summary>
+        private void PlaceClubhouseBar()
+        {
+            if (!IsLoaded) return;
+            ClubhouseBar.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            double seat = ClubhouseBar.DesiredSize.Height + 4;
+            if (!_cardDragging)
+            {
+                CourseCard.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                var size = CourseCard.DesiredSize;
+                var (x, y) = _gameVm!.Settings.ScoreCardSpot ?? (1, 0);
+                Rect At(double left) => new(Math.Clamp(left, 0, Math.Max(0, ActualWidth - size.Width)),
+                    Math.Clamp(y * ActualHeight, seat, Math.Max(seat, ActualHeight - size.Height)), size.Width, size.Height);
+                var ball = new Point(_gameVm.CurrentX * _cameraTo.Wheel + _cameraTo.X, _gameVm.CurrentY * _cameraTo.Wheel + _cameraTo.Y);
+                var console = new Rect(new Point(_gameVm.GaugeX, _gameVm.GaugeY), SwingConsole.DesiredSize);
+                bool InTheWay(Rect card) => card.Contains(ball) || card.IntersectsWith(console);
+                var card = At(x * ActualWidth);
+                if (InTheWay(card) && At(ActualWidth - card.Right) is var across && !InTheWay(across)) card = across;
+                Canvas.SetLeft(CourseCard, card.X);
+                Canvas.SetTop(CourseCard, card.Y);
+            }
+            Canvas.SetLeft(ClubhouseBar, Canvas.GetLeft(CourseCard));
+            Canvas.SetTop(ClubhouseBar, Canvas.GetTop(CourseCard) - seat);
+        }
+
+        /// <summary>Brings the Clubhouse back up, in front.</summary>
+        private void RestoreClubhouse()
+        {
+            if (OwnedWindows.OfType<ClubhouseWindow>().FirstOrDefault() is not { } clubhouse) return;
+            if (clubhouse.WindowState == WindowState.Minimized)
+                clubhouse.WindowState = WindowState.Normal;
+            clubhouse.Activate();
+        }
+
+        /// <summary>The round is over: the word on the board, the card up with the scores, and the Clubhouse with what comes next.</summary>
+        private void ShowGameOver()
+        {
+            GameOver.Visibility = Visibility.Visible;
+            _gameVm!.Settings.ScoreCardShown = true;
+            RestoreClubhouse();
+        }
+
+        /// <summary>The caddy's remark on the Clubhouse bar, for a few seconds, unless the caddy is told to keep quiet.</summary>
+        private void CaddySays(string remark)
+        {
+            if (!_gameVm!.Settings.Caddy) return;
+            BarNote.Text = remark;
+            BarNote.Visibility = Visibility.Visible;
+            _barNoteShowing?.Stop();
+            _barNoteShowing = new DispatcherTimer { Interval = TimeSpan.FromSeconds(3) };
+            _barNoteShowing.Tick += (_, _) =>
+            {
+                _barNoteShowing?.Stop();
+                BarNote.Visibility = Visibility.Collapsed;
+            };
+            _barNoteShowing.Start();
+        }
+
         /// <summary>Minimizes the Clubhouse if it is showing, otherwise restores it.</summary>
         private void ClubhousePill_Click(object sender, RoutedEventArgs e)
         {
@@ -82,6 +170,7 @@ namespace IslandGolf
             var sb = new Storyboard();
             foreach (var ball in new UIElement[] { BallEllipse, BallShadow })
             {
+                ball.Visibility = Visibility.Visible;
                 Animate(sb, ball, Canvas.LeftProperty, new DoubleAnimation(_gameVm!.CurrentX, TimeSpan.Zero));
                 Animate(sb, ball, Canvas.TopProperty, new DoubleAnimation(_gameVm.CurrentY, TimeSpan.Zero));
                 Animate(sb, ball, UIElement.OpacityProperty, new DoubleAnimation(1.0, TimeSpan.Zero));
@@ -91,16 +180,31 @@ namespace IslandGolf
             sb.Begin(this);
         }
 
+        /// <summary>
+        /// A golfer's hole is done: the ball goes to the next golfer's tee. Past the free trial an unpaid game stops
+        /// here until it is bought, and the Clubhouse comes up if it isn't. False when play can't go on.
+        /// </summary>
+        private async Task<bool> FinishHole()
+        {
+            MoveBallToCurrent();
+            if (_gameVm!.IsTrialOver && !await OfferFullGame())
+            {
+                RestoreClubhouse();
+                return false;
+            }
+            return !_gameVm.IsRoundOver;
+        }
+
         /// <summary>At the end of the free trial, offers to buy the full game; true if the purchase went through.</summary>
         private async Task<bool> OfferFullGame()
         {
-            var choice = MessageBox.Show($"{_gameVm!.Strokes}\n\nThat's the end of the free trial ({3} holes)."
+            var choice = MessageBox.Show($"That's the end of the free trial ({GameViewModel.TrialHoles} holes)."
                 + "\n\nBuy the full game to play all 18 holes?",
                 "Island Golf", MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (choice != MessageBoxResult.Yes) return false;
-            switch (await _gameVm.License.PurchaseAsync(this))
+            switch (await _gameVm!.License.PurchaseAsync(this))
             {
-                case PurchaseOutcome.Bought:
+                case PurchaseOutcome.Purchased:
                     MessageBox.Show("Thanks for buying Island Golf! On to the next hole.", "Island Golf");
                     return true;
                 case PurchaseOutcome.Cancelled: return false;
@@ -113,7 +217,7 @@ namespace IslandGolf
         /// <summary>Grabs the aim handle, remembering where on it the pointer took hold.</summary>
         private void AimHandle_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (_gameVm!.Meter.Phase != MeterPhase.Idle || ComputersShot) return;
+            if (_gameVm!.Meter.Phase != SwingPhase.Ready || ComputersShot) return;
             var handle = (FrameworkElement)sender;
             _aimGrab = handle.TranslatePoint(new Point(handle.ActualWidth / 2, handle.ActualHeight / 2), ProjectionGrid) - e.GetPosition(ProjectionGrid);
             handle.CaptureMouse();
@@ -247,7 +351,7 @@ namespace IslandGolf
         /// <summary>The wheel over the swing gauge steps through the clubs while the gauge is idle.</summary>
         private void SwingGauge_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (_gameVm!.Meter.Phase == MeterPhase.Idle && !ComputersShot)
+            if (_gameVm!.Meter.Phase == SwingPhase.Ready && !ComputersShot)
                 _gameVm.ToggleSelectedClub(e.Delta > 0 ? -1 : 1);
             e.Handled = true;
         }

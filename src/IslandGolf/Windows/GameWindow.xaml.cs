@@ -257,9 +257,9 @@ public partial class GameWindow : Window
     private async void PlayIfComputer()
     {
         int turn = ++_computerTurn;
-        if (!CanStartShot(turn)) return;
+        if (!IsComputerShotDue(turn)) return;
         await Task.Delay(_gameVm.Strokes == 0 ? 2600 : 1400);
-        if (!CanStartShot(turn)) return;
+        if (!IsComputerShotDue(turn)) return;
         if (_gameVm.PickUp())
         {
             BallEllipse.Visibility = Visibility.Collapsed;
