@@ -2,6 +2,7 @@ using BravoTra.Diagnostics;
 
 namespace IslandGolf.Tests;
 
+[Collection(VendorServices.Name)]
 public class CrashReporterTests
 {
     [Fact]
