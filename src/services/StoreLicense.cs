@@ -20,7 +20,7 @@ public partial class StoreLicense : ObservableObject
 
     /// <summary>The full game; false while playing the 3-hole free trial.</summary>
     [ObservableProperty]
-    private bool _isFull;
+    public partial bool IsFull { get; private set; }
 
     public StoreLicense(DirectLicence direct) => _direct = direct;
 
