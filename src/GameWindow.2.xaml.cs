@@ -29,14 +29,14 @@ public partial class GameWindow : Window
     internal ScoreCard CourseScoreCard;
 
     // A star spirals into the hole along a tightening curve, speeding up and
-    // stretching as it goes, then fades; once it is done the hole goes too.
+    // stretching as it goes, then fades; once it is done another falls in.
     private void FallIn(Ellipse star, Canvas hole, TimeSpan delay)
     {
         if (!_spaceAlive || hole.Parent != SpaceLayer) return;
 
         PathFigure curve = new();
-        double bend = Secret(0, 2 * Math.PI);
-        double radiusNear = DiskSize * Secret(0.6, 0.8), radiusFar = 22;
+        double bend = BirdBetween(0, 2 * Math.PI);
+        double radiusNear = DiskSize * BirdBetween(0.6, 0.8), radiusFar = 22;
         const int steps = 90;
         for (int step = 0; step <= steps; step++)
         {
@@ -48,7 +48,7 @@ public partial class GameWindow : Window
         }
         PathGeometry path = new() { Figures = { curve } };
         path.Freeze();
-        TimeSpan sweep = TimeSpan.FromSeconds(Secret(4, 7));
+        TimeSpan sweep = TimeSpan.FromSeconds(BirdBetween(4, 7));
         TransformCollection transforms = ((TransformGroup)star.RenderTransform).Children;
         foreach (var (target, property, animation) in new[]
         {
@@ -77,10 +77,7 @@ public partial class GameWindow : Window
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(1,
             KeyTime.FromTimeSpan(sweep * AirlinerSize)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(sweep)));
-        fade.Completed += (_, _) =>
-        {
-            if (hole.Parent is Panel panel) panel.Children.Remove(hole);
-        };
+        fade.Completed += (_, _) => FallIn(star, hole, TimeSpan.FromSeconds(BirdBetween(1d, 6d)));
         star.BeginAnimation(OpacityProperty, fade);
     }
 
@@ -144,18 +141,18 @@ public partial class GameWindow : Window
         if (!_spaceAlive || comet.Parent != SpaceLayer) return;
 
         Rect view = _gameVm.CameraView ?? new(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
-        double course = Secret(0, 2 * Math.PI);
+        double course = BirdBetween(0, 2 * Math.PI);
         Vector along = new(Math.Cos(course), Math.Sin(course));
         Vector across = new(-along.Y, along.X);
-        Point center = new(view.Left + view.Width * Secret(0.25, 0.75),
-            view.Top + view.Height * Secret(0.25, 0.75));
+        Point center = new(view.Left + view.Width * BirdBetween(0.25, 0.75),
+            view.Top + view.Height * BirdBetween(0.25, 0.75));
         double half = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2 + 340;
         PathGeometry path = new(new[] { new PathFigure(center - along * half,
             new PathSegment[] { new QuadraticBezierSegment(
-                    center + across * half * Secret(-0.25, 0.25),
+                    center + across * half * BirdBetween(-0.25, 0.25),
                     center + along * half, true) }, false) });
         path.Freeze();
-        TimeSpan sweep = TimeSpan.FromSeconds(Secret(30, 45));
+        TimeSpan sweep = TimeSpan.FromSeconds(BirdBetween(30, 45));
         DoubleAnimationUsingPath x = new() { PathGeometry = path,
             Source = PathAnimationSource.X, Duration = sweep, BeginTime = delay };
         DoubleAnimationUsingPath y = new() { PathGeometry = path,
@@ -174,11 +171,8 @@ public partial class GameWindow : Window
             KeyTime.FromTimeSpan(sweep + TimeSpan.FromSeconds(0.1))));
         if (_birdRandom.Next(2) == 0)
             BackdropSound("Space", SoundEffects.Kind.Shimmer,
-                delay + sweep * Secret(0.35, 0.6), 0.25);
-        fade.Completed += (_, _) =>
-        {
-            if (comet.Parent is Panel panel) panel.Children.Remove(comet);
-        };
+                delay + sweep * BirdBetween(0.35, 0.6), 0.25);
+        fade.Completed += (_, _) => CrossComet(comet, TimeSpan.FromSeconds(BirdBetween(50d, 110d)));
         comet.BeginAnimation(OpacityProperty, fade);
     }
 
@@ -190,10 +184,10 @@ public partial class GameWindow : Window
         double radius = Between(7, 26);
         Canvas rock = new() { Opacity = 0, RenderTransform = new RotateTransform() };
         Geometry body = MoonSurface.Wobbly(new Point(0, 0), radius,
-            (2, Between(0.08, 0.2), Between(0, Math.PI)),
+            [(2, Between(0.08, 0.2), Between(0, Math.PI)),
             (3, Between(0.05, 0.12), Between(0, 6.3)),
             (5, Between(0.02, 0.06), Between(0, 6.3)),
-            (7, Between(0.0, 0.03), Between(0, 6.3)));
+            (7, Between(0.0, 0.03), Between(0, 6.3))]);
         byte shade = (byte)Between(0, 24);  // each rock its own value
         rock.Children.Add(new Path
         {
@@ -228,18 +222,18 @@ public partial class GameWindow : Window
         if (!_spaceAlive || rock.Parent != SpaceLayer) return;
 
         Rect view = _gameVm.CameraView ?? new(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
-        double course = Secret(0, 2 * Math.PI);
+        double course = BirdBetween(0, 2 * Math.PI);
         Vector along = new(Math.Cos(course), Math.Sin(course));
-        Point center = new(view.Left + view.Width * Secret(0.15, 0.85),
-            view.Top + view.Height * Secret(0.15, 0.85));
+        Point center = new(view.Left + view.Width * BirdBetween(0.15, 0.85),
+            view.Top + view.Height * BirdBetween(0.15, 0.85));
         double half = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2 + 40;
         Point from = center - along * half, to = center + along * half;
-        TimeSpan pacing = TimeSpan.FromSeconds(Secret(45, 90));
+        TimeSpan pacing = TimeSpan.FromSeconds(BirdBetween(45, 90));
         DoubleAnimation x = new(from.X, to.X, pacing) { BeginTime = delay };
         DoubleAnimation y = new(from.Y, to.Y, pacing) { BeginTime = delay };
-        double heading = Secret(0, 360);
+        double heading = BirdBetween(0, 360);
         DoubleAnimation spin = new(heading,
-            heading + (_birdRandom.Next(2) == 0 ? 1 : -1) * 360 * pacing.TotalSeconds / Secret(20, 60),
+            heading + (_birdRandom.Next(2) == 0 ? 1 : -1) * 360 * pacing.TotalSeconds / BirdBetween(20, 60),
             pacing) { BeginTime = delay };
         foreach (AnimationTimeline animation in new AnimationTimeline[] { x, y, spin })
             Timeline.SetDesiredFrameRate(animation, 20);
@@ -252,10 +246,7 @@ public partial class GameWindow : Window
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.9, KeyTime.FromTimeSpan(pacing)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0,
             KeyTime.FromTimeSpan(pacing + TimeSpan.FromSeconds(0.1))));
-        fade.Completed += (_, _) =>
-        {
-            if (rock.Parent is Panel panel) panel.Children.Remove(rock);
-        };
+        fade.Completed += (_, _) => DriftAsteroid(rock, TimeSpan.FromSeconds(BirdBetween(3d, 20d)));
         rock.BeginAnimation(OpacityProperty, fade);
     }
 

@@ -17,8 +17,8 @@ public partial class GameWindow
 {
     // Fog on the ocean backdrop: a while after the sea is shown, a few soft patches gather around
     // the lighthouse, a foghorn sounds through them now and then with a ship's horn answering
-    // every third blow, and later a ship passes. Anything still waiting when the backdrop changes
-    // is dropped.
+    // every third blow, and later the fog thins and the sea stays clear for a spell before it comes
+    // back. Anything still waiting when the backdrop changes is dropped.
     private void UpdateMarineLayer(Boolean ocean)
     {
         Int32 showing = ++this._fogShowing;
@@ -62,7 +62,7 @@ public partial class GameWindow
 
     // The fog gathers around the first lighthouse, laid out along the hole's wind or, without a
     // hole, along a random bearing: five patches at random places, sizes and phases. Without a
-    // lighthouse it tries again later. Once laid, the foghorn and the passing ship are set going.
+    // lighthouse it tries again later. Once laid, the foghorn and the thinning are set going.
     private void GatherFog(Int32 showing)
     {
         Double Sweep(Double low, Double high) => low + this._birdRandom.NextDouble() * (high - low);
@@ -99,10 +99,36 @@ public partial class GameWindow
         this._fogThinsAt = null;
         this._fogTicks.Restart();
         this._fogTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(0.125) };
-        this._fogTimer.Tick += this.FogTick;
+        this._fogTimer.Tick += (_, _) => this.MoveFog(showing);
         this._fogTimer.Start();
         this.FogAfter(Sweep(6, 10), showing, () => this.SoundFoghorn(showing, 0));
-        this.FogAfter(150 * Sweep(1, 1.6), showing, () => this.PassByShip());
+        this.FogAfter(150 * Sweep(1, 1.6), showing, () => this._fogThinsAt = this._fogClock);
+    }
+
+    // One frame of the fog: each patch gathers in over FogGathers seconds from its own delay and
+    // breathes and sways along the wind; once thinning has begun it all fades out over as long, and
+    // the sea then stays clear for a spell before the fog gathers again.
+    private void MoveFog(Int32 showing)
+    {
+        this._fogClock = this._fogTicks.Elapsed.TotalSeconds;
+        Double thinned = this._fogThinsAt is { } thins ? Smooth((this._fogClock - thins) / FogGathers) : 0;
+        if (thinned >= 1)
+        {
+            this.ClearFog();
+            this.FogAfter(ClearSpell * (1 + this._birdRandom.NextDouble()), showing,
+                () => this.GatherFog(showing));
+            return;
+        }
+
+        foreach (FogPatch patch in this._fogPatches)
+        {
+            Double gathered = Smooth((this._fogClock - patch.Delay) / FogGathers);
+            Double breath = 0.85 + 0.15 * Math.Sin(this._fogClock * 0.3 + patch.Phase);
+            SetOpacity(patch.Image, patch.Thickest * gathered * breath * (1 - thinned));
+            Point place = patch.Home + this._fogWay * 16 * Math.Sin(this._fogClock * 0.05 + patch.Phase);
+            Canvas.SetLeft(patch.Image, place.X);
+            Canvas.SetTop(patch.Image, place.Y);
+        }
     }
 
     // One soft patch of fog drawn once into a bitmap: a few overlapping translucent puffs of pale

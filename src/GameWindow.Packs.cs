@@ -16,11 +16,11 @@ public partial class GameWindow
         var route = DuneRoute(view);
         if (route == null)
         {
-            var idle = new DoubleAnimation(0, 0, Step(8))
+            var idle = new DoubleAnimation(0, 0, Seconds(8))
             {
                 BeginTime = delay
             };
-            idle.Completed += (_, _) => (pack.Parent as Panel)?.Children.Remove(pack);
+            idle.Completed += (_, _) => FlyBird(pack, TimeSpan.Zero);
             pack.BeginAnimation(UIElement.OpacityProperty, idle);
             return;
         }
@@ -57,8 +57,8 @@ public partial class GameWindow
         }
 
         var run = travel / CoyoteSpeed;
-        var stopAt = ReadGap(0.35, 0.6);
-        var hold = ReadGap(3.5, 6);
+        var stopAt = BirdBetween(0.35, 0.6);
+        var hold = BirdBetween(3.5, 6);
         var park = run + hold;
         var x = new DoubleAnimationUsingKeyFrames
         {
@@ -85,13 +85,13 @@ public partial class GameWindow
                     var h = route3[k - 1] + (route3[k] - route3[k - 1]) * edge;
                     foreach (var (axis, v) in new (DoubleAnimationUsingKeyFrames, double)[] { (x, p.X), (y, p.Y), (heading, h) })
                     {
-                        axis.KeyFrames.Add(new LinearDoubleKeyFrame(v, KeyTime.FromTimeSpan(Step(stopAt * run))));
-                        axis.KeyFrames.Add(new LinearDoubleKeyFrame(v, KeyTime.FromTimeSpan(Step(stopAt * run + hold))));
+                        axis.KeyFrames.Add(new LinearDoubleKeyFrame(v, KeyTime.FromTimeSpan(Seconds(stopAt * run))));
+                        axis.KeyFrames.Add(new LinearDoubleKeyFrame(v, KeyTime.FromTimeSpan(Seconds(stopAt * run + hold))));
                     }
                 }
             }
 
-            var at = KeyTime.FromTimeSpan(Step(Keynote(u)));
+            var at = KeyTime.FromTimeSpan(Seconds(Keynote(u)));
             x.KeyFrames.Add(new LinearDoubleKeyFrame(route2[k].X, at));
             y.KeyFrames.Add(new LinearDoubleKeyFrame(route2[k].Y, at));
             heading.KeyFrames.Add(new LinearDoubleKeyFrame(route3[k], at));
@@ -112,10 +112,10 @@ public partial class GameWindow
 
         var barrel = _birdRandom.Next(2) == 0;
         var pause = stopAt * run;
-        var roll = pause + ReadGap(0.8, BaronLag);
+        var roll = pause + BirdBetween(0.8, BaronLag);
         if (barrel)
         {
-            BackdropSound("Desert", SoundEffects.Kind.CoyoteHowl, delay + Step(roll), 0.55);
+            BackdropSound("Desert", SoundEffects.Kind.CoyoteHowl, delay + Seconds(roll), 0.55);
         }
 
         for (var k = 0; k < present; k++)
@@ -136,8 +136,8 @@ public partial class GameWindow
             for (var at = flapStart; at < park; at += flap)
             {
                 var onRest = at >= pause && at < pause + hold;
-                showFrame.KeyFrames.Add(new DiscreteDoubleKeyFrame(onRest || frame0 ? 1 : 0, KeyTime.FromTimeSpan(Step(at))));
-                restFrame.KeyFrames.Add(new DiscreteDoubleKeyFrame(onRest || !frame0 ? 1 : 0, KeyTime.FromTimeSpan(Step(at))));
+                showFrame.KeyFrames.Add(new DiscreteDoubleKeyFrame(onRest || frame0 ? 1 : 0, KeyTime.FromTimeSpan(Seconds(at))));
+                restFrame.KeyFrames.Add(new DiscreteDoubleKeyFrame(onRest || !frame0 ? 1 : 0, KeyTime.FromTimeSpan(Seconds(at))));
                 frame0 = !frame0;
             }
 
@@ -151,12 +151,12 @@ public partial class GameWindow
             {
                 BeginTime = delay
             };
-            strut.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Step(pause))));
-            strut.KeyFrames.Add(new EasingDoubleKeyFrame(ReadGap(-35, -20), KeyTime.FromTimeSpan(Step(pause + hold * 0.25)),
+            strut.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(pause))));
+            strut.KeyFrames.Add(new EasingDoubleKeyFrame(BirdBetween(-35, -20), KeyTime.FromTimeSpan(Seconds(pause + hold * 0.25)),
                 new SineEase()));
-            strut.KeyFrames.Add(new EasingDoubleKeyFrame(ReadGap(20, 35), KeyTime.FromTimeSpan(Step(pause + hold * 0.6)),
+            strut.KeyFrames.Add(new EasingDoubleKeyFrame(BirdBetween(20, 35), KeyTime.FromTimeSpan(Seconds(pause + hold * 0.6)),
                 new SineEase()));
-            strut.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(Step(pause + hold)), new SineEase()));
+            strut.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(pause + hold)), new SineEase()));
             Timeline.SetDesiredFrameRate(strut, 20);
             ((RotateTransform)wings.Children[1]).BeginAnimation(RotateTransform.AngleProperty, strut);
 
@@ -169,10 +169,10 @@ public partial class GameWindow
             {
                 var folded = roll + k * 0.25;
                 var out2 = Math.Min(pause + hold - 0.3, folded + DragonSize);
-                fold.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Step(folded))));
-                fold.KeyFrames.Add(new EasingDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Step(folded + 0.35)), new SineEase()));
-                fold.KeyFrames.Add(new LinearDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Step(out2))));
-                fold.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(Step(out2 + 0.3)), new SineEase()));
+                fold.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(folded))));
+                fold.KeyFrames.Add(new EasingDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Seconds(folded + 0.35)), new SineEase()));
+                fold.KeyFrames.Add(new LinearDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Seconds(out2))));
+                fold.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(out2 + 0.3)), new SineEase()));
             }
 
             Timeline.SetDesiredFrameRate(fold, 20);
@@ -184,10 +184,13 @@ public partial class GameWindow
             BeginTime = delay
         };
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
-        fade.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Step(park))));
-        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Step(park + 0.1))));
-        fade.Completed += (_, _) => (pack.Parent as Panel)?.Children.Remove(pack);
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(park))));
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(park + 0.1))));
+        fade.Completed += (_, _) => FlyBird(pack, Seconds(BirdBetween(20, 60)));
         pack.BeginAnimation(UIElement.OpacityProperty, fade);
+
+        // The time at a share of the route: the stop's hold comes after its place
+        double Keynote(double u) => u <= stopAt ? u * run : u * run + hold;
     }
 
     private static Canvas MakeCruiseLiner()

@@ -214,7 +214,7 @@ namespace IslandGolf
             var route = ShipRoute(view, kind);
             if (route is not var (from, to))
             {
-                var vanish = new DoubleAnimation(0, 0, StepDuration(10)) { BeginTime = delay };
+                var vanish = new DoubleAnimation(0, 0, Seconds(10)) { BeginTime = delay };
                 vanish.Completed += (_, _) => SailNext(TimeSpan.Zero);
                 ship.BeginAnimation(UIElement.OpacityProperty, vanish);
                 return;
@@ -230,17 +230,17 @@ namespace IslandGolf
             if (ship.Tag is "CruiseLiner")
                 StartParty((Canvas)ship.Children[1]);
 
-            var along = new DoubleAnimation(from.X, to.X, StepDuration(time)) { BeginTime = delay };
-            var across = new DoubleAnimation(from.Y, to.Y, StepDuration(time)) { BeginTime = delay };
+            var along = new DoubleAnimation(from.X, to.X, Seconds(time)) { BeginTime = delay };
+            var across = new DoubleAnimation(from.Y, to.Y, Seconds(time)) { BeginTime = delay };
             Timeline.SetDesiredFrameRate(along, 30);
             Timeline.SetDesiredFrameRate(across, 30);
             ship.BeginAnimation(Canvas.LeftProperty, along);
             ship.BeginAnimation(Canvas.TopProperty, across);
             var show = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
             show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
-            show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(StepDuration(time))));
-            show.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(StepDuration(time + 0.1))));
-            show.Completed += (_, _) => SailNext(StepDuration(Between(15, 40)));
+            show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(time))));
+            show.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(time + 0.1))));
+            show.Completed += (_, _) => SailNext(Seconds(BirdBetween(15, 40)));
             ship.BeginAnimation(UIElement.OpacityProperty, show);
 
             var visibleFrom = 0.0; var visibleTill = time;
@@ -250,18 +250,18 @@ namespace IslandGolf
                 if (view.Contains(from + way * kind.Speed * t)) { visibleTill = t; break; }
             BackdropSound("Ocean", tug
                 ? SoundEffects.Kind.TugboatHorn
-                : SoundEffects.Kind.ShipHorn, delay + StepDuration(Math.Max(0, visibleFrom - (tug ? 1 : 4))), tug ? 0.35 : 0.5);
+                : SoundEffects.Kind.ShipHorn, delay + Seconds(Math.Max(0, visibleFrom - (tug ? 1 : 4))), tug ? 0.35 : 0.5);
             if (ship.Tag is "CruiseLiner")
             {
                 BackdropSound("Ocean", SoundEffects.Kind.CruiseParty,
-                    delay + StepDuration(Math.Max(0, (visibleFrom + visibleTill) / 2 - 6)), 0.4);
+                    delay + Seconds(Math.Max(0, (visibleFrom + visibleTill) / 2 - 6)), 0.4);
 
-                for (var shot = visibleFrom + Between(2, 5); shot < visibleTill - 1; shot += Between(3, 7))
+                for (var shot = visibleFrom + BirdBetween(2, 5); shot < visibleTill - 1; shot += BirdBetween(3, 7))
                 {
                     var at = from + way * kind.Speed * shot
-                               + side * Between(-30, 30) + way * Between(-80, 60);
-                    Firework(at, delay + StepDuration(shot), Between(26, 42));
-                    BackdropSound("Ocean", SoundEffects.Kind.Firework, delay + StepDuration(shot), 0.3);
+                               + side * BirdBetween(-30, 30) + way * BirdBetween(-80, 60);
+                    Firework(at, delay + Seconds(shot), BirdBetween(26, 42));
+                    BackdropSound("Ocean", SoundEffects.Kind.Firework, delay + Seconds(shot), 0.3);
                 }
             }
             AddWake(ship, kind, way, time, delay);
@@ -289,47 +289,68 @@ namespace IslandGolf
             var timer = new DispatcherTimer { Interval = delay > TimeSpan.Zero ? delay : every };
             timer.Tick += (_, _) =>
             {
-                if ((DateTime.Now - started).TotalSeconds > TimeSpan.FromMinutes(2).TotalSeconds ||
-                    ship.Opacity == 0) { timer.Stop(); return; }
-                for (int i = 0; i < 1; i++)
-                {
-                    var stern = new Ellipse
-                    {
-                        Width = beam,
-                        Height = 3,
-                        Fill = foam,
-                    };
-                    var heading = new RotateTransform();
-                    stern.RenderTransform = new TransformGroup
-                    {
-                        Children =
-                        {
-                            new TranslateTransform(),
-                            heading,
-                        },
-                    };
-                    var radius = Between((beam / 2 - 3) , (beam / 2));
-                    var spin = Between(0, 2 * Math.PI);
-                    var offset = side * Math.Sin(spin) * radius
-                               + way * Math.Cos(spin) * radius
-                               + quarters[_birdRandom.Next(quarters.Length)];
-                    _obsticle(stern, null, was: offset);
-                    var glide = StepDuration(9);
-                    ((TranslateTransform)((TransformGroup)stern.RenderTransform)
-                        .Children[0]).BeginAnimation(TranslateTransform.XProperty,
-                                new DoubleAnimation(0, 14, glide));
-                    var fade = Between(0.21, 0.35) * ship.Opacity;
-                    var from = new DoubleAnimationUsingKeyFrames();
-                    if (delay > TimeSpan.Zero)
-                        from.KeyFrames.Add(new DiscreteDoubleKeyFrame(0,
-                            KeyTime.FromTimeSpan(TimeSpan.Zero)));
-                    from.KeyFrames.Add(new LinearDoubleKeyFrame(fade, KeyTime.FromTimeSpan(delay)));
-                    from.KeyFrames.Add(new EasingDoubleKeyFrame(0,
-                        KeyTime.FromTimeSpan(delay + glide),
-                        new SineEase { EasingMode = EasingMode.EaseOut }));
-                    stern.BeginAnimation(UIElement.OpacityProperty, from);
-                }
                 timer.Interval = every;
+
+                if (!_whalesSwimming || !ReferenceEquals(ship.Parent, WhaleLayer) || DateTime.Now - started > TimeSpan.FromSeconds(time))
+                {
+                    timer.Stop();
+                    return;
+                }
+
+                Point position = new(Canvas.GetLeft(ship), Canvas.GetTop(ship));
+
+                if (double.IsNaN(position.X) || !(_gameVm.CameraView ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight)).Contains(position))
+                {
+                    return;
+                }
+
+                foreach (Vector quarter in quarters)
+                {
+                    Point origin = position + (way * quarter.X * kind.Size) + (side * quarter.Y * kind.Size);
+                    double size = (quarter.Y == 0 ? BarrelSize : BiplaneSize) * beam;
+                    Ellipse puff = new()
+                    {
+                        Width = size,
+                        Height = size,
+                        Fill = foam,
+                        Opacity = 0,
+                        RenderTransform = new ScaleTransform(0.5, 0.5, size / 2, size / 2)
+                    };
+
+                    Canvas.SetLeft(puff, origin.X - (size / 2) + BirdBetween(-2d, 2d));
+                    Canvas.SetTop(puff, origin.Y - (size / 2) + BirdBetween(-2d, 2d));
+                    WhaleLayer.Children.Insert(0, puff);
+
+                    TimeSpan rise = TimeSpan.FromSeconds(BirdBetween(3.5, 4.5));
+                    IEasingFunction soft = new QuadraticEase { EasingMode = EasingMode.EaseOut };
+                    DoubleAnimation swell = new(0.5, BirdBetween(JumpmanSize, 2.4), rise)
+                    {
+                        EasingFunction = soft
+                    };
+
+                    Timeline.SetDesiredFrameRate(swell, 15);
+                    ((ScaleTransform)puff.RenderTransform).BeginAnimation(ScaleTransform.ScaleXProperty, swell);
+                    ((ScaleTransform)puff.RenderTransform).BeginAnimation(ScaleTransform.ScaleYProperty, swell);
+
+                    if (quarter.Y != 0)
+                    {
+                        Vector push = side * Math.Sign(quarter.Y) * beam * BirdBetween(DragonSize, 3d);
+                        DoubleAnimation left = new(Canvas.GetLeft(puff), Canvas.GetLeft(puff) + push.X, rise) { EasingFunction = soft };
+                        DoubleAnimation top = new(Canvas.GetTop(puff), Canvas.GetTop(puff) + push.Y, rise) { EasingFunction = soft };
+
+                        Timeline.SetDesiredFrameRate(left, 15);
+                        Timeline.SetDesiredFrameRate(top, 15);
+                        puff.BeginAnimation(Canvas.LeftProperty, left);
+                        puff.BeginAnimation(Canvas.TopProperty, top);
+                    }
+
+                    DoubleAnimationUsingKeyFrames fade = new();
+                    fade.KeyFrames.Add(new DiscreteDoubleKeyFrame(quarter.Y == 0 ? 0.45 : 0.55, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+                    fade.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(rise), new QuadraticEase { EasingMode = EasingMode.EaseIn }));
+                    Timeline.SetDesiredFrameRate(fade, 15);
+                    fade.Completed += (_, _) => WhaleLayer.Children.Remove(puff);
+                    puff.BeginAnimation(OpacityProperty, fade);
+                }
             };
             timer.Start();
         }

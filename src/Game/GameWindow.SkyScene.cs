@@ -62,7 +62,7 @@ public partial class GameWindow
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(crossing)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(crossing + TimeSpan.FromSeconds(0.1))));
-        fade.Completed += (_, _) => balloon.Visibility = Visibility.Collapsed;
+        fade.Completed += (_, _) => FlyBird(balloon, TimeSpan.FromSeconds(BirdBetween(SnakeCell, 40d)));
         balloon.BeginAnimation(OpacityProperty, fade);
     }
 
@@ -157,7 +157,7 @@ public partial class GameWindow
         if (hangsAbove) fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.95, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(4))));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.95, KeyTime.FromTimeSpan(crossing)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(crossing + TimeSpan.FromSeconds(0.1))));
-        fade.Completed += (_, _) => cloud.Visibility = Visibility.Collapsed;
+        fade.Completed += (_, _) => FlyBird(cloud, TimeSpan.FromSeconds(rain ? BirdBetween(SnakeCell, GhostGap) : BirdBetween(2d, 15d)));
         cloud.BeginAnimation(UIElement.OpacityProperty, fade);
     }
 

@@ -32,13 +32,13 @@ public partial class GameWindow
     private void FlitBat(Canvas bat, TimeSpan delay, Rect view)
     {
         static TimeSpan At(double seconds) => TimeSpan.FromSeconds(seconds);
-        Point from = new Point(_birdRandom.NextDouble(view.Left + 80, view.Right - 80),
-            _birdRandom.NextDouble(view.Top + 80, view.Bottom - 80));
-        double angle = _birdRandom.NextDouble(0, 360);
+        Point from = new Point(BirdBetween(view.Left + 80, view.Right - 80),
+            BirdBetween(view.Top + 80, view.Bottom - 80));
+        double angle = BirdBetween(0, 360);
         if (_birdRandom.Next(3) == 0)
         {
             BackdropSound("Night", SoundEffects.Kind.BatSqueak,
-                delay + At(_birdRandom.NextDouble(0.6, 2)), 0.2);
+                delay + At(BirdBetween(0.6, 2)), 0.2);
         }
         var posX = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
         var posY = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
@@ -52,15 +52,15 @@ public partial class GameWindow
         {
             // Banking through random turns, flipping round when a hop would
             // leave the view.
-            angle += _birdRandom.NextDouble(-110, 110);
+            angle += BirdBetween(-110, 110);
             Vector forward = new Vector(Math.Sin(angle * Math.PI / 180), -Math.Cos(angle * Math.PI / 180));
-            Point target = from + forward * _birdRandom.NextDouble(30, 80);
+            Point target = from + forward * BirdBetween(30, 80);
             if (!view.Contains(target))
             {
-                target = from - forward * _birdRandom.NextDouble(30, 80);
+                target = from - forward * BirdBetween(30, 80);
                 angle += 180;
             }
-            double hop1 = _birdRandom.NextDouble(0.3, 0.55);
+            double hop1 = BirdBetween(0.3, 0.55);
             turn.KeyFrames.Add(new LinearDoubleKeyFrame(angle, KeyTime.FromTimeSpan(At(seconds + 0.08))));
             seconds += hop1;
             posX.KeyFrames.Add(new SplineDoubleKeyFrame(target.X, KeyTime.FromTimeSpan(At(seconds)), new KeySpline(0.3, 0.1, 0.7, 0.9)));
@@ -72,7 +72,7 @@ public partial class GameWindow
         opacity.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(At(0.5))));
         opacity.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(At(seconds - 0.5))));
         opacity.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(At(seconds))));
-        opacity.Completed += (_, _) => bat.Visibility = Visibility.Hidden;
+        opacity.Completed += (_, _) => FlyBird(bat, At(BirdBetween(1, 6)));
 
         bat.BeginAnimation(Canvas.LeftProperty, posX);
         bat.BeginAnimation(Canvas.TopProperty, posY);
@@ -106,8 +106,8 @@ public partial class GameWindow
 
     private void DriftFirefly(Canvas bug, TimeSpan delay, Rect view)
     {
-        Point here = new Point(_birdRandom.NextDouble(view.Left + 40, view.Right - 40),
-            _birdRandom.NextDouble(view.Top + 40, view.Bottom - 40));
+        Point here = new Point(BirdBetween(view.Left + 40, view.Right - 40),
+            BirdBetween(view.Top + 40, view.Bottom - 40));
         var posX = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
         var posY = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
         posX.KeyFrames.Add(new LinearDoubleKeyFrame(here.X, KeyTime.FromTimeSpan(Seconds(0))));
@@ -115,20 +115,20 @@ public partial class GameWindow
         double seconds = 0;
         for (int drift = _birdRandom.Next(4, 8); drift > 0; drift--)
         {
-            Point target = here + new Vector(_birdRandom.NextDouble(-45, 45), _birdRandom.NextDouble(-45, 45));
+            Point target = here + new Vector(BirdBetween(-45, 45), BirdBetween(-45, 45));
             target = new Point(Math.Clamp(target.X, view.Left + 20, view.Right - 20),
                 Math.Clamp(target.Y, view.Top + 20, view.Bottom - 20));
-            seconds += _birdRandom.NextDouble(1.5, 3.0);
+            seconds += BirdBetween(1.5, 3.0);
             posX.KeyFrames.Add(new SplineDoubleKeyFrame(target.X, KeyTime.FromTimeSpan(Seconds(seconds)), new KeySpline(0.4, 0, 0.6, 1)));
             posY.KeyFrames.Add(new SplineDoubleKeyFrame(target.Y, KeyTime.FromTimeSpan(Seconds(seconds)), new KeySpline(0.4, 0, 0.6, 1)));
             here = target;
         }
         var blink = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
         blink.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(0))));
-        double at = _birdRandom.NextDouble(0.2, 1.5);
+        double at = BirdBetween(0.2, 1.5);
         while (at < seconds - 1.0)
         {
-            double flash = _birdRandom.NextDouble(0.6, 1.1);
+            double flash = BirdBetween(0.6, 1.1);
             FlashTwice(at, flash);
             at += flash;
             if (_birdRandom.Next(3) == 0)
@@ -136,15 +136,25 @@ public partial class GameWindow
                 FlashTwice(at + 0.15, flash * 0.7);
                 at += 0.15 + flash * 0.7;
             }
-            at += _birdRandom.NextDouble(1.5, 3.5);
+            at += BirdBetween(1.5, 3.5);
         }
         blink.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(Math.Max(seconds,
             blink.KeyFrames[blink.KeyFrames.Count - 1].KeyTime.TimeSpan.TotalSeconds)))));
-        blink.Completed += (_, _) => bug.Visibility = Visibility.Hidden;
+        blink.Completed += (_, _) => FlyBird(bug, Seconds(BirdBetween(0.5, 4)));
 
         bug.BeginAnimation(Canvas.LeftProperty, posX);
         bug.BeginAnimation(Canvas.TopProperty, posY);
         bug.BeginAnimation(OpacityProperty, blink);
+
+        // Two quick flashes within the given time, dark before, between and after
+        void FlashTwice(double at, double flash)
+        {
+            blink.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(at))));
+            blink.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(at + flash * 0.2))));
+            blink.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(at + flash * 0.45))));
+            blink.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(at + flash * 0.65))));
+            blink.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(at + flash))));
+        }
     }
 
     // A satellite: a pale speck with a frosty aura crossing the sky in a
@@ -172,14 +182,14 @@ public partial class GameWindow
     private void CrossSatellite(Canvas satellite, TimeSpan delay, Rect view)
     {
         static TimeSpan At(double seconds) => TimeSpan.FromSeconds(seconds);
-        double path = _birdRandom.NextDouble(0, Math.PI * 2);
+        double path = BirdBetween(0, Math.PI * 2);
         Vector along = new Vector(Math.Cos(path), Math.Sin(path));
-        Point through = new Point(view.Left + view.Width * _birdRandom.NextDouble(0.2, 0.8),
-            view.Top + view.Height * _birdRandom.NextDouble(0.2, 0.8));
+        Point through = new Point(view.Left + view.Width * BirdBetween(0.2, 0.8),
+            view.Top + view.Height * BirdBetween(0.2, 0.8));
         double reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2;
         Point enter = through - along * reach;
         Point exit = through + along * reach;
-        TimeSpan duration = TimeSpan.FromSeconds(_birdRandom.NextDouble(30, 45));
+        TimeSpan duration = TimeSpan.FromSeconds(BirdBetween(30, 45));
         satellite.BeginAnimation(Canvas.LeftProperty,
             new DoubleAnimation(enter.X, exit.X, duration) { BeginTime = delay });
         satellite.BeginAnimation(Canvas.TopProperty,
@@ -188,7 +198,7 @@ public partial class GameWindow
         opacity.KeyFrames.Add(new LinearDoubleKeyFrame(0.85, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         opacity.KeyFrames.Add(new LinearDoubleKeyFrame(0.85, KeyTime.FromTimeSpan(duration)));
         opacity.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(duration + TimeSpan.FromSeconds(0.1))));
-        opacity.Completed += (_, _) => satellite.Visibility = Visibility.Hidden;
+        opacity.Completed += (_, _) => FlyBird(satellite, At(BirdBetween(15, 45)));
         satellite.BeginAnimation(OpacityProperty, opacity);
 
         // One pass in three swells up briefly somewhere along the way.
@@ -197,7 +207,7 @@ public partial class GameWindow
         snap.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         if (_birdRandom.Next(3) == 0)
         {
-            double at = duration.TotalSeconds * _birdRandom.NextDouble(0.3, 0.7);
+            double at = duration.TotalSeconds * BirdBetween(0.3, 0.7);
             snap.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(At(at))));
             snap.KeyFrames.Add(new EasingDoubleKeyFrame(3, KeyTime.FromTimeSpan(At(at + 1)),
                 new SineEase { EasingMode = EasingMode.EaseInOut }));

@@ -19,8 +19,8 @@ public partial class GameWindow : Window
         static TimeSpan T(double s) => TimeSpan.FromSeconds(s);
 
         var cam = _gameVm.CameraView ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
-        double bearing = Next(0, Math.PI * 2);
-        var centre = new Point(cam.Left + cam.Width * Next(0.3, 0.7), cam.Top + cam.Height * Next(0.3, 0.7));
+        double bearing = BirdBetween(0, Math.PI * 2);
+        var centre = new Point(cam.Left + cam.Width * BirdBetween(0.3, 0.7), cam.Top + cam.Height * BirdBetween(0.3, 0.7));
         double path = Math.Max(cam.Width, cam.Height) / 2 + 220;
         var heading = new Vector(Math.Cos(bearing), Math.Sin(bearing));
         Point from = centre - heading * path;
@@ -28,7 +28,7 @@ public partial class GameWindow : Window
         ((RotateTransform)((TransformGroup)dragon.RenderTransform).Children[1]).Angle
             = Math.Atan2(heading.X, -heading.Y) * 180 / Math.PI;
 
-        var glide = TimeSpan.FromSeconds(Next(5, 7));
+        var glide = TimeSpan.FromSeconds(BirdBetween(5, 7));
         dragon.BeginAnimation(Canvas.LeftProperty, new DoubleAnimation(from.X, to.X, glide) { BeginTime = delay });
         dragon.BeginAnimation(Canvas.TopProperty,  new DoubleAnimation(from.Y, to.Y, glide) { BeginTime = delay });
 
@@ -36,7 +36,7 @@ public partial class GameWindow : Window
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(1.0,  KeyTime.FromTimeSpan(TimeSpan.Zero)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(1.0,  KeyTime.FromTimeSpan(glide)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.0,  KeyTime.FromTimeSpan(glide + TimeSpan.FromSeconds(0.1))));
-        fade.Completed += (_, _) => dragon.Visibility = Visibility.Collapsed;
+        fade.Completed += (_, _) => FlyDragon(dragon, TimeSpan.FromSeconds(BirdBetween(GhostGap, AirlinerSpeed)));
         dragon.BeginAnimation(OpacityProperty, fade);
 
         var beat = new DoubleAnimation(1.0, RocketAcceleration, TimeSpan.FromSeconds(0.45))
@@ -50,7 +50,7 @@ public partial class GameWindow : Window
             .BeginAnimation(ScaleTransform.ScaleXProperty, beat);
 
         var twin = (Path)dragon.Children[2];
-        TimeSpan burst = delay + TimeSpan.FromSeconds(glide.TotalSeconds * Next(0.3, 0.5));
+        TimeSpan burst = delay + TimeSpan.FromSeconds(glide.TotalSeconds * BirdBetween(0.3, 0.5));
         BackdropSound("Lava", SoundEffects.Kind.Roar,   burst - TimeSpan.FromSeconds(Math.Min(RocketAcceleration, (burst - delay).TotalSeconds)), 0.6);
         BackdropSound("Lava", SoundEffects.Kind.Rumble, burst + TimeSpan.FromSeconds(0.1),                                           0.4);
 
@@ -58,11 +58,11 @@ public partial class GameWindow : Window
         fire.KeyFrames.Add(new LinearDoubleKeyFrame(0.1, KeyTime.FromTimeSpan(T(0))));
         fire.KeyFrames.Add(new EasingDoubleKeyFrame(1,   KeyTime.FromTimeSpan(T(0.25)), new QuadraticEase { EasingMode = EasingMode.EaseOut }));
         for (double t = 0.4; t < 1.2; t += 0.15)
-            fire.KeyFrames.Add(new LinearDoubleKeyFrame(Next(0.8, BiplaneSize), KeyTime.FromTimeSpan(T(t))));
+            fire.KeyFrames.Add(new LinearDoubleKeyFrame(BirdBetween(0.8, BiplaneSize), KeyTime.FromTimeSpan(T(t))));
         fire.KeyFrames.Add(new EasingDoubleKeyFrame(0.3, KeyTime.FromTimeSpan(T(BarrelSize)), new QuadraticEase { EasingMode = EasingMode.EaseIn }));
 
         var flare = new DoubleAnimationUsingKeyFrames { BeginTime = burst };
-        for (double t = 0; t < BarrelSize; t += 0.1) flare.KeyFrames.Add(new LinearDoubleKeyFrame(Next(0.8, 1.2), KeyTime.FromTimeSpan(T(t))));
+        for (double t = 0; t < BarrelSize; t += 0.1) flare.KeyFrames.Add(new LinearDoubleKeyFrame(BirdBetween(0.8, 1.2), KeyTime.FromTimeSpan(T(t))));
 
         var fade2 = new DoubleAnimationUsingKeyFrames { BeginTime = burst };
         fade2.KeyFrames.Add(new LinearDoubleKeyFrame(0d,   KeyTime.FromTimeSpan(T(0))));

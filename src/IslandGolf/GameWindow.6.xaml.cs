@@ -34,8 +34,8 @@ public partial class GameWindow : Window
         for (int attempt = 0; attempt < 40 && !spot.HasValue; attempt++)
         {
             var candidate = new Point(
-                RandomBetween(view.Left + WhaleRoom, view.Right - WhaleRoom),
-                RandomBetween(view.Top + WhaleRoom, view.Bottom - WhaleRoom));
+                BirdBetween(view.Left + WhaleRoom, view.Right - WhaleRoom),
+                BirdBetween(view.Top + WhaleRoom, view.Bottom - WhaleRoom));
             if (_gameVm.IsOpenWater(candidate, WhaleRoom))
             {
                 spot = candidate;
@@ -55,7 +55,7 @@ public partial class GameWindow : Window
             return;
         }
 
-        var heading = RandomBetween(0, 360);
+        var heading = BirdBetween(0, 360);
         var drift = new Vector(Math.Sin(heading * Math.PI / 180), -Math.Cos(heading * Math.PI / 180)) * 50;
         var transforms = (TransformGroup)whale.RenderTransform;
         var scale = (ScaleTransform)transforms.Children[0];
@@ -125,6 +125,12 @@ public partial class GameWindow : Window
         splashScale.BeginAnimation(ScaleTransform.ScaleYProperty, splashGrow.Clone());
         splash.BeginAnimation(UIElement.OpacityProperty, splashFade);
     }
+
+    /// <summary>No open water was found: looks again at once.</summary>
+    private void OnWhaleWaitElapsed(Canvas whale) => SurfaceWhale(whale, TimeSpan.Zero);
+
+    /// <summary>The whale has dived: it surfaces again somewhere else a few seconds later.</summary>
+    private void OnWhaleDived(Canvas whale) => SurfaceWhale(whale, TimeSpan.FromSeconds(BirdBetween(3d, 8d)));
 
     /// <summary>Builds a hidden saucer: beam glow, hull, dome, a ring of nine lights and a core.</summary>
     private static Canvas MakeSaucer()
@@ -230,10 +236,10 @@ public partial class GameWindow : Window
 
         AddSaucerWaypoint(left, top, entry, 0, null);
         AddSaucerWaypoint(left, top, firstHover, 0.7, new QuadraticEase { EasingMode = EasingMode.EaseOut });
-        double time = HoverSaucer(left, top, beam, firstHover, 0.7, RandomBetween(2, 3.5));
+        double time = HoverSaucer(left, top, beam, firstHover, 0.7, BirdBetween(2, 3.5));
         time += 0.35;
         AddSaucerWaypoint(left, top, secondHover, time, new SineEase { EasingMode = EasingMode.EaseInOut });
-        time = HoverSaucer(left, top, beam, secondHover, time, RandomBetween(1.5, 3));
+        time = HoverSaucer(left, top, beam, secondHover, time, BirdBetween(1.5, 3));
         time += 0.7;
         AddSaucerWaypoint(left, top, exit, time, new QuadraticEase { EasingMode = EasingMode.EaseIn });
 
@@ -264,4 +270,47 @@ public partial class GameWindow : Window
             BackdropSound("Space", SoundEffects.Kind.Beam, delay + At(0.9), 0.25);
         }
     }
+
+    /// <summary>A spot to hover over, well inside the view.</summary>
+    private Point RandomSaucerPoint(Rect view) => new(
+        BirdBetween(view.Left + view.Width * 0.15, view.Right - view.Width * 0.15),
+        BirdBetween(view.Top + view.Height * 0.15, view.Bottom - view.Height * 0.15));
+
+    /// <summary>Just outside the edge of the view nearest to the given spot, level with it.</summary>
+    private static Point SaucerEdgePoint(Rect view, Point toward)
+    {
+        const double beyond = 60;
+        double left = toward.X - view.Left, right = view.Right - toward.X;
+        double up = toward.Y - view.Top, down = view.Bottom - toward.Y;
+        double nearest = Math.Min(Math.Min(left, right), Math.Min(up, down));
+        return nearest == left ? new Point(view.Left - beyond, toward.Y)
+            : nearest == right ? new Point(view.Right + beyond, toward.Y)
+            : nearest == up ? new Point(toward.X, view.Top - beyond)
+            : new Point(toward.X, view.Bottom + beyond);
+    }
+
+    /// <summary>The saucer is at <paramref name="at"/> at <paramref name="t"/> seconds, getting there with the given easing.</summary>
+    private static void AddSaucerWaypoint(DoubleAnimationUsingKeyFrames left, DoubleAnimationUsingKeyFrames top,
+        Point at, double t, IEasingFunction? ease)
+    {
+        left.KeyFrames.Add(new EasingDoubleKeyFrame(at.X, KeyAt(t), ease));
+        top.KeyFrames.Add(new EasingDoubleKeyFrame(at.Y, KeyAt(t), ease));
+    }
+
+    /// <summary>Holds the saucer still at <paramref name="at"/> for <paramref name="hold"/> seconds from
+    /// <paramref name="from"/>, its beam glowing meanwhile; returns when the hover ends.</summary>
+    private static double HoverSaucer(DoubleAnimationUsingKeyFrames left, DoubleAnimationUsingKeyFrames top,
+        DoubleAnimationUsingKeyFrames beam, Point at, double from, double hold)
+    {
+        double end = from + hold;
+        AddSaucerWaypoint(left, top, at, end, null);
+        beam.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyAt(from)));
+        beam.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyAt(from + 0.3)));
+        beam.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyAt(end - 0.3)));
+        beam.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyAt(end)));
+        return end;
+    }
+
+    /// <summary>The saucer has left the view: it comes back on another visit later.</summary>
+    private void OnSaucerGone(Canvas saucer) => FlyBird(saucer, TimeSpan.FromSeconds(BirdBetween(10, 30)));
 }

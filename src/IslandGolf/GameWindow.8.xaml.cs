@@ -339,6 +339,23 @@ public partial class GameWindow : Window
         internal void Restart(object? sender, EventArgs e) =>
             Window.Sneak(Gray, TimeSpan.Zero);
 
+        internal void Hidden(object? sender, EventArgs e)
+        {
+            Window.Sneak(Gray, TimeSpan.FromSeconds(Between(4d, 12d)));
+        }
+
+        internal DoubleAnimationUsingKeyFrames Swing(double reach)
+        {
+            DoubleAnimationUsingKeyFrames stretched = Stride.Clone();
+
+            foreach (DoubleKeyFrame frame in stretched.KeyFrames.Cast<DoubleKeyFrame>())
+            {
+                frame.Value = 1d + (frame.Value * reach);
+            }
+
+            return stretched;
+        }
+
         internal void Move(double t, Point p)
         {
             Left.KeyFrames.Add(new LinearDoubleKeyFrame(p.X, KeyAt(t)));

@@ -78,7 +78,7 @@ public partial class GameWindow
         var start = new Point(Canvas.GetLeft(rover), Canvas.GetTop(rover));
         var turns = new[] { (RotateTransform)((TransformGroup)((Canvas)rover.Children[0]).RenderTransform).Children[1],
             (RotateTransform)((TransformGroup)((Canvas)rover.Children[1]).RenderTransform).Children[1] };
-        if (RoverGround(start, NextDouble(80.0, 260.0)) is not { } to)
+        if (RoverGround(start, BirdBetween(80.0, 260.0)) is not { } to)
         {
             DoubleAnimation wait = new(turns[1].Angle, turns[1].Angle, TimeSpan.FromSeconds(5))
             { BeginTime = delay };
@@ -125,8 +125,16 @@ public partial class GameWindow
         drive.Completed += (_, _) =>
         {
             // A moment, then again
+            rover.BeginAnimation(Canvas.LeftProperty, null);
+            rover.BeginAnimation(Canvas.TopProperty, null);
             Canvas.SetLeft(rover, to.X); Canvas.SetTop(rover, to.Y);
-            Rove(rover, TimeSpan.FromSeconds(NextDouble(8.0, 40.0)));
+            foreach (RotateTransform turn in turns)
+            {
+                turn.BeginAnimation(RotateTransform.AngleProperty, null);
+                turn.Angle = heading;
+            }
+
+            Rove(rover, TimeSpan.FromSeconds(BirdBetween(2d, 8d)));
         };
         rover.BeginAnimation(Canvas.LeftProperty, drive);
         rover.BeginAnimation(Canvas.TopProperty, climb);

@@ -29,13 +29,13 @@ public partial class GameWindow {
         Canvas.SetTop(impact, flight.Value.Y);
 
         var circuit = (ScaleTransform)impact.RenderTransform;
-        circuit.ScaleX = circuit.ScaleY = Next(RocketAcceleration, BaronLag);
+        circuit.ScaleX = circuit.ScaleY = BirdBetween(RocketAcceleration, BaronLag);
         var burst = (Canvas)impact.Children[4];
         var layers = ((TransformGroup)burst.RenderTransform).Children;
         var spin = (RotateTransform)layers[1];
-        spin.Angle = Next(0, 360);
+        spin.Angle = BirdBetween(0, 360);
         var drift = new System.Windows.Vector(Math.Cos(spin.Angle * Math.PI / 180),
-            Math.Sin(spin.Angle * Math.PI / 180)) * -Next(180, 280);
+            Math.Sin(spin.Angle * Math.PI / 180)) * -BirdBetween(180, 280);
         var decelerate = new System.Windows.Media.Animation.QuadraticEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseIn };
         var shifter = (TranslateTransform)layers[2];
         shifter.BeginAnimation(TranslateTransform.XProperty, new System.Windows.Media.Animation.DoubleAnimation(drift.X, 0,
@@ -51,29 +51,29 @@ public partial class GameWindow {
         flashing.KeyFrames.Add(new System.Windows.Media.Animation.DiscreteDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.45))));
         burst.BeginAnimation(UIElement.OpacityProperty, flashing);
         Drop((Ellipse)impact.Children[3], 0.2, BarrelSize, 1, 0.45);
-        Drop((Ellipse)impact.Children[2], 0.15, Next(DiggerScale, 3.4), 0.8, BarrelSize);
+        Drop((Ellipse)impact.Children[2], 0.15, BirdBetween(DiggerScale, 3.4), 0.8, BarrelSize);
         Drop((Ellipse)impact.Children[1], 0.2, 1.5, 0.75, 2.8);
         for (var i = 5; i < impact.Children.Count; i++) {
-            var direction = Next(0, 6.283185307179586);
-            Fling((Ellipse)impact.Children[i], Span(0.45),
-                new System.Windows.Vector(Math.Cos(direction), Math.Sin(direction)) * Next(30, 95),
-                TimeSpan.FromSeconds(Next(0.8, 1.4)));
+            var direction = BirdBetween(0, 6.283185307179586);
+            Fling((Ellipse)impact.Children[i], delay + Seconds(0.45),
+                new System.Windows.Vector(Math.Cos(direction), Math.Sin(direction)) * BirdBetween(30, 95),
+                TimeSpan.FromSeconds(BirdBetween(0.8, 1.4)));
         }
         var rays = new System.Windows.Media.StreamGeometry();
         using (var sketch = rays.Open()) {
             var count = _birdRandom.Next(5, 9);
             while (count-- > 0) {
-                var direction = Next(0, 6.283185307179586);
+                var direction = BirdBetween(0, 6.283185307179586);
                 var axis = new System.Windows.Vector(Math.Cos(direction), Math.Sin(direction));
-                var side = new System.Windows.Vector(-axis.Y, axis.X) * Next(1.6, 3);
+                var side = new System.Windows.Vector(-axis.Y, axis.X) * BirdBetween(1.6, 3);
                 sketch.BeginFigure((System.Windows.Point)(axis * 8 + side), true, true);
-                sketch.LineTo((System.Windows.Point)(axis * Next(26, 52)), true, false);
+                sketch.LineTo((System.Windows.Point)(axis * BirdBetween(26, 52)), true, false);
                 sketch.LineTo((System.Windows.Point)(axis * 8 - side), true, false);
             }
         }
         rays.Freeze();
         ((System.Windows.Shapes.Path)gray.Children[0]).Data = rays;
-        var shift = Next(16, 24);
+        var shift = BirdBetween(16, 24);
         var burrowing = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { BeginTime = delay };
         burrowing.KeyFrames.Add(new System.Windows.Media.Animation.DiscreteDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.Zero)));
         burrowing.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.55))));
@@ -82,7 +82,23 @@ public partial class GameWindow {
         burrowing.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(shift + 6))));
         burrowing.Completed += (_, _) => DisposeEffect(impact);
         gray.BeginAnimation(UIElement.OpacityProperty, burrowing);
+
+        // A part of the blast: from the moment of impact it swells from one size to the other, fading out from its brightest
+        void Drop(Ellipse ring, double from, double to, double brightest, double seconds) {
+            var swell = (ScaleTransform)ring.RenderTransform;
+            var growing = new System.Windows.Media.Animation.DoubleAnimation(from, to, TimeSpan.FromSeconds(seconds)) {
+                BeginTime = delay + TimeSpan.FromSeconds(0.45), EasingFunction = new System.Windows.Media.Animation.QuadraticEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut } };
+            swell.BeginAnimation(ScaleTransform.ScaleXProperty, growing);
+            swell.BeginAnimation(ScaleTransform.ScaleYProperty, growing);
+            var fading = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { BeginTime = delay + TimeSpan.FromSeconds(0.45) };
+            fading.KeyFrames.Add(new System.Windows.Media.Animation.DiscreteDoubleKeyFrame(brightest, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            fading.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds))));
+            ring.BeginAnimation(UIElement.OpacityProperty, fading);
+        }
     }
+
+    /// <summary>The impact has played out (or found nowhere to land): the next one strikes a while later.</summary>
+    private void DisposeEffect(Canvas impact) => Strike(impact, TimeSpan.FromSeconds(BirdBetween(6, 16)));
 
     private static Canvas MakeGray() {
         Canvas bird = new() { Opacity = 0 };
@@ -147,75 +163,76 @@ public partial class GameWindow {
             return;
         }
         var places = HidingPlaces();
+        var track = new SneakTrack { Window = this, Places = places, Gray = gray };
         var runs = (from here in places
-                    from there in Destinations(here)
+                    from there in track.AllPlaces(here)
                     let length = (here.Item1 - there.Item1).Length
-                    where IsSneakRun(here, there, length)
+                    where track.IsFairHop(here, there, length)
                     select (here, there)).ToList();
         if (runs.Count == 0) {
             var idle = new DoubleAnimation(0, 0, TimeSpan.FromSeconds(5)) { BeginTime = delay };
-            idle.Completed += Vanished;
+            idle.Completed += track.Restart;
             gray.BeginAnimation(UIElement.OpacityProperty, idle);
             return;
         }
         var (origin, goal) = runs[_birdRandom.Next(runs.Count)];
         var start = origin.Item1 - new Vector(origin.Item2, origin.Item2) * 0.15;
         var end = goal.Item1 - new Vector(goal.Item2, goal.Item2) * 0.15;
-        var left = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-        var top = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-        var turn = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-        var seen = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-        var rise = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+        var left = track.Left = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+        var top = track.Top = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+        var turn = track.Turn = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+        var seen = track.Seen = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+        var rise = track.Rise = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
         if (_birdRandom.Next(2) == 0) {
             BackdropSound("Moon", SoundEffects.Kind.Warble, delay + TimeSpan.FromSeconds(0.3), 0.22);
         }
-        var stride = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+        track.Stride = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
         var heading = Math.Atan2(end.X - start.X, start.Y - end.Y) * 180 / Math.PI;
-        var facing = heading + Next(-60, 60);
-        Place(0, start);
-        Face(0, facing);
-        Fade(0, 0);
-        Lift(0, 1.1);
-        Pace(0, 0);
-        Fade(1.2, 0.48);
-        Lift(1.2, 1.5);
-        var t = 1.2;
+        var facing = heading + BirdBetween(-60, 60);
+        track.Move(0, start);
+        track.Face(0, facing);
+        track.Fade(0, 0);
+        track.Lift(0, 1.1);
+        track.Step(0, 0);
+        track.Fade(1.2, 0.48);
+        track.Lift(1.2, 1.5);
+        track.Time = 1.2;
         for (var glances = _birdRandom.Next(2, 4); glances > 0; glances--) {
-            t += Next(0.6, 1.4);
-            Face(t, facing);
-            facing = heading + Next(-80, 80);
-            Face(t + 0.06, facing);
+            track.Time += BirdBetween(0.6, 1.4);
+            track.Face(track.Time, facing);
+            facing = heading + BirdBetween(-80, 80);
+            track.Face(track.Time + 0.06, facing);
         }
-        t += Next(0.6, 1.2);
-        Face(t, facing);
-        Face(t + 0.06, heading);
-        t += 0.06;
-        var speed = Next(55, 85);
-        Fade(t, 0.48);
-        Fade(t + 0.3, 0.6);
+        track.Time += BirdBetween(0.6, 1.2);
+        track.Face(track.Time, facing);
+        track.Face(track.Time + 0.06, heading);
+        track.Time += 0.06;
+        track.Speed = BirdBetween(55, 85);
+        track.Fade(track.Time, 0.48);
+        track.Fade(track.Time + 0.3, 0.6);
         if (_birdRandom.Next(3) == 0) {
-            var pause = start + (end - start) * Next(0.4, 0.6);
-            Walk(start, pause);
-            t += Next(0.4, 0.8);
-            var look = heading + Next(-90, 90);
-            Face(t, heading);
-            Face(t + 0.06, look);
-            t += Next(1.2, 2.4);
-            Face(t, look);
-            Face(t + 0.06, heading);
-            t += Next(0.3, 0.6);
-            Walk(pause, end);
+            var pause = start + (end - start) * BirdBetween(0.4, 0.6);
+            track.WalkTo(start, pause);
+            track.Time += BirdBetween(0.4, 0.8);
+            var look = heading + BirdBetween(-90, 90);
+            track.Face(track.Time, heading);
+            track.Face(track.Time + 0.06, look);
+            track.Time += BirdBetween(1.2, 2.4);
+            track.Face(track.Time, look);
+            track.Face(track.Time + 0.06, heading);
+            track.Time += BirdBetween(0.3, 0.6);
+            track.WalkTo(pause, end);
         } else {
-            Walk(start, end);
+            track.WalkTo(start, end);
         }
-        t += Next(0.3, 0.6);
-        Place(t, end);
-        Fade(t, 0.6);
-        Lift(t, 1.5);
-        Fade(t + 0.12, 0.03);
-        Lift(t + 0.6, 1.1);
-        Fade(t + 1.2, 0);
-        seen.Completed += Hidden;
+        track.Time += BirdBetween(0.3, 0.6);
+        track.Move(track.Time, end);
+        track.Fade(track.Time, 0.6);
+        track.Lift(track.Time, 1.5);
+        track.Fade(track.Time + 0.12, 0.03);
+        track.Lift(track.Time + 0.6, 1.1);
+        track.Fade(track.Time + 1.2, 0);
+        seen.Completed += track.Hidden;
         var form = (Canvas)gray.Children[1];
         var parts = ((TransformGroup)form.RenderTransform).Children;
         gray.BeginAnimation(Canvas.LeftProperty, left);
@@ -224,10 +241,10 @@ public partial class GameWindow {
         ((ScaleTransform)parts[0]).BeginAnimation(ScaleTransform.ScaleXProperty, rise);
         ((ScaleTransform)parts[0]).BeginAnimation(ScaleTransform.ScaleYProperty, rise.Clone());
         var limbs = (ScaleTransform[])form.Tag;
-        limbs[0].BeginAnimation(ScaleTransform.ScaleYProperty, Swing(-0.3));
-        limbs[1].BeginAnimation(ScaleTransform.ScaleYProperty, Swing(0.3));
-        limbs[2].BeginAnimation(ScaleTransform.ScaleYProperty, Swing(0.15));
-        limbs[3].BeginAnimation(ScaleTransform.ScaleYProperty, Swing(-0.15));
+        limbs[0].BeginAnimation(ScaleTransform.ScaleYProperty, track.Swing(-0.3));
+        limbs[1].BeginAnimation(ScaleTransform.ScaleYProperty, track.Swing(0.3));
+        limbs[2].BeginAnimation(ScaleTransform.ScaleYProperty, track.Swing(0.15));
+        limbs[3].BeginAnimation(ScaleTransform.ScaleYProperty, track.Swing(-0.15));
         gray.BeginAnimation(UIElement.OpacityProperty, seen);
     }
 }

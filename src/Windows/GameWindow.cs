@@ -17,16 +17,16 @@ public partial class GameWindow : Window
     private void ShootStar(Canvas star, TimeSpan delay, Rect view)
     {
         var bearing = _birdRandom.Next(2) == 0
-            ? Random(15, CoyoteSpeed) : Random(125, 165);
+            ? BirdBetween(15, CoyoteSpeed) : BirdBetween(125, 165);
         var runway = new Vector(
             Math.Cos(bearing * Math.PI / 180),
             Math.Sin(bearing * Math.PI / 180));
-        var distance = Random(350, 650);
+        var distance = BirdBetween(350, 650);
         var start = new Point(
-            Random(view.Left + 100, view.Right - 100),
-            Random(view.Top + BarrelSpeed, view.Top + view.Height * 0.6));
+            BirdBetween(view.Left + 100, view.Right - 100),
+            BirdBetween(view.Top + BarrelSpeed, view.Top + view.Height * 0.6));
         var stop = start + runway * distance;
-        var duration = TimeSpan.FromSeconds(distance / Random(700, 1000));
+        var duration = TimeSpan.FromSeconds(distance / BirdBetween(700, 1000));
         if (_birdRandom.Next(4) == 0)
         {
             BackdropSound("Night", SoundEffects.Kind.Sparkle, delay,
@@ -59,8 +59,8 @@ public partial class GameWindow : Window
             AirlinerSize, KeyTime.FromTimeSpan(duration * 0.75)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(
             0, KeyTime.FromTimeSpan(duration)));
-        fade.Completed += (_, _) => star.BeginAnimation(
-            OpacityProperty, null);
+        fade.Completed += (_, _) => FlyBird(star,
+            TimeSpan.FromSeconds(BirdBetween(3, 12)));
         star.BeginAnimation(OpacityProperty, fade);
     }
 
@@ -265,14 +265,14 @@ public partial class GameWindow : Window
         Rect view)
     {
         var vertex = new Point(
-            Random(view.Left + 80, view.Right - 80),
-            Random(view.Top + 80, view.Bottom - 80));
-        var heading = Random(0, 360);
+            BirdBetween(view.Left + 80, view.Right - 80),
+            BirdBetween(view.Top + 80, view.Bottom - 80));
+        var heading = BirdBetween(0, 360);
         if (_birdRandom.Next(3) == 0)
         {
             BackdropSound("Swamp", SoundEffects.Kind.Buzz,
                 delay + TimeSpan.FromSeconds(
-                    Random(1.0, 3.0)), 0.25);
+                    BirdBetween(1.0, 3.0)), 0.25);
         }
 
         var left = new DoubleAnimationUsingKeyFrames
@@ -293,10 +293,10 @@ public partial class GameWindow : Window
         var span = _birdRandom.Next(4, 8);
         for (var leg = 0; leg < span; leg++)
         {
-            clock += TimeSpan.FromSeconds(Random(0.5, BarrelSize));
+            clock += TimeSpan.FromSeconds(BirdBetween(0.5, BarrelSize));
             Vertex(clock);
-            var bearing = Random(0, Math.PI * 2);
-            var distance = Random(40.0, DarkSpell);
+            var bearing = BirdBetween(0, Math.PI * 2);
+            var distance = BirdBetween(40.0, DarkSpell);
             var waypoint = vertex + new Vector(
                 Math.Cos(bearing), Math.Sin(bearing)) * distance;
             waypoint = new Point(
@@ -320,7 +320,7 @@ public partial class GameWindow : Window
             vertex = waypoint;
         }
 
-        clock += TimeSpan.FromSeconds(Random(0.5, BarrelSize));
+        clock += TimeSpan.FromSeconds(BirdBetween(0.5, BarrelSize));
         Vertex(clock);
         var fade = new DoubleAnimationUsingKeyFrames
         {
@@ -334,8 +334,8 @@ public partial class GameWindow : Window
             1, KeyTime.FromTimeSpan(clock)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(
             0, KeyTime.FromTimeSpan(clock + spot)));
-        fade.Completed += (_, _) => fly.BeginAnimation(
-            OpacityProperty, null);
+        fade.Completed += (_, _) => FlyBird(fly,
+            TimeSpan.FromSeconds(BirdBetween(1, 5)));
         var turning = (RotateTransform)((TransformGroup)
             fly.RenderTransform).Children[1];
         fly.BeginAnimation(Canvas.LeftProperty, left);

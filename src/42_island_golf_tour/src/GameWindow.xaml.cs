@@ -199,6 +199,10 @@ public partial class GameWindow : Window
         BackdropSound("Sky", SoundEffects.Kind.Biplane, begin + TimeSpan.FromSeconds(BaronLag), 0.3);
     }
 
+    /// <summary>The craft is out of sight: the airliner comes back in a minute or two, the biplane sooner.</summary>
+    private void FlybyDone(Canvas craft, bool airliner) =>
+        FlyBird(craft, TimeSpan.FromSeconds(airliner ? BirdBetween(40d, 90d) : BirdBetween(GhostGap, BarrelSpeed)));
+
     /// <summary>
     /// A trail of growing, fading puffs along a path, one every 0.07 seconds of the flight, over
     /// the first <paramref name="until"/> of it and only inside <paramref name="view"/>.

@@ -34,17 +34,17 @@ public partial class GameWindow
         if (bird.Tag as string == "Bat") { FlitBat(bird, delay, view); return; }
         if (bird.Tag as string == "Saucer") { FlySaucer(bird, delay, view); return; }
         var buzzard = bird.Tag as string == "Buzzard";
-        var circling = buzzard ? Rocks(45, ChompSpeed) : 0; // the radius of the buzzard's circle
+        var circling = buzzard ? BirdBetween(45, ChompSpeed) : 0; // the radius of the buzzard's circle
         var margin = BarrelSpeed + circling;
-        var from = new Point(Rocks(view.Left + margin, view.Right - margin), Rocks(view.Top + margin, view.Bottom - margin));
-        var heading = Rocks(0, 360);
+        var from = new Point(BirdBetween(view.Left + margin, view.Right - margin), BirdBetween(view.Top + margin, view.Bottom - margin));
+        var heading = BirdBetween(0, 360);
         var direction = new Vector(Math.Sin(heading * Math.PI / 180), -Math.Cos(heading * Math.PI / 180));
         var long_ = bird.Tag as string is "Albatross" or "Phoenix" ? 70 : 30; // the great ones glide farther
         var scale = (ScaleTransform)((TransformGroup)bird.RenderTransform).Children[0];
         var angle = (RotateTransform)((TransformGroup)bird.RenderTransform).Children[1];
         if (!buzzard) angle.Angle = heading;
         var glide = TimeSpan.FromSeconds(1.3);
-        var time = TimeSpan.FromSeconds(buzzard ? Rocks(7, 11) : Rocks(4, 7));
+        var time = TimeSpan.FromSeconds(buzzard ? BirdBetween(7, 11) : BirdBetween(4, 7));
         var total = glide + time + glide;
         // One flight in three is heard, and only over its own backdrop
         if (buzzard && _birdRandom.Next(3) == 0) BackdropSound("Desert", SoundEffects.Kind.Hawk, delay + glide + time * _birdRandom.NextDouble(), 0.55);
@@ -57,7 +57,7 @@ public partial class GameWindow
         vanish.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(glide), out_));
         vanish.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(glide + time)));
         vanish.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(total), in_));
-        vanish.Completed += (_, _) => BirdLayer.Children.Remove(bird);
+        vanish.Completed += (_, _) => FlyBird(bird, TimeSpan.FromSeconds(BirdBetween(2, 8))); // and back again a little later
         var grow = new DoubleAnimationUsingKeyFrames { BeginTime = delay }; // grows in as it arrives, shrinks as it leaves
         grow.KeyFrames.Add(new LinearDoubleKeyFrame(0.35, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         grow.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(glide), out_));
@@ -65,7 +65,7 @@ public partial class GameWindow
         grow.KeyFrames.Add(new EasingDoubleKeyFrame(0.35, KeyTime.FromTimeSpan(total), in_));
         if (buzzard)
         {
-            var offset = Rocks(0, Math.PI * 2);
+            var offset = BirdBetween(0, Math.PI * 2);
             var centre = from + new Vector(Math.Cos(offset), Math.Sin(offset)) * circling;
             var across = from - new Vector(Math.Cos(offset), Math.Sin(offset)) * circling;
             var sweep = _birdRandom.Next(2) == 0 ? SweepDirection.Clockwise : SweepDirection.Counterclockwise;
@@ -90,6 +90,10 @@ public partial class GameWindow
         scale.BeginAnimation(ScaleTransform.ScaleXProperty, grow);
         scale.BeginAnimation(ScaleTransform.ScaleYProperty, grow);
         bird.BeginAnimation(OpacityProperty, vanish);
+
+        // Once round the circle, over the whole flight
+        DoubleAnimationUsingPath Path(PathAnimationSource source, ref PathGeometry geometry) =>
+            new() { Source = source, PathGeometry = geometry, Duration = total, BeginTime = delay };
     }
 
     /// <summary>Sets each lighthouse beam turning forever from its own random starting angle.</summary>
@@ -143,7 +147,7 @@ public partial class GameWindow
     private void Hop(FrameworkElement frog, double heading, TimeSpan delay)
     {
         if (!frog.IsLoaded) return;
-        var next = heading + Rocks(-120, DarkSpell);
+        var next = heading + BirdBetween(-120, DarkSpell);
         var hop = TimeSpan.FromSeconds(0.4);
         // One time in three, the swamp hears what is out there
         if (_birdRandom.Next(3) == 0) BackdropSound("Swamp", SoundEffects.Kind.Croak, delay, 0.35);
@@ -156,6 +160,10 @@ public partial class GameWindow
         squash.BeginAnimation(ScaleTransform.ScaleXProperty, bob);
         squash.BeginAnimation(ScaleTransform.ScaleYProperty, Bob());
         turn.BeginAnimation(RotateTransform.AngleProperty, new DoubleAnimation(heading, next, hop) { BeginTime = delay });
+
+        // Up and back down over the hop
+        DoubleAnimation Bob() => new(1, 1.2, hop / 2) { BeginTime = delay, AutoReverse = true, EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseOut } };
+        void Landing(object? sender, EventArgs e) => Hop(frog, next, TimeSpan.FromSeconds(BirdBetween(1, 6)));
     }
 
     /// <summary>A straight run to a random point, which the next run starts from and heads away from.</summary>
@@ -163,12 +171,12 @@ public partial class GameWindow
     {
         if (!roamer.IsLoaded) return;
         // A turn within the limit either way; one that has wandered far turns back toward home instead.
-        var turning = Rocks(-how.Turn, how.Turn);
+        var turning = BirdBetween(-how.Turn, how.Turn);
         if (offset.Length > how.Wander * 0.5)
             turning = Math.Clamp(Math.IEEERemainder(Math.Atan2(-offset.X, offset.Y) * 180 / Math.PI - heading, 360),
                 -how.Turn - 25, how.Turn + 25);
         var next = heading + turning;
-        var distance = Rocks(how.Shortest, how.Longest);
+        var distance = BirdBetween(how.Shortest, how.Longest);
         var to = offset + new Vector(Math.Sin(next * Math.PI / 180), -Math.Cos(next * Math.PI / 180)) * distance;
         var time = TimeSpan.FromSeconds(distance / how.Speed);
         var sine = new SineEase { EasingMode = EasingMode.EaseInOut };
@@ -180,6 +188,9 @@ public partial class GameWindow
         turn.BeginAnimation(RotateTransform.AngleProperty, new DoubleAnimation(heading, next, time * how.Turning) { BeginTime = delay, EasingFunction = sine });
         wander.BeginAnimation(TranslateTransform.XProperty, across);
         wander.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(offset.Y, to.Y, time) { BeginTime = delay, EasingFunction = sine });
+
+        // A rest of its kind's length, then the next run from here
+        void Straight(object? sender, EventArgs e) => Roam(roamer, how, next, to, TimeSpan.FromSeconds(BirdBetween(how.Rest, how.Restless)));
     }
 
     /// <summary>Whether this backdrop is the see-through one.</summary>

@@ -170,12 +170,12 @@ public partial class GameWindow
 
     private void Launch(Canvas rocket, TimeSpan delay, Rect view)
     {
-        var start = new Point(view.Left + (view.Width * RandomBetween(0.2, 0.8)), view.Bottom + 70);
-        var end = new Point(start.X + (view.Width * RandomBetween(0.12, 0.3) * (_birdRandom.Next(2) == 0 ? -1 : 1)), view.Top - 160);
+        var start = new Point(view.Left + (view.Width * BirdBetween(0.2, 0.8)), view.Bottom + 70);
+        var end = new Point(start.X + (view.Width * BirdBetween(0.12, 0.3) * (_birdRandom.Next(2) == 0 ? -1 : 1)), view.Top - 160);
         var bow = new PathGeometry();
         bow.Figures.Add(new PathFigure(start, [new QuadraticBezierSegment(new Point(start.X, view.Top + (view.Height * 0.3)), end, true)], false));
         bow.Freeze();
-        var crossing = TimeSpan.FromSeconds(RandomBetween(13, 17));
+        var crossing = TimeSpan.FromSeconds(BirdBetween(13, 17));
 
         // The rocket follows the arc, turning with it and speeding up as it
         // climbs.
@@ -201,7 +201,7 @@ public partial class GameWindow
         var burn = new DoubleAnimationUsingKeyFrames { BeginTime = delay, RepeatBehavior = new RepeatBehavior(crossing) };
         for (var i = 0; i <= 8; i++)
         {
-            burn.KeyFrames.Add(new DiscreteDoubleKeyFrame(i == 8 ? 1 : RandomBetween(0.8, 1.25), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(i * 0.06))));
+            burn.KeyFrames.Add(new DiscreteDoubleKeyFrame(i == 8 ? 1 : BirdBetween(0.8, 1.25), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(i * 0.06))));
         }
         ((ScaleTransform)booster.Children[0].RenderTransform).BeginAnimation(ScaleTransform.ScaleYProperty, burn);
         var lit = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
@@ -231,5 +231,15 @@ public partial class GameWindow
         gone.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(crossing)));
         gone.Completed += (_, _) => AfterFlyPast(rocket);
         rocket.BeginAnimation(UIElement.OpacityProperty, gone);
+    }
+
+    // Out of sight: the booster is put back under the rocket and the next
+    // launch waits a few minutes.
+    private void AfterFlyPast(Canvas rocket)
+    {
+        var booster = (Canvas)rocket.Children[0];
+        ((TranslateTransform)booster.RenderTransform).BeginAnimation(TranslateTransform.YProperty, null);
+        booster.BeginAnimation(OpacityProperty, null);
+        FlyBird(rocket, TimeSpan.FromSeconds(BirdBetween(DarkSpell, DiskSize)));
     }
 }

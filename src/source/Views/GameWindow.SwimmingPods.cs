@@ -33,7 +33,7 @@ public partial class GameWindow
         if (journey is not { } route)
         {
             var fade = new DoubleAnimation(0, 0, At(4)) { BeginTime = delay };
-            fade.Completed += (_, _) => pod.Visibility = Visibility.Hidden;
+            fade.Completed += (_, _) => SwimPod(pod, TimeSpan.Zero);
             body.BeginAnimation(UIElement.OpacityProperty, fade);
             return;
         }
@@ -48,7 +48,7 @@ public partial class GameWindow
         var total = At(riseFall * (PodPlaces.Length - 1) + leapTime * 3 + betweenLeaps + 0.8);
         ((System.Windows.Media.RotateTransform)pod.RenderTransform).Angle = journeyAngle;
         var slide = new DoubleAnimation(start.X, start.X + journeyDir.X * 320, total) { BeginTime = delay };
-        slide.Completed += (_, _) => pod.Visibility = Visibility.Hidden;
+        slide.Completed += (_, _) => SwimPod(pod, TimeSpan.FromSeconds(BirdBetween(4d, SnakeCell)));
         pod.BeginAnimation(Canvas.LeftProperty, slide);
         pod.BeginAnimation(Canvas.TopProperty, new DoubleAnimation(start.Y, start.Y + journeyDir.Y * 320, total) { BeginTime = delay });
 

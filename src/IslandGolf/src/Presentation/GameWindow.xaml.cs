@@ -74,21 +74,21 @@ public partial class GameWindow : Window
         Rect view = _gameVm!.CameraView
             ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
         bool station = craft.Tag is string t && t == "Station";
-        double heading = RandomBetween(0, 2 * Math.PI);
+        double heading = BirdBetween(0, 2 * Math.PI);
         Vector forward = new(Math.Cos(heading), Math.Sin(heading));
         Vector side = new(-forward.Y, forward.X);
 
         // The course passes through the middle of the view and runs
         // far past both of its ends so the craft slides out of sight rather than
         // popping in and out.
-        Point start = new(view.Left + view.Width * RandomBetween(0.25, 0.75),
-                          view.Top + view.Height * RandomBetween(0.25, 0.75));
+        Point start = new(view.Left + view.Width * BirdBetween(0.25, 0.75),
+                          view.Top + view.Height * BirdBetween(0.25, 0.75));
         double reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2
             + DarkSpell;
         Point entry = start - forward * reach;
         Point exit = start + forward * reach;
         // The station drifts straight; the other craft bow to one side.
-        double bulge = station ? 0 : reach * RandomBetween(-0.35, 0.35);
+        double bulge = station ? 0 : reach * BirdBetween(-0.35, 0.35);
         PathGeometry route = new();
         route.Figures.Add(new PathFigure(
             entry,
@@ -97,9 +97,9 @@ public partial class GameWindow : Window
         route.Freeze();
 
         TimeSpan duration = TimeSpan.FromSeconds(
-            station ? RandomBetween(18, 26)
-                : bush ? RandomBetween(12, 16)
-                : RandomBetween(7, 10));
+            station ? BirdBetween(18, 26)
+                : bush ? BirdBetween(12, 16)
+                : BirdBetween(7, 10));
         if (bush)
         {
             BackdropSound("Arctic", SoundEffects.Kind.BushPlane,
@@ -139,13 +139,13 @@ public partial class GameWindow : Window
             });
         }
 
-        // Visible for the whole flight, then gone and taken off the layer.
+        // Visible for the whole flight, then gone until its next pass.
         DoubleAnimationUsingKeyFrames life = new() { BeginTime = delay };
         life.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         life.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(duration)));
         life.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(
             duration + TimeSpan.FromSeconds(0.1))));
-        life.Completed += (_, _) => BirdLayer.Children.Remove(craft);
+        life.Completed += (_, _) => FlyOver(craft, TimeSpan.FromSeconds(BirdBetween(30, 90)));
         craft.BeginAnimation(OpacityProperty, life);
     }
 

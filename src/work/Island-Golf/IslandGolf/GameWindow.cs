@@ -62,14 +62,14 @@ public partial class GameWindow : Window
     private static Image Picture(List<Path> paths)
     {
         Rect bounds = Rect.Empty;
-        foreach (var p in paths) bounds.Union(p.Data.GetRenderBounds(StrokePen(p)));
+        foreach (var p in paths) bounds.Union(p.Data.GetRenderBounds(PenFor(p)));
         bounds.Inflate(1, 1);
         DrawingVisual visual = new();
         using (var dc = visual.RenderOpen())
         {
             dc.PushTransform(new ScaleTransform(3, 3));
             dc.PushTransform(new TranslateTransform(-bounds.X, -bounds.Y));
-            foreach (var p in paths) dc.DrawGeometry(p.Fill, StrokePen(p), p.Data);
+            foreach (var p in paths) dc.DrawGeometry(p.Fill, PenFor(p), p.Data);
         }
         RenderTargetBitmap bitmap = new((int)Math.Ceiling(bounds.Width * 3), (int)Math.Ceiling(bounds.Height * 3), 96, 96, PixelFormats.Pbgra32);
         bitmap.Render(visual);
