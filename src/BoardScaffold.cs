@@ -2,8 +2,6 @@
 // declaration phase while GameWindow is joined. Each entry goes as soon as the real type is in the build; this
 // whole file is deleted before GameWindow comes into the default build.
 namespace IslandGolf.ViewModels { public partial class GameViewModel { } }
-namespace IslandGolf.Services { public static partial class SoundEffects { public enum Kind { } } }
-namespace IslandGolf { public static partial class MonitorDpi { public struct Rect32 { } } }
 namespace IslandGolf
 {
     public partial class GameWindow
