@@ -165,9 +165,10 @@ public partial class GameViewModel
     public bool IsClearWay(Point from, Point to, double room)
         => CoursePieces().All(piece => DistanceToSegment(from, to, piece.At) - piece.Reach >= room);
 
-    /// <summary>Whether a point keeps <paramref name="room"/> clear of the scenery standing on the course.</summary>
+    /// <summary>Whether a point keeps <paramref name="room"/> clear of the lighthouses and the sailboats.</summary>
     public bool IsClearOfScenery(Point p, double room)
-        => Lighthouses.All(l => (p - new Point(l.X, l.Y)).Length >= room + Lighthouse.Room);
+        => Lighthouses.All(l => (p - new Point(l.X, l.Y)).Length >= room + Lighthouse.Room)
+           && Sailboats.All(b => (p - new Point(b.X, b.Y)).Length >= room + Sailboat.Room);
 
     public double RandomInRange(double low, double high) => low + _random.NextDouble() * (high - low);
 

@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
@@ -76,9 +75,6 @@ public partial class GameViewModel : ObservableObject
 
     /// <summary>A hole lit up from the score card; the camera goes there instead.</summary>
     [ObservableProperty] public partial Hole? HighlightedHole { get; private set; }
-
-    /// <summary>The lighthouses standing on the course.</summary>
-    public ObservableCollection<Lighthouse> Lighthouses { get; } = [];
 
     // Whose turn it is, by seat.
     private int _seat;
@@ -167,10 +163,11 @@ public partial class GameViewModel : ObservableObject
     {
         switch (e.PropertyName)
         {
-            // A new backdrop brings its own air to every hole.
+            // A new backdrop brings its own air to every hole, and its own scenery.
             case nameof(UserSettings.Background):
                 foreach (var hole in Course?.HoleList ?? [])
                     hole.Air = Hole.AirFor(Settings.Background);
+                PlaceScenery();
                 break;
             // The settings were reset: the console goes back where it started.
             case nameof(UserSettings.ConsolePin):
@@ -257,7 +254,7 @@ public partial class GameViewModel : ObservableObject
         _pixelsPerYard = course.HoleList.Sum(h => h.TeeToPinDistance) / course.HoleList.Sum(NominalYards);
         Course = course;
         UpdateStatistics();
-        PlaceLighthouse();
+        PlaceScenery();
     }
 
     /// <summary>What every new, restarted or loaded round shares: a fresh number, a ball at rest, the news.</summary>
@@ -383,36 +380,6 @@ public partial class GameViewModel : ObservableObject
             hole.Yards = (int)Math.Round(hole.TeeToPinDistance / _pixelsPerYard);
         }
     }
-
-    /// <summary>
-    /// A lighthouse on open ground of the course, kept its <see cref="Lighthouse.Room"/> off the line of
-    /// play, the tee, the green, the sand, the palms and the rocks; none when no such ground turns up.
-    /// </summary>
-    private void PlaceLighthouse()
-    {
-        Lighthouses.Clear();
-        var holes = Course!.HoleList;
-        for (int attempt = 0; attempt < 200; attempt++)
-        {
-            var hole = holes[_random.Next(holes.Count)];
-            if (hole.Fairways.Count == 0)
-                continue;
-            var ground = hole.Fairways[_random.Next(hole.Fairways.Count)];
-            var spot = new Point(ground.X + _random.NextDouble() * ground.W, ground.Y + _random.NextDouble() * ground.H);
-            if (!ground.Contains(spot) || !holes.All(h => IsClearGround(h, spot, Lighthouse.Room)))
-                continue;
-            Lighthouses.Add(new Lighthouse { X = spot.X, Y = spot.Y });
-            return;
-        }
-    }
-
-    private static bool IsClearGround(Hole hole, Point spot, double room)
-        => DistanceToLine(hole.Route, spot) >= room
-           && (spot - hole.TeeLoc.GetCenterPoint()).Length >= room + hole.TeeLoc.W
-           && (spot - hole.PinLoc.GetCenterPoint()).Length >= room + hole.PinLoc.W / 2
-           && hole.Bunkers.All(b => (spot - b.GetCenterPoint()).Length >= room + b.W / 2)
-           && hole.Palms.All(p => (spot - p.GetCenterPoint()).Length >= room + p.CanopyRadius)
-           && hole.Boulders.All(b => (spot - b.GetCenterPoint()).Length >= room + b.Radius);
 
     /// <summary>How far a point is from a line of points.</summary>
     private static double DistanceToLine(IReadOnlyList<Point> line, Point p)
