@@ -170,8 +170,9 @@ public partial class GameViewModel
                     double kick = (40 + _random.NextDouble() * 100) * (_random.Next(2) == 0 ? 1 : -1) * Math.PI / 180;
                     var off = new Vector(way.X * Math.Cos(kick) - way.Y * Math.Sin(kick), way.X * Math.Sin(kick) + way.Y * Math.Cos(kick));
                     var via = landed + off * (10 + 20 * share);
-                    RollVia = via;
                     rest = Roll(hole, [landed, via, via + off * roll * 0.5], (via - landed).Length + roll * 0.5);
+                    if ((rest - landed).Length >= (via - landed).Length)
+                        RollVia = via;      // the bounce, when the ball got that far
                     break;
                 case LandedOn.Sand:
                     rest = landed;      // it plugs where it lands

@@ -241,7 +241,7 @@ public partial class GameViewModel : ObservableObject
         StartRoundAfresh();
     }
 
-    /// <summary>The course changes hands: its air, its measure, its lighthouse, no highlight.</summary>
+    /// <summary>The course changes hands: its air, its measure, its scenery, no highlight.</summary>
     private void SetCourse(Course course)
     {
         if (HighlightedHole is { } lit)
