@@ -192,7 +192,7 @@ namespace IslandGolf
 			spot = ground.Value;
 			Canvas.SetLeft(scene, spot.X);
 			Canvas.SetTop(scene, spot.Y);
-			TimeSpan timeSpan = TimeSpan.FromSeconds(WalkSeconds(GhostGap, 50.0));
+			TimeSpan timeSpan = TimeSpan.FromSeconds(BirdBetween(GhostGap, 50.0));
 			DoubleAnimationUsingKeyFrames fadeFrames = new DoubleAnimationUsingKeyFrames
 			{
 				BeginTime = delay
@@ -272,7 +272,7 @@ namespace IslandGolf
 			Point shovelTip = new Point(-18.5 * Math.Sin(throwAngle), -20.0 + 18.5 * Math.Cos(throwAngle));
 			for (int i = 4; i < scene.Children.Count; i++)
 			{
-				Point marchStart = new Point(21.0 + WalkSeconds(-4.0, 4.0), WalkSeconds(-6.0, 6.0));
+				Point marchStart = new Point(21.0 + BirdBetween(-4.0, 4.0), BirdBetween(-6.0, 6.0));
 				DoubleAnimationUsingKeyFrames xFrames = new DoubleAnimationUsingKeyFrames
 				{
 					BeginTime = delay,
@@ -291,8 +291,8 @@ namespace IslandGolf
 					RepeatBehavior = new RepeatBehavior(timeSpan)
 				};
 				DoubleAnimationUsingKeyFrames clodOpacity = opacityFrames;
-				double launch = 1.7 + WalkSeconds(0.0, 0.1);
-				double land = 2.1 + WalkSeconds(0.0, 0.1);
+				double launch = 1.7 + BirdBetween(0.0, 0.1);
+				double land = 2.1 + BirdBetween(0.0, 0.1);
 				clodX.KeyFrames.Add(new DiscreteDoubleKeyFrame(shovelTip.X - 1.3, KeyTime.FromTimeSpan(At(launch))));
 				clodX.KeyFrames.Add(new LinearDoubleKeyFrame(marchStart.X, KeyTime.FromTimeSpan(At(land))));
 				clodX.KeyFrames.Add(new DiscreteDoubleKeyFrame(marchStart.X, KeyTime.FromTimeSpan(At(2.8))));

@@ -76,11 +76,17 @@ public partial class GameWindow
         opacity.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(time)));
         opacity.Completed += delegate
         {
-            this.Flutter(butterfly, TimeSpan.FromSeconds(4 + this._birdRandom.NextDouble() * 14));
+            this.Flutter(butterfly, TimeSpan.FromSeconds(Sweep(3, 12)));
         };
 
         butterfly.BeginAnimation(OpacityProperty, opacity);
     }
+
+    // The turns of a sprite drawn with its shadow: the one of the shadow and the one of the
+    // drawing over it, which turn together.
+    private static IEnumerable<RotateTransform> Turns(Canvas sprite) =>
+        sprite.Children.OfType<Canvas>()
+            .Select(half => (RotateTransform)((TransformGroup)half.RenderTransform).Children[1]);
 
     private static Canvas MakeDoves()
     {
@@ -151,7 +157,7 @@ public partial class GameWindow
                 delay + TimeSpan.FromSeconds(time * (0.3 + this._birdRandom.NextDouble() * 0.3)), 0.3);
         }
 
-        this.Along(doves, path, time, delay, () =>
+        Along(doves, path, time, delay, () =>
             this.FlyDoves(doves, TimeSpan.FromSeconds(20 + this._birdRandom.NextDouble() * 30)), 30);
     }
 }

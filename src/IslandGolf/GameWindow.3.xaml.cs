@@ -7,6 +7,9 @@ public partial class GameWindow
 {
     private void Rest(System.Windows.Controls.Canvas pair, TimeSpan delay)
     {
+        // Off to lie down somewhere else after a while.
+        void Timeline(System.Windows.Controls.Canvas pair) => Rest(pair, TimeSpan.FromSeconds(BirdBetween(5, 15)));
+
         if (!EdenHere(pair, EdenLayer)) return;
         var spot = OpenGround(60);
         if (spot is null)
@@ -22,9 +25,9 @@ public partial class GameWindow
 
         System.Windows.Controls.Canvas.SetLeft(pair, spot.Value.X);
         System.Windows.Controls.Canvas.SetTop(pair, spot.Value.Y);
-        Face(pair, Scatter(0, 360));
+        Face(pair, BirdBetween(0, 360));
 
-        var time = System.TimeSpan.FromSeconds(Scatter(DarkSpell, 200));
+        var time = System.TimeSpan.FromSeconds(BirdBetween(DarkSpell, 200));
         var hex = (System.Windows.Controls.Canvas)((System.Windows.Controls.Panel)pair).Children[1];
         var animation = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames
         {
@@ -78,6 +81,16 @@ public partial class GameWindow
     }
 
 
+    /// <summary>Turns a sprite drawn with its shadow to face a heading, shadow and all.</summary>
+    private static void Face(System.Windows.Controls.Canvas sprite, double heading)
+    {
+        foreach (var turn in Turns(sprite))
+        {
+            turn.BeginAnimation(System.Windows.Media.RotateTransform.AngleProperty, null);
+            turn.Angle = heading;
+        }
+    }
+
     //  Other shapes ──────────────────────────────────────────────────────
 
     private System.Windows.Controls.Canvas MakeDeer(bool stag)
@@ -111,7 +124,7 @@ public partial class GameWindow
                 Add(head, System.Windows.Media.Geometry.Parse("M20.4,-2 C19,-7 17,-10 13,-12 M18.6,-7 L22,-10 M16,-10.6 L17,-14 M20.4,2 C19,7 17,10 13,12 M18.6,7 L22,10 M16,10.6 L17,14"), null, shade(Solid(200, 180, 142)), 1.3);
             }
             c.Children.Add(head);
-        }, depth: 8, lift: 0.28, lag: 1.4);
+        }, 8, 0.28, 1.4);
         sprite.Tag = new Walker { At = new System.Windows.Point(double.NaN, double.NaN) };
         sprite.Opacity = 0;
         return sprite;
@@ -168,7 +181,7 @@ public partial class GameWindow
             Add(c, new System.Windows.Media.EllipseGeometry(new System.Windows.Point(16.4, -1.8), 0.7, 0.7), shade(Solid(42, 154, 176)), null);
             Add(c, new System.Windows.Media.EllipseGeometry(new System.Windows.Point(16.4, 1.8), 0.7, 0.7), shade(Solid(42, 154, 176)), null);
             c.Children.Add(trail);
-        }, depth: 6, lift: 0.26, lag: 1.5);
+        }, 6, 0.26, 1.5);
         bird.Tag = new Walker { At = new System.Windows.Point(double.NaN, double.NaN) };
         bird.Opacity = 0;
         return bird;

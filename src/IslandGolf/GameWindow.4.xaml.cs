@@ -117,7 +117,7 @@ public partial class GameWindow : Window
         Canvas.SetLeft(lantern, at.X);
         Canvas.SetTop(lantern, at.Y);
 
-        double passTime = RollingSeconds(GhostGap, BarrelSpeed);
+        double passTime = BirdBetween(GhostGap, BarrelSpeed);
         DoubleAnimationUsingKeyFrames show = new() { BeginTime = delay };
         show.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(2))));

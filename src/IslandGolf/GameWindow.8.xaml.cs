@@ -20,6 +20,7 @@ public partial class GameWindow : Window
         _ = Task.Delay(after).ContinueWith(task => Dispatcher.InvokeAsync(() =>
         {
             double Demo(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
+            if (!_arcadeAlive || !ReferenceEquals(snake.Parent, ArcadeLayer)) return;
 
             snake.BeginAnimation(OpacityProperty, null);
             snake.Opacity = 1;
@@ -30,7 +31,7 @@ public partial class GameWindow : Window
                     Slink(snake, null, TimeSpan.FromSeconds(5));
                     return;
                 }
-                trail = Enumerable.Repeat(Snap(start), 6).ToList();
+                trail = Enumerable.Repeat(SnapToSnakeCell(start), 6).ToList();
             }
 
             Point head = trail[0];
@@ -39,7 +40,7 @@ public partial class GameWindow : Window
             for (int attempt = 0; attempt < 12 && path == null; attempt++)
             {
                 double bearing = Demo(0, 2 * Math.PI);
-                goal = Snap(head + new Vector(Math.Cos(bearing), Math.Sin(bearing)) *
+                goal = SnapToSnakeCell(head + new Vector(Math.Cos(bearing), Math.Sin(bearing)) *
                     Demo(BarrelSpeed, BikeSpeed));
                 Point corner = _birdRandom.Next(2) == 0
                     ? new Point(goal.X, head.Y)
@@ -141,6 +142,7 @@ public partial class GameWindow : Window
                 return geometry;
             }
 
+            if (!_arcadeAlive || !ReferenceEquals(shoot.Parent, ArcadeLayer)) return;
             Rect camera = _gameVm.CameraView
                 ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
             shoot.Children.Clear();

@@ -83,10 +83,10 @@ public partial class GameWindow
         var fibers = new List<(UIElement shape, WVector outward)>();
         for (int i = 0; i < WhiteCloudCount; i++)
         {
-            double angle = 2 * Math.PI * (i + RandomBetween(-0.2, 0.2)) / WhiteCloudCount;
+            double angle = 2 * Math.PI * (i + BirdBetween(-0.2, 0.2)) / WhiteCloudCount;
             var fiber = new Ellipse { Width = 3.2, Height = 3.2, Fill = new SolidColorBrush(twoColors[i % 2]), RenderTransform = new TranslateTransform(-1.6, -1.6) };
             burst.Children.Add(fiber);
-            fibers.Add((fiber, new WVector(Math.Cos(angle), Math.Sin(angle)) * radius * RandomBetween(0.85, BiplaneSize)));
+            fibers.Add((fiber, new WVector(Math.Cos(angle), Math.Sin(angle)) * radius * BirdBetween(0.85, BiplaneSize)));
         }
         var center = new Ellipse { Width = PeacockSpeed, Height = PeacockSpeed, Fill = new RadialGradientBrush(WColor.FromArgb(240, 255, 255, 240), WColor.FromArgb(0, 255, 240, 192)), RenderTransform = new TranslateTransform(-7, -7) };
         burst.Children.Add(center);

@@ -19,7 +19,7 @@ public partial class GameWindow : Window
         var ground = OpenGround(110);
         if (ground is not { } hole)
         {
-            Girders(scene, TimeSpan.FromSeconds(15));
+            After(scene, TimeSpan.FromSeconds(15), () => PlayGirders(scene));
             return;
         }
         Canvas.SetLeft(scene, hole.X - 90);
@@ -67,13 +67,13 @@ public partial class GameWindow : Window
         }
         var climb = new List<Leg>();
         double t = 1;
-        Legs(3, 8, TreeRoom, climb, ref t);
-        Reach(3, TreeRoom, climb, ref t);
-        Legs(2, TreeRoom, 50, climb, ref t);
-        Reach(2, 50, climb, ref t);
-        Legs(1, 50, DarkSpell, climb, ref t);
-        Reach(1, DarkSpell, climb, ref t);
-        Legs(0, DarkSpell, 50, climb, ref t);
+        WalkAlong(3, 8, TreeRoom, ref t, climb);
+        ClimbLadder(3, TreeRoom, ref t, climb);
+        WalkAlong(2, TreeRoom, 50, ref t, climb);
+        ClimbLadder(2, 50, ref t, climb);
+        WalkAlong(1, 50, DarkSpell, ref t, climb);
+        ClimbLadder(1, DarkSpell, ref t, climb);
+        WalkAlong(0, DarkSpell, 50, ref t, climb);
         var impact = t;
         var end = impact + DragonSize;
         var rolls = new List<List<Leg>>();
@@ -81,13 +81,13 @@ public partial class GameWindow : Window
         {
             var roll = new List<Leg>();
             double rt = spot;
-            Legs(0, 46, 172, roll, ref rt);
-            Reach(1, 172, roll, ref rt);
-            Legs(1, 172, 8, roll, ref rt);
-            Reach(2, 8, roll, ref rt);
-            Legs(2, 8, 172, roll, ref rt);
-            Reach(3, 172, roll, ref rt);
-            Legs(3, 172, -10, roll, ref rt);
+            RollAlong(0, 46, 172, ref rt, roll);
+            DropDown(1, 172, ref rt, roll);
+            RollAlong(1, 172, 8, ref rt, roll);
+            DropDown(2, 8, ref rt, roll);
+            RollAlong(2, 8, 172, ref rt, roll);
+            DropDown(3, 172, ref rt, roll);
+            RollAlong(3, 172, -10, ref rt, roll);
             rolls.Add(roll);
         }
         var strikes = new List<double>();
@@ -195,7 +195,7 @@ public partial class GameWindow : Window
         var collapse = new DoubleAnimationUsingKeyFrames();
         foreach (var (stamp, breed) in new[] { (0.0, 0), (0.1, 1), (0.2, 0), (0.3, 1), (end, 1), (end + 0.1, 0), (end + 0.2, 1), (end + 0.3, 0) })
             collapse.KeyFrames.Add(new DiscreteDoubleKeyFrame(breed, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(stamp))));
-        collapse.Completed += (_, _) => Girders(scene, TimeSpan.FromSeconds(Pick(40, 80)));
+        collapse.Completed += (_, _) => After(scene, TimeSpan.FromSeconds(Pick(40, 80)), () => PlayGirders(scene));
         scene.BeginAnimation(OpacityProperty, collapse);
 
         double Pick(double low, double high) => low + _birdRandom.NextDouble() * (high - low);

@@ -35,8 +35,8 @@ public partial class GameWindow : Window
         Canvas.SetLeft(bubble, at.Value.X);
         Canvas.SetTop(bubble, at.Value.Y);
 
-        double longest = RandomIn(0.6, 1.3);
-        double crest = RandomIn(AirlinerSize, JumpmanSize);
+        double longest = BirdBetween(0.6, 1.3);
+        double crest = BirdBetween(AirlinerSize, JumpmanSize);
         double burst = crest + 0.12;
         bool swimming = _lavaFor == "Swamp";
         if (_birdRandom.Next(2) == 0)
@@ -51,7 +51,7 @@ public partial class GameWindow : Window
         fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(AirlinerSize, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(0))));
         fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(AirlinerSize, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(crest))));
         fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(burst))));
-        fade.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(bubble.Parent, LavaLayer)) { _ = bubble.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(bubble.Parent, LavaLayer)) { PopBubble(bubble, TimeSpan.Zero); } })); } };
+        fade.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(bubble.Parent, LavaLayer)) { _ = bubble.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(bubble.Parent, LavaLayer)) { PopBubble(bubble, TimeSpan.FromSeconds(BirdBetween(0.3, 2))); } })); } };
 
         var squeeze = (ScaleTransform)bead.RenderTransform;
         squeeze.BeginAnimation(ScaleTransform.ScaleXProperty, rise);
@@ -63,9 +63,9 @@ public partial class GameWindow : Window
             var spark = (Ellipse)bubble.Children[i];
             if (spark.Tag is "Ring") { continue; }
 
-            double heading = RandomIn(0, 2 * Math.PI);
+            double heading = BirdBetween(0, 2 * Math.PI);
             var scatter = new Vector(Math.Cos(heading), Math.Sin(heading))
-                * (swimming ? RandomIn(10, 20) : RandomIn(16, WalkSpeed)) * longest;
+                * (swimming ? BirdBetween(10, 20) : BirdBetween(16, WalkSpeed)) * longest;
             Fling(spark, delay + At(crest), scatter, At(0.5));
         }
 
@@ -145,7 +145,7 @@ public partial class GameWindow : Window
 
             if (at.HasValue)
                 BackdropSound("Lava", SoundEffects.Kind.Rumble, delay, 0.3);
-        fade.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(fountain.Parent, LavaLayer)) { _ = fountain.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(fountain.Parent, LavaLayer)) { Erupt(fountain, TimeSpan.Zero); } })); } };
+        fade.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(fountain.Parent, LavaLayer)) { _ = fountain.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(fountain.Parent, LavaLayer)) { Erupt(fountain, TimeSpan.FromSeconds(BirdBetween(6, PeacockSpeed))); } })); } };
 
         var squeeze = (ScaleTransform)core.RenderTransform;
         squeeze.BeginAnimation(ScaleTransform.ScaleXProperty, burst);
@@ -156,10 +156,10 @@ public partial class GameWindow : Window
 
         for (int i = 1; i < fountain.Children.Count; i++)
         {
-            double gush = RandomIn(0, 2 * Math.PI);
-            Fling((Ellipse)fountain.Children[i], delay + At(RandomIn(0.1, 0.5)),
-                new Vector(Math.Cos(gush), Math.Sin(gush)) * RandomIn(25, BarrelSpeed),
-                At(RandomIn(RocketAcceleration, 1.2)));
+            double gush = BirdBetween(0, 2 * Math.PI);
+            Fling((Ellipse)fountain.Children[i], delay + At(BirdBetween(0.1, 0.5)),
+                new Vector(Math.Cos(gush), Math.Sin(gush)) * BirdBetween(25, BarrelSpeed),
+                At(BirdBetween(RocketAcceleration, 1.2)));
         }
     }
     private void DriftEmber(Ellipse ember, TimeSpan delay)
@@ -167,10 +167,10 @@ public partial class GameWindow : Window
         if (!_lavaAlive || !ReferenceEquals(ember.Parent, LavaLayer)) { return; }
 
         Rect view = _gameVm.CameraView ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
-        var start = new WpfPoint(RandomIn(view.Left + 20, view.Right - 20), RandomIn(view.Top + BarrelSpeed, view.Bottom - 20));
-        var life = TimeSpan.FromSeconds(RandomIn(3.0, 5.0));
-        double climb = RandomIn(30.0, 70.0);
-        double drift = RandomIn(-12.0, 12.0);
+        var start = new WpfPoint(BirdBetween(view.Left + 20, view.Right - 20), BirdBetween(view.Top + BarrelSpeed, view.Bottom - 20));
+        var life = TimeSpan.FromSeconds(BirdBetween(3.0, 5.0));
+        double climb = BirdBetween(30.0, 70.0);
+        double drift = BirdBetween(-12.0, 12.0);
 
         ember.BeginAnimation(Canvas.LeftProperty, new System.Windows.Media.Animation.DoubleAnimation(start.X, start.X + drift, life) { BeginTime = delay, EasingFunction = new System.Windows.Media.Animation.SineEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseInOut } });
         ember.BeginAnimation(Canvas.TopProperty, new System.Windows.Media.Animation.DoubleAnimation(start.Y, start.Y - climb, life) { BeginTime = delay });
@@ -179,7 +179,7 @@ public partial class GameWindow : Window
         bloom.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.Zero)));
         bloom.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(AirlinerSize, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6))));
         bloom.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(life)));
-        bloom.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(ember.Parent, LavaLayer)) { _ = ember.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(ember.Parent, LavaLayer)) { DriftEmber(ember, TimeSpan.Zero); } })); } };
+        bloom.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(ember.Parent, LavaLayer)) { _ = ember.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(ember.Parent, LavaLayer)) { DriftEmber(ember, TimeSpan.FromSeconds(BirdBetween(0.2, 2))); } })); } };
         ember.BeginAnimation(OpacityProperty, bloom);
     }
     private static Canvas MakeDragon()

@@ -124,15 +124,15 @@ public partial class GameWindow
                 bool night = _gameVm.Settings.Background == "Night";
                 for (int i = 0; i < SnakeLongest; i++)
                 {
-                    double left = Rnd(2.5, 5.5);
+                    double left = BirdBetween(2.5, 5.5);
                     Shape fleck = night
                         ? new Ellipse { Fill = Solid(i % 3 == 0
                             ? Color.FromRgb(0xE8, 0xFF, 0xFC)
                             : Color.FromRgb(0x8F, 0xF5, 0xFF)), Effect = PlanktonGlow }
                         : new Ellipse { Fill = Solid(i % 3 == 0 ? Colors.White : Color.FromRgb(0xCF, 0xEF, 0xFF)) };
                     AddSplashRing(storyboard, wentInAt, fleck, left,
-                        Scatter(PeacockSpeed, 40), Rnd(PeacockSpeed, 36), 0,
-                        Rnd(0.65, 0.95), 1.0, 1.0, 0.8);
+                        Scatter(PeacockSpeed, 40), BirdBetween(PeacockSpeed, 36), 0,
+                        BirdBetween(0.65, 0.95), 1.0, 1.0, 0.8);
                 }
                 // The plume of water thrown up where it went under.
                 AddSplashRing(storyboard, wentInAt,
@@ -158,10 +158,10 @@ public partial class GameWindow
                             ShadowDepth = 0, BlurRadius = 6, Opacity = 1,
                         },
                     };
-                    double angle = Rnd(22, 50);
-                    AddSplashRing(storyboard, wentInAt, drop, Rnd(2.5, 4.5),
+                    double angle = BirdBetween(22, 50);
+                    AddSplashRing(storyboard, wentInAt, drop, BirdBetween(2.5, 4.5),
                         Scatter(6, 20), angle, -angle * BarrelSize,
-                        Rnd(1, BarrelSize), 0.5, 1.0, 0.6);
+                        BirdBetween(1, BarrelSize), 0.5, 1.0, 0.6);
                 }
                 // A glowing plume under the ball.
                 AddSplashRing(storyboard, wentInAt,
@@ -186,17 +186,17 @@ public partial class GameWindow
                             Color.FromArgb(0xC0, 0xE0, 0xC0, 0x86),
                             Color.FromArgb(0x00, 0xE0, 0xC0, 0x86)),
                     };
-                    double spread = Rnd(4, SnakeCell);
-                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(Rnd(0, 0.12)), mote,
-                        Rnd(16, 26), Scatter(SnakeCell, InvaderGap), spread, -Rnd(6, 16),
-                        Rnd(BarrelSize, WolfScale), Rnd(DragonSize, 3), AirlinerSize, 0.2);
+                    double spread = BirdBetween(4, SnakeCell);
+                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(BirdBetween(0, 0.12)), mote,
+                        BirdBetween(16, 26), Scatter(SnakeCell, InvaderGap), spread, -BirdBetween(6, 16),
+                        BirdBetween(BarrelSize, WolfScale), BirdBetween(DragonSize, 3), AirlinerSize, 0.2);
                 }
                 // Clods of earth thrown out around the spot.
                 for (int i = 0; i < 8; i++)
                     AddSplashRing(storyboard, wentInAt,
                         new Ellipse { Fill = Solid(Color.FromRgb(0x9C, 0x74, 0x48)) },
-                        Rnd(2, 3.5), Scatter(16, WalkSpeed),
-                        Rnd(8, AuroraGathers), 0, Rnd(0.4, 0.6), 1.0, 1.0, 0.8);
+                        BirdBetween(2, 3.5), Scatter(16, WalkSpeed),
+                        BirdBetween(8, AuroraGathers), 0, BirdBetween(0.4, 0.6), 1.0, 1.0, 0.8);
                 break;
             }
             case ViewModels.LandedOn.MoonDust:
@@ -211,16 +211,16 @@ public partial class GameWindow
                             Color.FromArgb(0xB0, 0xD4, 0xD4, 0xDC),
                             Color.FromArgb(0x00, 0xD4, 0xD4, 0xDC)),
                     };
-                    double spread = Rnd(8, AuroraGathers);
-                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(Rnd(0, 0.2)), mote,
-                        Rnd(16, 26), Scatter(12, 38), spread, -Rnd(4, SnakeCell),
-                        Rnd(2.4, 3.2), Rnd(DiggerScale, 3.4), AirlinerSize, 0.25);
+                    double spread = BirdBetween(8, AuroraGathers);
+                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(BirdBetween(0, 0.2)), mote,
+                        BirdBetween(16, 26), Scatter(12, 38), spread, -BirdBetween(4, SnakeCell),
+                        BirdBetween(2.4, 3.2), BirdBetween(DiggerScale, 3.4), AirlinerSize, 0.25);
                 }
                 for (int i = 0; i < 9; i++)
                     AddSplashRing(storyboard, wentInAt,
                         new Ellipse { Fill = Solid(Color.FromRgb(0x8A, 0x8A, 0x92)) },
-                        Rnd(2, 3.5), Scatter(20, 46),
-                        Rnd(22, 42), 0, Rnd(1.3, JumpmanSize), 1.0, 1.0, 0.85);
+                        BirdBetween(2, 3.5), Scatter(20, 46),
+                        BirdBetween(22, 42), 0, BirdBetween(1.3, JumpmanSize), 1.0, 1.0, 0.85);
                 break;
             }
             case ViewModels.LandedOn.Pixels:
@@ -258,19 +258,19 @@ public partial class GameWindow
                             Color.FromArgb(0xB0, 0xD8, 0xF0, 0xE4),
                             Color.FromArgb(0x00, 0xC8, 0xE8, 0xDC)),
                     };
-                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(Rnd(0, 0.4)), wisp,
-                        Rnd(SnakeCell, AuroraGathers), Scatter(4, AuroraGathers),
-                        Rnd(PeacockSpeed, GhostGap), -Rnd(4, SnakeCell),
-                        Rnd(BaronLag, DragonSize), Rnd(JumpmanSize, DiggerScale), AirlinerSize, 0.3);
+                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(BirdBetween(0, 0.4)), wisp,
+                        BirdBetween(SnakeCell, AuroraGathers), Scatter(4, AuroraGathers),
+                        BirdBetween(PeacockSpeed, GhostGap), -BirdBetween(4, SnakeCell),
+                        BirdBetween(BaronLag, DragonSize), BirdBetween(JumpmanSize, DiggerScale), AirlinerSize, 0.3);
                 }
                 for (int i = 0; i < EmberCount; i++)
-                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(Rnd(0.1, 0.5)),
+                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(BirdBetween(0.1, 0.5)),
                         new Ellipse
                         {
                             Fill = Solid(i % 2 == 0 ? Color.FromRgb(0xA8, 0xFF, 0xC8) : Color.FromRgb(0xE8, 0xFF, 0xF0)),
                             Effect = PlanktonGlow,
-                        }, Rnd(2, 3.5), Scatter(8, 26), Rnd(20, HorizonSize), 0,
-                        Rnd(1, BarrelSize), 1.0, 1.0, 0.5);
+                        }, BirdBetween(2, 3.5), Scatter(8, 26), BirdBetween(20, HorizonSize), 0,
+                        BirdBetween(1, BarrelSize), 1.0, 1.0, 0.5);
                 break;
             }
             case ViewModels.LandedOn.Clouds:
@@ -284,9 +284,9 @@ public partial class GameWindow
                             Color.FromArgb(0xD0, 0xFF, 0xFF, 0xFF),
                             Color.FromArgb(0x00, 0xFF, 0xFF, 0xFF)),
                     };
-                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(Rnd(0, 0.2)), puff,
-                        Rnd(PeacockSpeed, DeerSpeed), Scatter(SnakeCell, GhostGap), Rnd(2, 6), -Rnd(2, 6),
-                        Rnd(BaronLag, 2), Rnd(2, 2.8), AirlinerSize, 0.3);
+                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(BirdBetween(0, 0.2)), puff,
+                        BirdBetween(PeacockSpeed, DeerSpeed), Scatter(SnakeCell, GhostGap), BirdBetween(2, 6), -BirdBetween(2, 6),
+                        BirdBetween(BaronLag, 2), BirdBetween(2, 2.8), AirlinerSize, 0.3);
                 }
                 break;
             }
@@ -303,16 +303,16 @@ public partial class GameWindow
                         2 => Color.FromRgb(0xFF, 0xE0, 0x6A),
                         _ => Color.FromRgb(0xF4, 0x80, 0xA8),
                     };
-                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(Rnd(0, 0.15)),
+                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(BirdBetween(0, 0.15)),
                         new Ellipse
                         {
                             Fill = Solid(petal),
                             LayoutTransform = new TransformGroup
                             {
-                                Children = { new ScaleTransform(1, 0.55), new RotateTransform(Rnd(0, 180)) },
+                                Children = { new ScaleTransform(1, 0.55), new RotateTransform(BirdBetween(0, 180)) },
                             },
-                        }, Rnd(3, 5), Scatter(SnakeCell, WalkSpeed), Rnd(PeacockSpeed, GhostGap), -Rnd(2, 6),
-                        Rnd(1, BarrelSize), 1.0, 1.0, 0.6);
+                        }, BirdBetween(3, 5), Scatter(SnakeCell, WalkSpeed), BirdBetween(PeacockSpeed, GhostGap), -BirdBetween(2, 6),
+                        BirdBetween(1, BarrelSize), 1.0, 1.0, 0.6);
                 }
                 for (int i = 0; i < 5; i++)
                     AddSplashRing(storyboard, wentInAt,
@@ -321,15 +321,15 @@ public partial class GameWindow
                             Fill = Solid(i % 2 == 0 ? Color.FromRgb(0x4A, 0xA0, 0x38) : Color.FromRgb(0x6C, 0xC0, 0x48)),
                             LayoutTransform = new TransformGroup
                             {
-                                Children = { new ScaleTransform(1, 0.45), new RotateTransform(Rnd(0, 180)) },
+                                Children = { new ScaleTransform(1, 0.45), new RotateTransform(BirdBetween(0, 180)) },
                             },
-                        }, Rnd(4, 6), Scatter(8, 26), Rnd(8, AuroraGathers), 0,
-                        Rnd(0.8, 1.2), 1.0, 1.0, RocketAcceleration);
+                        }, BirdBetween(4, 6), Scatter(8, 26), BirdBetween(8, AuroraGathers), 0,
+                        BirdBetween(0.8, 1.2), 1.0, 1.0, RocketAcceleration);
                 for (int i = 0; i < 8; i++)
-                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(Rnd(0.1, 0.5)),
+                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(BirdBetween(0.1, 0.5)),
                         new Ellipse { Fill = Solid(Color.FromRgb(0xFF, 0xF4, 0xB8)), Effect = PlanktonGlow },
-                        Rnd(JumpmanSize, 3), Scatter(6, DeerSpeed), Rnd(20, 40), 0,
-                        Rnd(1, 1.5), 1.0, 1.0, 0.5);
+                        BirdBetween(JumpmanSize, 3), Scatter(6, DeerSpeed), BirdBetween(20, 40), 0,
+                        BirdBetween(1, 1.5), 1.0, 1.0, 0.5);
                 break;
             }
             case ViewModels.LandedOn.Ice:
@@ -339,8 +339,8 @@ public partial class GameWindow
                 for (int i = 0; i < 12; i++)
                     AddSplashRing(storyboard, wentInAt,
                         new Ellipse { Fill = Solid(i % 2 == 0 ? Colors.White : Color.FromRgb(0xD8, 0xF2, 0xFF)) },
-                        Rnd(2.5, 4.5), Scatter(12, WalkSpeed), Rnd(12, GhostGap), 0,
-                        Rnd(0.6, 0.85), 1.0, 1.0, 0.8);
+                        BirdBetween(2.5, 4.5), Scatter(12, WalkSpeed), BirdBetween(12, GhostGap), 0,
+                        BirdBetween(0.6, 0.85), 1.0, 1.0, 0.8);
                 var shard = Geometry.Parse("M5,0 L7,4 L5,10 L3,4 Z");
                 for (int i = 0; i < 9; i++)
                     AddSplashRing(storyboard, wentInAt,
@@ -351,9 +351,9 @@ public partial class GameWindow
                             Fill = Solid(Color.FromArgb(0xE6, 0xEE, 0xFA, 0xFF)),
                             Stroke = Solid(Color.FromRgb(0x8C, 0xC4, 0xDE)),
                             StrokeThickness = 0.6,
-                            LayoutTransform = new RotateTransform(Rnd(0, 360)),
-                        }, Rnd(5, 9), Scatter(16, 40), Rnd(SnakeCell, 22), 0,
-                        Rnd(RocketAcceleration, 1), 1.0, 1.0, 0.75);
+                            LayoutTransform = new RotateTransform(BirdBetween(0, 360)),
+                        }, BirdBetween(5, 9), Scatter(16, 40), BirdBetween(SnakeCell, 22), 0,
+                        BirdBetween(RocketAcceleration, 1), 1.0, 1.0, 0.75);
                 AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(0.3),
                     new Ellipse { Stroke = Solid(Color.FromArgb(0xB0, 0xFF, 0xFF, 0xFF)), StrokeThickness = 1.5 },
                     PeacockSpeed, default, 0, 0, 1.3, 5, 0.8, 0);
@@ -372,14 +372,14 @@ public partial class GameWindow
                         _ => Color.FromRgb(0xB4, 0xAE, 0x72),
                     };
                     AddSplashRing(storyboard, wentInAt, new Ellipse { Fill = Solid(mud) },
-                        Rnd(2.5, 5), Scatter(12, WalkSpeed), Rnd(SnakeCell, 26), 0,
-                        Rnd(0.6, AirlinerSize), 1.0, 1.0, 0.8);
+                        BirdBetween(2.5, 5), Scatter(12, WalkSpeed), BirdBetween(SnakeCell, 26), 0,
+                        BirdBetween(0.6, AirlinerSize), 1.0, 1.0, 0.8);
                 }
                 for (int i = 0; i < 6; i++)
                     AddSplashRing(storyboard, wentInAt,
                         new Ellipse { Fill = Solid(Color.FromRgb(0x7F, 0xB0, 0x3A)) },
-                        Rnd(2, 3), Scatter(8, 26), Rnd(6, PeacockSpeed), 0,
-                        Rnd(RocketAcceleration, 1), 1.0, 1.0, 0.85);
+                        BirdBetween(2, 3), Scatter(8, 26), BirdBetween(6, PeacockSpeed), 0,
+                        BirdBetween(RocketAcceleration, 1), 1.0, 1.0, 0.85);
                 AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(0.25),
                     new Ellipse { Stroke = Solid(Color.FromArgb(0x90, 0x22, 0x28, 0x14)), StrokeThickness = 2 },
                     PeacockSpeed, default, 0, 0, JumpmanSize, 5, 0.8, 0);
@@ -390,15 +390,15 @@ public partial class GameWindow
                 // Glowing stars flung out from the spot.
                 var star = Geometry.Parse("M5,0 L6,4 L10,5 L6,6 L5,10 L4,6 L0,5 L4,4 Z");
                 for (int i = 0; i < WhiteCloudCount; i++)
-                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(Rnd(0, 0.25)),
+                    AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(BirdBetween(0, 0.25)),
                         new Path
                         {
                             Data = star,
                             Stretch = Stretch.Fill,
                             Fill = Solid(i % 2 == 0 ? Colors.White : Color.FromRgb(0x9F, 0xF0, 0xFF)),
                             Effect = PlanktonGlow,
-                        }, Rnd(5, SnakeCell), Scatter(SnakeCell, 42), 0, 0,
-                        Rnd(RocketAcceleration, 1.2), Rnd(0.3, 0.6), 1.0, 0.4);
+                        }, BirdBetween(5, SnakeCell), Scatter(SnakeCell, 42), 0, 0,
+                        BirdBetween(RocketAcceleration, 1.2), BirdBetween(0.3, 0.6), 1.0, 0.4);
                 // One clean ring pinched shut where the entry was.
                 AddSplashRing(storyboard, wentInAt,
                     new Ellipse { Stroke = Solid(Color.FromRgb(0xB8, 0x94, 0xFF)), StrokeThickness = 2 },
@@ -414,8 +414,8 @@ public partial class GameWindow
                 for (int i = 0; i < 18; i++)
                     AddSplashRing(storyboard, wentInAt,
                         new Rectangle { Fill = Solid(splashColor), Stroke = border, StrokeThickness = 0.8 },
-                        Rnd(3, 6), Scatter(PeacockSpeed, HorizonSize),
-                        Rnd(12, WalkSpeed), 0, Rnd(0.6, 1), 1.0, 1.0, 0.8);
+                        BirdBetween(3, 6), Scatter(PeacockSpeed, HorizonSize),
+                        BirdBetween(12, WalkSpeed), 0, BirdBetween(0.6, 1), 1.0, 1.0, 0.8);
                 AddSplashRing(storyboard, wentInAt + TimeSpan.FromSeconds(0.25),
                     new Rectangle { Stroke = Solid(splashColor), StrokeThickness = 2 },
                     PeacockSpeed, default, 0, 0, AirlinerSize, 4.5, AirlinerSize, 0);
@@ -425,5 +425,78 @@ public partial class GameWindow
                 break;
             }
         }
+    }
+
+    /// <summary>
+    /// One piece of a hazard's splash, on the splash layer at the hazard point: the shape, size
+    /// across, is thrown out by offset over an arc lift high and comes down drop lower than it
+    /// began, growing to scale times its size over the seconds; it shows at opacity and fades
+    /// out from fadeFrom of that time on.
+    /// </summary>
+    private void AddSplashRing(Storyboard storyboard, TimeSpan at, Shape shape, double size, Vector offset,
+        double lift, double drop, double seconds, double scale, double opacity, double fadeFrom)
+    {
+        if (_gameVm.HazardPoint is not { } spot) return;
+        shape.Width = size;
+        shape.Height = size;
+        shape.Opacity = 0;
+        shape.IsHitTestVisible = false;
+        System.Windows.Controls.Canvas.SetLeft(shape, spot.X - size / 2);
+        System.Windows.Controls.Canvas.SetTop(shape, spot.Y - size / 2);
+        SplashLayer.Children.Add(shape);
+
+        // Out fast and slowing, along the arc, the size growing the same way.
+        var time = TimeSpan.FromSeconds(seconds);
+        var left = new DoubleAnimationUsingKeyFrames { BeginTime = at };
+        var top = new DoubleAnimationUsingKeyFrames { BeginTime = at };
+        var width = new DoubleAnimationUsingKeyFrames { BeginTime = at };
+        for (int step = 0; step <= 10; step++)
+        {
+            double share = step / 10.0;
+            double gone = 1 - (1 - share) * (1 - share);
+            double across = size * (1 + (scale - 1) * gone);
+            var key = KeyTime.FromTimeSpan(time * share);
+            left.KeyFrames.Add(new LinearDoubleKeyFrame(spot.X + offset.X * gone - across / 2, key));
+            top.KeyFrames.Add(new LinearDoubleKeyFrame(
+                spot.Y + offset.Y * gone - lift * 4 * share * (1 - share) + drop * share - across / 2, key));
+            width.KeyFrames.Add(new LinearDoubleKeyFrame(across, key));
+        }
+        Animate(storyboard, shape, System.Windows.Controls.Canvas.LeftProperty, left);
+        Animate(storyboard, shape, System.Windows.Controls.Canvas.TopProperty, top);
+        Animate(storyboard, shape, FrameworkElement.WidthProperty, width);
+        Animate(storyboard, shape, FrameworkElement.HeightProperty, width.Clone());
+
+        var fade = new DoubleAnimationUsingKeyFrames { BeginTime = at };
+        fade.KeyFrames.Add(new DiscreteDoubleKeyFrame(opacity, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(opacity, KeyTime.FromTimeSpan(time * fadeFrom)));
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(time)));
+        Animate(storyboard, shape, UIElement.OpacityProperty, fade);
+    }
+
+    /// <summary>A random way out, between nearest and farthest long.</summary>
+    private Vector Scatter(double nearest, double farthest)
+    {
+        double angle = BirdBetween(0, 2 * Math.PI);
+        return new Vector(Math.Cos(angle), Math.Sin(angle)) * BirdBetween(nearest, farthest);
+    }
+
+    /// <summary>Black or white, whichever stands out against the colour.</summary>
+    private static Color Contrast(Color color) =>
+        color.R * 0.299 + color.G * 0.587 + color.B * 0.114 > 140 ? Colors.Black : Colors.White;
+
+    /// <summary>
+    /// The colour of the desktop under a point of the course, seen through the see-through
+    /// board: a copy of the screen leaves out layered windows such as the board itself.
+    /// </summary>
+    private Color DesktopColorAt(Point at)
+    {
+        Point screen = SplashLayer.PointToScreen(at);
+        using var pixel = new System.Drawing.Bitmap(1, 1);
+        using (var copy = System.Drawing.Graphics.FromImage(pixel))
+        {
+            copy.CopyFromScreen((int)screen.X, (int)screen.Y, 0, 0, new System.Drawing.Size(1, 1));
+        }
+        System.Drawing.Color seen = pixel.GetPixel(0, 0);
+        return Color.FromRgb(seen.R, seen.G, seen.B);
     }
 }

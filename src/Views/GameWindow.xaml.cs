@@ -183,11 +183,11 @@ namespace IslandGolf
             {
                 var ground = OpenGround(AirlinerSpeed);
                 if (ground is not { } spot) break;
-                var angle = RandomBetween(0, 2 * Math.PI);
+                var angle = BirdBetween(0, 2 * Math.PI);
                 heading = new Vector(Math.Cos(angle), Math.Sin(angle));
                 start = spot;
-                turn = start + heading * RandomBetween(160, 260);
-                end = turn + heading * RandomBetween(160, 260);
+                turn = start + heading * BirdBetween(160, 260);
+                end = turn + heading * BirdBetween(160, 260);
                 clear = _gameVm.IsClearWay(start, end, 50);
             }
 
@@ -209,7 +209,7 @@ namespace IslandGolf
                 ((RotateTransform)((TransformGroup)wolf.Children[index].RenderTransform).Children[1]).Angle = facing;
 
             var run1 = (turn - start).Length / 130;
-            var howl = RandomBetween(3, 4.5);
+            var howl = BirdBetween(3, 4.5);
             var run2 = (end - turn).Length / 150;
             var reared = run1 + 0.3;
             var dropped = run1 + 0.3 + howl;
@@ -254,6 +254,24 @@ namespace IslandGolf
             fade.Completed += (_, _) => ProwlEnded(wolf);
             wolf.BeginAnimation(UIElement.OpacityProperty, fade);
         }
+
+        // The running form shows while the wolf runs and the howling one while it stands reared,
+        // from rearing up until it drops back onto all fours.
+        private static DoubleAnimationUsingKeyFrames GaitFade(bool howling, TimeSpan delay, double run1, double reared, double dropped)
+        {
+            var running = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+            running.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(0))));
+            running.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(run1))));
+            running.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(reared))));
+            running.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(dropped))));
+            return howling ? Opposite(running) : running;
+        }
+
+        // No clear run for the wolf this time: it tries again a little later.
+        private void ProwlSkipped(Canvas wolf) => Prowl(wolf, Seconds(BirdBetween(10, 20)));
+
+        // The wolf is gone into the dark until its next prowl.
+        private void ProwlEnded(Canvas wolf) => Prowl(wolf, Seconds(BirdBetween(40, 90)));
 
         private void UpdateMoon()
         {

@@ -10,6 +10,31 @@ public partial class GameWindow
 {
     private void Wander(Canvas animal, TimeSpan delay, bool peacock)
     {
+        // Back on open ground facing a random way, fading in before the next walk; with no open
+        // ground in view it waits a while and looks again.
+        void BackdropRun()
+        {
+            if (!EdenHere(animal, EdenLayer)) return;
+            var walker = (Walker)animal.Tag;
+            if (OpenGround(40) is not { } ground)
+            {
+                walker.At = new Point(double.NaN, double.NaN);
+                Wander(animal, TimeSpan.FromSeconds(8), peacock);
+                return;
+            }
+            walker.At = ground;
+            walker.Heading = BirdBetween(0, 360);
+            animal.BeginAnimation(Canvas.LeftProperty, null);
+            animal.BeginAnimation(Canvas.TopProperty, null);
+            Canvas.SetLeft(animal, ground.X);
+            Canvas.SetTop(animal, ground.Y);
+            Face(animal, walker.Heading);
+            animal.Visibility = Visibility.Visible;
+            var appear = new DoubleAnimation(0, 1, TimeSpan.FromSeconds(1.5));
+            appear.Completed += (_, _) => Wander(animal, TimeSpan.FromSeconds(BirdBetween(1, 4)), peacock);
+            animal.BeginAnimation(OpacityProperty, appear);
+        }
+
         if (!EdenHere(animal, EdenLayer)) return;
         var walker = (Walker)animal.Tag;
         double speed = peacock ? PeacockSpeed : DeerSpeed;
@@ -26,8 +51,8 @@ public partial class GameWindow
         {
             for (var candidate = 0; candidate < 12 && bearing is null; candidate++)
             {
-                double turn = walker.Heading + NextDouble(-110, 110);
-                double length = NextDouble(40, TreeRoom);
+                double turn = walker.Heading + BirdBetween(-110, 110);
+                double length = BirdBetween(40, TreeRoom);
                 var point = walker.At + new Vector(
                     Math.Cos(turn * Math.PI / 180), Math.Sin(turn * Math.PI / 180)) * length;
                 if (room.Contains(point) && _gameVm.IsClearWay(walker.At, point, DeerSpeed))
@@ -46,9 +71,9 @@ public partial class GameWindow
             fade.Completed += (_, _) =>
             {
                 animal.Visibility = Visibility.Collapsed;
-                body.RenderTransform = walker.Start;
+                Face(animal, 0);
                 walker.At = new Point(double.NaN, double.NaN);
-                walker.Heading = walker.Start.Angle;
+                walker.Heading = 0;
                 animal.Opacity = 0;
                 var timer = new System.Windows.Threading.DispatcherTimer
                     { Interval = delay + TimeSpan.FromSeconds(2) };
@@ -81,7 +106,7 @@ public partial class GameWindow
         walker.At = destination;
         walker.Heading += turning;
         var pausing = delay + pivoting + walking;
-        var pause = TimeSpan.FromSeconds(NextDouble(4, 12));
+        var pause = TimeSpan.FromSeconds(BirdBetween(4, 12));
         var clock = new DoubleAnimationUsingKeyFrames { BeginTime = pausing };
         if (peacock)
         {
@@ -93,7 +118,7 @@ public partial class GameWindow
             double tailUp = display ? 1.0 : 0.0;
             if (display)
             {
-                pause = TimeSpan.FromSeconds(NextDouble(7, 11));
+                pause = TimeSpan.FromSeconds(BirdBetween(7, 11));
                 BackdropSound("Eden", SoundEffects.Kind.Peacock, pausing + TimeSpan.FromSeconds(0.3), 0.35);
             }
             clock.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.Zero)));
@@ -107,16 +132,7 @@ public partial class GameWindow
                 KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(AirlinerSize))));
             clock.KeyFrames.Add(new LinearDoubleKeyFrame(0,
                 KeyTime.FromTimeSpan(pause)));
-            var runs = Enumerable.Range(0, 3).Select(_ => new DoubleAnimationUsingKeyFrames
-            {
-                BeginTime = pausing,
-                KeyFrames =
-                [
-                    new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)),
-                    new DiscreteDoubleKeyFrame(1 - tailUp, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.3))),
-                    new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(0.3)))
-                ]
-            }).ToArray();
+            var runs = Enumerable.Range(0, 3).Select(_ => clock.Clone()).ToArray();
             clock.Completed += (_, _) => Wander(animal, TimeSpan.Zero, peacock);
             tail.BeginAnimation(ScaleTransform.ScaleYProperty, clock);
             tail.BeginAnimation(ScaleTransform.ScaleXProperty, runs[0]);
@@ -140,8 +156,8 @@ public partial class GameWindow
             clock.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
             clock.KeyFrames.Add(new EasingDoubleKeyFrame(StagingAt, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6)),
                 new SineEase()));
-            for (double start = NextDouble(2, 4);
-                 start < pause.TotalSeconds - DiggerScale; start += NextDouble(3, 6))
+            for (double start = BirdBetween(2, 4);
+                 start < pause.TotalSeconds - DiggerScale; start += BirdBetween(3, 6))
             {
                 clock.KeyFrames.Add(new LinearDoubleKeyFrame(StagingAt,
                     KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start))));
@@ -160,6 +176,96 @@ public partial class GameWindow
             clock.Completed += (_, _) => Wander(animal, TimeSpan.Zero, peacock);
             dig.BeginAnimation(ScaleTransform.ScaleXProperty, clock);
         }
+    }
+
+    // The tree of knowledge seen from above: a broad crown of leaves, lighter where the sun
+    // catches it, hung with red apples, over its long shadow.
+    private static Canvas MakeTreeOfKnowledge()
+    {
+        return WithShadow((c, shade) =>
+        {
+            var crown = EdenSurface.Union(Enumerable.Range(0, 9)
+                .Select(i => (new Point(Math.Cos(i * Math.PI * 2 / 9) * 30, Math.Sin(i * Math.PI * 2 / 9) * 30), 22.0))
+                .Append((new Point(0, 0), 34.0)));
+            Add(c, crown, shade(Solid(38, 96, 30)), shade(Solid(22, 60, 18)), 1);
+            var sunlit = EdenSurface.Union(Enumerable.Range(0, 7)
+                .Select(i => (new Point(-8 + Math.Cos(i * Math.PI * 2 / 7) * 18, -8 + Math.Sin(i * Math.PI * 2 / 7) * 18), 13.0)));
+            Add(c, sunlit, shade(Solid(92, 160, 54)));
+            // The apples, spread out from the middle.
+            for (var i = 0; i < 12; i++)
+            {
+                var at = new Point(Math.Cos(i * 2.4) * (8 + i * 3.4), Math.Sin(i * 2.4) * (8 + i * 3.4));
+                Add(c, new EllipseGeometry(at, 3, 3), shade(Solid(216, 30, 58)), shade(Solid(122, 16, 30)), 0.4);
+            }
+        }, 24, 0.28);
+    }
+
+    // Now and then an apple drops from the tree, rolls out from under its leaves and lies in
+    // the grass a while before it is gone; then the next one falls.
+    private void DropApple(Canvas tree, TimeSpan delay)
+    {
+        if (!EdenHere(tree, EdenLayer)) return;
+        double angle = BirdBetween(0, 2 * Math.PI);
+        var way = new Vector(Math.Cos(angle), Math.Sin(angle));
+        var from = new Point(0, 0) + way * BirdBetween(24, 40);
+        var to = from + way * BirdBetween(30, 50);
+        var apple = WithShadow((c, shade) =>
+        {
+            Add(c, new EllipseGeometry(new Point(0, 0), 3.4, 3.4), shade(Solid(216, 30, 58)), shade(Solid(122, 16, 30)), 0.4);
+            Add(c, Geometry.Parse("M0,-3 L0.8,-5"), null, shade(Solid(90, 60, 30)), 0.8);
+        }, 2, 0.3);
+        apple.Opacity = 0;
+        // Between the tree's shadow and its crown, so it comes out from under the leaves.
+        tree.Children.Insert(1, apple);
+        var roll = TimeSpan.FromSeconds(1.2);
+        var ease = new QuadraticEase { EasingMode = EasingMode.EaseOut };
+        apple.BeginAnimation(Canvas.LeftProperty, new DoubleAnimation(from.X, to.X, roll) { BeginTime = delay, EasingFunction = ease });
+        apple.BeginAnimation(Canvas.TopProperty, new DoubleAnimation(from.Y, to.Y, roll) { BeginTime = delay, EasingFunction = ease });
+        var lying = roll + TimeSpan.FromSeconds(BirdBetween(8, 15));
+        var seen = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+        seen.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+        seen.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(lying)));
+        seen.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(lying + TimeSpan.FromSeconds(1))));
+        seen.Completed += (_, _) =>
+        {
+            tree.Children.Remove(apple);
+            DropApple(tree, TimeSpan.FromSeconds(BirdBetween(8, 20)));
+        };
+        apple.BeginAnimation(OpacityProperty, seen);
+    }
+
+    // The lion lying down with the lamb curled against its side, seen from above. The lion's
+    // head and then its tail are the last two parts, each turning on its own.
+    private static Canvas MakeLionAndLamb()
+    {
+        var pair = WithShadow((c, shade) =>
+        {
+            // The lamb, a woolly curl along the lion's flank, and its face.
+            var wool = EdenSurface.Union(Enumerable.Range(0, 6)
+                .Select(i => (new Point(-14 + i * 4, 13 + (i % 2 == 0 ? -1.2 : 1.2)), 4.4)));
+            Add(c, wool, shade(Solid(244, 240, 228)), shade(Solid(190, 184, 168)), 0.5);
+            Add(c, new EllipseGeometry(new Point(10, 12.6), 3.2, 2.4), shade(Solid(232, 206, 190)), shade(Solid(170, 140, 124)), 0.4);
+            Add(c, Geometry.Parse("M8.6,10.6 L7,8.8 M8.6,14.6 L7,16.4"), null, shade(Solid(214, 180, 164)), 1.4);
+            // The lion's body and forepaws.
+            Add(c, new EllipseGeometry(new Point(-6, 0), 17, 8.4), shade(Solid(200, 150, 70)), shade(Solid(130, 90, 40)), 0.6);
+            Add(c, new EllipseGeometry(new Point(13, -5), 4.4, 2.2), shade(Solid(206, 158, 78)), shade(Solid(130, 90, 40)), 0.4);
+            Add(c, new EllipseGeometry(new Point(13, 5), 4.4, 2.2), shade(Solid(206, 158, 78)), shade(Solid(130, 90, 40)), 0.4);
+            // The head in its mane, turning about the neck.
+            var head = new Canvas { RenderTransform = new RotateTransform(0, 7, 0) };
+            var mane = EdenSurface.Union(Enumerable.Range(0, 10)
+                .Select(i => (new Point(11 + Math.Cos(i * Math.PI / 5) * 5.6, Math.Sin(i * Math.PI / 5) * 5.6), 3.4)));
+            Add(head, mane, shade(Solid(140, 82, 30)), shade(Solid(96, 56, 20)), 0.5);
+            Add(head, new EllipseGeometry(new Point(13, 0), 5, 4), shade(Solid(214, 166, 86)), null);
+            Add(head, new EllipseGeometry(new Point(17.4, 0), 1.2, 1.4), shade(Solid(70, 40, 30)));
+            c.Children.Add(head);
+            // The tail, flicking about the rump.
+            var tail = new Canvas { RenderTransform = new RotateTransform(0, -22, 0) };
+            Add(tail, Geometry.Parse("M-22,0 C-28,-1 -32,2 -36,0"), null, shade(Solid(180, 130, 60)), 1.4);
+            Add(tail, new EllipseGeometry(new Point(-37, 0), 2.4, 1.8), shade(Solid(120, 70, 26)));
+            c.Children.Add(tail);
+        }, 6, 0.28, 1.4);
+        pair.Opacity = 0;
+        return pair;
     }
 
     private static Canvas MakeRabbit()
@@ -188,6 +294,26 @@ public partial class GameWindow
     // turns up in a few tries, the rabbit fades out and comes back later.
     private void Bound(Canvas rabbit, TimeSpan delay)
     {
+        // Back on open ground facing a random way, then off on the next run.
+        void BackdropRun()
+        {
+            if (!EdenHere(rabbit, EdenLayer)) return;
+            var walker = (Walker)rabbit.Tag;
+            if (OpenGround(GhostGap) is { } ground)
+            {
+                walker.At = ground;
+                walker.Heading = BirdBetween(0, 360);
+                rabbit.BeginAnimation(Canvas.LeftProperty, null);
+                rabbit.BeginAnimation(Canvas.TopProperty, null);
+                Canvas.SetLeft(rabbit, ground.X);
+                Canvas.SetTop(rabbit, ground.Y);
+                Face(rabbit, walker.Heading);
+                rabbit.Visibility = Visibility.Visible;
+                rabbit.BeginAnimation(OpacityProperty, new DoubleAnimation(0, 1, TimeSpan.FromSeconds(1)));
+            }
+            Bound(rabbit, TimeSpan.FromSeconds(BirdBetween(2, 5)));
+        }
+
         if (!EdenHere(rabbit, EdenLayer)) return;
         var walker = (Walker)rabbit.Tag;
         var room = new Rect(GhostGap, GhostGap,
@@ -199,7 +325,7 @@ public partial class GameWindow
         {
             for (var candidate = 0; candidate < EmberCount && end is null; candidate++)
             {
-                double turn = walker.Heading + NextDouble(-120, DarkSpell);
+                double turn = walker.Heading + BirdBetween(-120, DarkSpell);
                 var hop = walker.At + new Vector(
                     Math.Cos(turn * Math.PI / 180), Math.Sin(turn * Math.PI / 180)) * 16 * count;
                 if (room.Contains(hop) && _gameVm.IsClearWay(walker.At, hop, PeacockSpeed))
@@ -255,7 +381,7 @@ public partial class GameWindow
         scale.BeginAnimation(ScaleTransform.ScaleYProperty, squash.Clone());
         walker.At = finished;
         walker.Heading += turning;
-        var tick = new DoubleAnimation(1, 1, TimeSpan.FromSeconds(NextDouble(2, 7)))
+        var tick = new DoubleAnimation(1, 1, TimeSpan.FromSeconds(BirdBetween(2, 7)))
             { BeginTime = delay + TimeSpan.FromSeconds(0.25 + count * 0.26) };
         tick.Completed += (_, _) => Bound(rabbit, TimeSpan.Zero);
         rabbit.BeginAnimation(OpacityProperty, tick);

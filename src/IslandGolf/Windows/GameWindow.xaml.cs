@@ -4,10 +4,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using IslandGolf.Models;
+using IslandGolf.Services;
 using IslandGolf.ViewModels;
 
 namespace IslandGolf;
@@ -48,27 +50,80 @@ public partial class GameWindow : Window
         return ghost;
     }
 
+    // Pac-Man: the chomper runs a maze run eating its line of pellets with the four ghosts
+    // after it, one behind the other; at the power pellet they turn blue and flee back the way
+    // they came, and it turns and eats them one by one. The run comes again after a while.
     private void Chase(Canvas chase, TimeSpan delay)
     {
         After(chase, delay, () =>
         {
-            var segments = new[] { (90.0, -55.0), (-65.0, -55.0), (90.0, 55.0) };
-
-            void Move(int index)
+            chase.Children.Clear();
+            chase.BeginAnimation(OpacityProperty, null);
+            chase.Opacity = 1;
+            if (MazeRun(12, 6, 48, 160) is not { } run)
             {
-                if (index == segments.Length)
-                {
-                    After(chase, TimeSpan.Zero, () => chase.Opacity = 0);
-                    return;
-                }
-                double dx, dy;
-                (dx, dy) = segments[index];
-                Arrive(ref dx, ref dy, GameViewModel.RoadSpeed);
-                Walk(chase, dx, dy, GameViewModel.RoadSpeed, () => Move(index + 1));
+                Chase(chase, TimeSpan.FromSeconds(10));
+                return;
             }
 
-            Move(0);
-        }, false);
+            double length = 0;
+            for (int i = 1; i < run.Count; i++)
+                length += (run[i] - run[i - 1]).Length;
+            double turned = length / ChompSpeed;
+            double fleeing = ChompSpeed / 2;
+            double Caught(int ghost) => turned + Math.Min(GhostGap * (ghost + 1) * 2, length) / ChompSpeed;
+            double over = Caught(GhostColors.Length - 1) + 1;
+
+            // A pellet every 16 along the run, the last one the power pellet, each gone once
+            // the chomper reaches it.
+            for (double s = 16; s <= length + 0.5; s += 16)
+            {
+                double size = s + 16 > length + 0.5 ? 8 : 3;
+                Ellipse pellet = new()
+                {
+                    Width = size,
+                    Height = size,
+                    Fill = PelletBrush,
+                    RenderTransform = new TranslateTransform(-size / 2, -size / 2)
+                };
+                Point at = Along(run, s).Spot;
+                Canvas.SetLeft(pellet, at.X);
+                Canvas.SetTop(pellet, at.Y);
+                chase.Children.Add(pellet);
+                pellet.BeginAnimation(OpacityProperty, Steps([1.0, 0.0], TimeSpan.FromSeconds(s / ChompSpeed), TimeSpan.Zero));
+            }
+
+            // The ghosts leave the start one after another and keep their distance behind it;
+            // frightened, they run back at half its speed until it catches each.
+            for (int ghost = 0; ghost < GhostColors.Length; ghost++)
+            {
+                double behind = GhostGap * (ghost + 1);
+                Canvas sprite = MakeGhost(GhostColors[ghost]);
+                chase.Children.Add(sprite);
+                Follow(sprite, run, t => t <= turned
+                        ? ChompSpeed * t - behind
+                        : length - behind - fleeing * (t - turned),
+                    TimeSpan.FromSeconds(over), TimeSpan.Zero);
+                sprite.Children[^1].BeginAnimation(OpacityProperty, Steps([0.0, 1.0], TimeSpan.FromSeconds(turned), TimeSpan.Zero));
+                sprite.BeginAnimation(OpacityProperty, Steps([1.0, 0.0], TimeSpan.FromSeconds(Caught(ghost)), TimeSpan.Zero));
+                BackdropSound("Retro", SoundEffects.Kind.Munch, TimeSpan.FromSeconds(Caught(ghost)), 0.2);
+            }
+
+            // The chomper runs the maze to the power pellet, then turns back after the ghosts.
+            Canvas chomper = MakeChomper();
+            chase.Children.Add(chomper);
+            Follow(chomper, run, t => t <= turned ? ChompSpeed * t : length - ChompSpeed * (t - turned),
+                TimeSpan.FromSeconds(over), TimeSpan.Zero, (RotateTransform)chomper.RenderTransform);
+            DoubleAnimationUsingKeyFrames chomp = Steps([0.0, 1.0, 1.0], TimeSpan.FromSeconds(0.12), TimeSpan.Zero);
+            chomp.RepeatBehavior = RepeatBehavior.Forever;
+            chomper.Children[1].BeginAnimation(OpacityProperty, chomp);
+
+            After(chase, TimeSpan.FromSeconds(over), () =>
+            {
+                chase.Children.Clear();
+                Chase(chase, TimeSpan.FromSeconds(BirdBetween(GhostGap, BarrelSpeed)));
+            }, true);
+        });
     }
 
     private static Vector MarchAt(int beat)
@@ -78,43 +133,133 @@ public partial class GameWindow : Window
                    lap * 12.0);
     }
 
+    // Space invaders: two rows march side to side and down the view on the beat while the
+    // cannon slides under four of them in turn and shoots them down; the rest march on, the
+    // invasion flashes out, and comes again after a while.
     private void Invade(Canvas invasion, TimeSpan delay)
     {
         After(invasion, delay, () =>
         {
-            void Next(int beat)
+            Rect view = _gameVm.CameraView ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
+            invasion.Children.Clear();
+            invasion.BeginAnimation(OpacityProperty, null);
+            invasion.Opacity = 1;
+            const double width = 208;
+            const double height = 180;
+            Point start = new(BirdBetween(view.Left + GhostGap, Math.Max(view.Left + GhostGap, view.Right - width - GhostGap)), BirdBetween(view.Top + GhostGap, Math.Max(view.Top + GhostGap, view.Bottom - height - GhostGap)));
+            Canvas.SetLeft(invasion, start.X);
+            Canvas.SetTop(invasion, start.Y);
+            TimeSpan beat = TimeSpan.FromSeconds(0.5);
+            List<Vector> march = Enumerable.Range(0, MarchSteps).Select(MarchAt).ToList();
+            TimeSpan through = beat * DeerSpeed;
+            Color[] hues = [Color.FromRgb(255, 79, 216), Color.FromRgb(124, 255, 90)];
+
+            for (int wave = 0; wave < 6; wave++)
             {
-                if (beat == PackPlaces.Length)
-                {
-                    var last = MarchAt(PackPlaces.Length - 1);
-                    var lastLeft = PackPlaces[^1] + last;
-                    double meetX = lastLeft.X - _gameVm.BallX, meetY = lastLeft.Y - _gameVm.BallY;
-                    Arrive(ref meetX, ref meetY, CoyoteSpeed);
-                    var meet = new Vector(meetX, meetY);
-                    Walk(invasion, (last + meet).X, (last + meet).Y, CoyoteSpeed,
-                        () => After(invasion, TimeSpan.FromSeconds(2), () => invasion.Opacity = 0));
-                    return;
-                }
-                var march = MarchAt(beat);
-                var left = PackPlaces[beat] + march;
-                double topLeftX = left.X - _gameVm.BallX, topLeftY = left.Y - _gameVm.BallY;
-                if (beat == 0)
-                {
-                    Arrive(ref topLeftX, ref topLeftY, RoadSpeed);
-                    var start = new Point(topLeftX, topLeftY);
-                    Arrive(ref topLeftX, ref topLeftY, CoyoteSpeed);
-                    After(invasion, TimeSpan.Zero, () =>
-                    {
-                        invasion.Opacity = 1;
-                        invasion.RenderTransform = new TranslateTransform(start.X, start.Y);
-                    });
-                    Walk(invasion, topLeftX, topLeftY, CoyoteSpeed, () => Next(beat + 1));
-                    return;
-                }
-                Walk(invasion, march.X, march.Y, CoyoteSpeed, () => Next(beat + 1));
+                BackdropSound("Retro", SoundEffects.Kind.March, (beat * 4 * wave), 0.25);
             }
-            Next(0);
-        }, false);
+
+            List<int> doomed = Enumerable.Range(0, EmberCount).OrderBy(_ => _birdRandom.Next()).Take(4).ToList();
+            List<double> payday = doomed.Select((_, i) => 2 + (i * DiggerScale) + BirdBetween(0, 0.6)).ToList();
+
+            for (int row = 0; row < 2; row++)
+            {
+                for (int column = 0; column < 5; column++)
+                {
+                    Point home = new(column * InvaderGap + PeacockSpeed, row * 28 + 12);
+                    Canvas invader = new();
+                    SolidColorBrush hue = Frozen(hues[row % hues.Length]);
+                    Path one = new() { Data = InvaderFrames[0], Fill = hue };
+                    Path two = new() { Data = InvaderFrames[1], Fill = hue };
+                    _ = invader.Children.Add(one);
+                    _ = invader.Children.Add(two);
+                    _ = invasion.Children.Add(invader);
+                    invader.BeginAnimation(Canvas.LeftProperty, Steps(march.Select(step => home.X + step.X), beat, TimeSpan.Zero));
+                    invader.BeginAnimation(Canvas.TopProperty, Steps(march.Select(step => home.Y + step.Y), beat, TimeSpan.Zero));
+                    one.BeginAnimation(OpacityProperty, Steps(Enumerable.Range(0, MarchSteps).Select(s => s % 2 == 0 ? 1.0 : 0.0), beat, TimeSpan.Zero));
+                    two.BeginAnimation(OpacityProperty, Steps(Enumerable.Range(0, MarchSteps).Select(s => s % 2 == 0 ? 0.0 : 1.0), beat, TimeSpan.Zero));
+
+                    int slot = doomed.IndexOf((row * 5) + column);
+
+                    if (slot >= 0)
+                    {
+                        double t = payday[slot];
+                        int beats = (int)((t + 0.3) / 0.5);
+                        Vector here = MarchAt(Math.Min(beats, 23));
+                        double dive = (150 - (home.Y + here.Y)) / 420;
+                        TimeSpan death = TimeSpan.FromSeconds(t + dive);
+                        invader.BeginAnimation(OpacityProperty, Steps([1.0, 0.0], death, TimeSpan.Zero));
+                        BackdropSound("Retro", SoundEffects.Kind.Laser, TimeSpan.FromSeconds(t), 0.14);
+                        BackdropSound("Retro", SoundEffects.Kind.Zapped, death, 0.18);
+                        Point at = home + here;
+
+                        Path burst = new()
+                        {
+                            Data = BurstShape,
+                            Fill = Frozen(Color.FromRgb(255, 240, 64)),
+                            Opacity = 0
+                        };
+
+                        Canvas.SetLeft(burst, at.X);
+                        Canvas.SetTop(burst, at.Y);
+                        _ = invasion.Children.Add(burst);
+                        burst.BeginAnimation(OpacityProperty, Steps([1.0, 0.0], TimeSpan.FromSeconds(0.3), death));
+
+                        Rectangle bolt = new()
+                        {
+                            Width = DragonSize,
+                            Height = 9,
+                            Fill = Brushes.White,
+                            Opacity = 0
+                        };
+
+                        Canvas.SetLeft(bolt, at.X - BiplaneSize);
+                        _ = invasion.Children.Add(bolt);
+
+                        bolt.BeginAnimation(Canvas.TopProperty, new DoubleAnimation
+                        {
+                            From = 138,
+                            To = at.Y,
+                            Duration = TimeSpan.FromSeconds(dive),
+                            BeginTime = TimeSpan.FromSeconds(t)
+                        });
+
+                        bolt.BeginAnimation(OpacityProperty, Steps([1.0, 0.0], TimeSpan.FromSeconds(dive), TimeSpan.FromSeconds(t)));
+                    }
+                }
+            }
+
+            // The cannon starts mid-row and slides under each doomed invader as it fires.
+            Path bin = new() { Data = CannonShape, Fill = Frozen(Color.FromRgb(79, 255, 106)) };
+            Canvas.SetTop(bin, 150);
+            _ = invasion.Children.Add(bin);
+            DoubleAnimationUsingKeyFrames slide = new();
+            double at0 = width / 2;
+            slide.KeyFrames.Add(new LinearDoubleKeyFrame(at0, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+
+            for (int slot = 0; slot < doomed.Count; slot++)
+            {
+                int column = doomed[slot] % 5;
+                int beats = (int)((payday[slot] + 0.3) / 0.5);
+                double under = column * InvaderGap + PeacockSpeed + MarchAt(Math.Min(beats, 23)).X;
+                slide.KeyFrames.Add(new LinearDoubleKeyFrame(at0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(Math.Max(0, payday[slot] - AirlinerSize)))));
+                slide.KeyFrames.Add(new LinearDoubleKeyFrame(under, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(payday[slot]))));
+                at0 = under;
+            }
+
+            Timeline.SetDesiredFrameRate(slide, 30);
+            bin.BeginAnimation(Canvas.LeftProperty, slide);
+            DoubleAnimationUsingKeyFrames flash = new();
+
+            foreach ((double gap, int state) in new[] { (0d, 0), (0.1, 1), (0.2, 0), (0.3, 1) })
+            {
+                flash.KeyFrames.Add(new DiscreteDoubleKeyFrame(state, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(gap))));
+            }
+
+            flash.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(through)));
+            flash.Completed += (_, _) => Invade(invasion, TimeSpan.FromSeconds(BirdBetween(GhostGap, BarrelSpeed)));
+            invasion.BeginAnimation(OpacityProperty, flash);
+        });
     }
 
     private void UpdateAurora()
@@ -205,6 +350,31 @@ public partial class GameWindow : Window
         _auroraTimer.Start();
         AuroraAfter(150 * Between(1, 1.6), showing, () => FadeAurora(showing));
     }
+
+    // Four times a second: each curtain gathers over AuroraGathers seconds from its own delay,
+    // its two halves shimmering against each other while the whole pulses; once it fades it thins
+    // out over the same time, and when it is gone the sky stays dark for a spell before the next.
+    private void TickAurora()
+    {
+        _auroraClock = _auroraTicks.Elapsed.TotalSeconds;
+        double fading = _auroraFadesAt is { } from ? 1 - Smooth((_auroraClock - from) / AuroraGathers) : 1;
+        foreach (var curtain in _curtains)
+        {
+            double shown = Smooth((_auroraClock - curtain.Delay) / AuroraGathers) * fading;
+            double glow = curtain.Brightest * shown
+                          * (0.8 + 0.2 * Math.Sin(2 * Math.PI * _auroraClock / curtain.Pulse + curtain.Phase));
+            double shimmer = 0.5 + 0.5 * Math.Sin(2 * Math.PI * _auroraClock / curtain.Shimmer + curtain.Phase);
+            SetOpacity(curtain.First, glow * shimmer);
+            SetOpacity(curtain.Second, glow * (1 - shimmer));
+        }
+        if (fading > 0) return;
+        var showing = _auroraShowing;
+        ClearAurora();
+        AuroraAfter(DarkSpell * (1 + _birdRandom.NextDouble()), showing, () => LightAurora(showing));
+    }
+
+    // The aurora begins to thin from this tick on.
+    private void FadeAurora(int showing) => _auroraFadesAt = _auroraClock;
 
     private BitmapSource DrawCurtain()
     {

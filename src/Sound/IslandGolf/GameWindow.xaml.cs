@@ -115,39 +115,39 @@ namespace IslandGolf {
             var x = new DoubleAnimationUsingKeyFrames() { BeginTime = delay };
             var y = new DoubleAnimationUsingKeyFrames() { BeginTime = delay };
             var turns = new List<(double secs, double heading)>();
-            var heading = Between(0, 360);
+            var heading = BirdBetween(0, 360);
             var t = 1.5;
-            x.KeyFrames.Add(new LinearDoubleKeyFrame(at.Value.X, KeyTime.FromTimeSpan(Show(0))));
-            y.KeyFrames.Add(new LinearDoubleKeyFrame(at.Value.Y, KeyTime.FromTimeSpan(Show(0))));
+            x.KeyFrames.Add(new LinearDoubleKeyFrame(at.Value.X, KeyTime.FromTimeSpan(Seconds(0))));
+            y.KeyFrames.Add(new LinearDoubleKeyFrame(at.Value.Y, KeyTime.FromTimeSpan(Seconds(0))));
             turns.Add((0, heading));
             var stops = _birdRandom.Next(3, 7);
             for (var n = 0; n < stops; n++) {
                 Point? aim = null;
                 var aimHeading = heading;
                 for (var tries = 0; tries < 10 && aim is null; tries++) {
-                    aimHeading = heading + Between(-110, 110);
+                    aimHeading = heading + BirdBetween(-110, 110);
                     var spot = at.Value
                                + new Vector(Math.Sin(aimHeading * Math.PI / 180),
                                             -Math.Cos(aimHeading * Math.PI / 180))
-                               * Between(50, DarkSpell) * FigureScale;
+                               * BirdBetween(50, DarkSpell) * FigureScale;
                     if (_gameVm.IsClearWay(at.Value, spot, GhostGap))
                         aim = spot;
                 }
                 if (aim is null)
                     break;
 
-                var wander = Between(1.5, 3.5);
-                turns.Add((t + wander * 0.3, heading + Between(25, 50)));
-                turns.Add((t + wander * RocketAcceleration, heading - Between(25, 50)));
+                var wander = BirdBetween(1.5, 3.5);
+                turns.Add((t + wander * 0.3, heading + BirdBetween(25, 50)));
+                turns.Add((t + wander * RocketAcceleration, heading - BirdBetween(25, 50)));
                 t += wander;
                 turns.Add((t + 0.5, aimHeading));
                 t += 0.5;
-                x.KeyFrames.Add(new LinearDoubleKeyFrame(at.Value.X, KeyTime.FromTimeSpan(Show(t))));
-                y.KeyFrames.Add(new LinearDoubleKeyFrame(at.Value.Y, KeyTime.FromTimeSpan(Show(t))));
+                x.KeyFrames.Add(new LinearDoubleKeyFrame(at.Value.X, KeyTime.FromTimeSpan(Seconds(t))));
+                y.KeyFrames.Add(new LinearDoubleKeyFrame(at.Value.Y, KeyTime.FromTimeSpan(Seconds(t))));
                 t += (aim.Value - at.Value).Length / 16;
-                x.KeyFrames.Add(new SplineDoubleKeyFrame(aim.Value.X, KeyTime.FromTimeSpan(Show(t)),
+                x.KeyFrames.Add(new SplineDoubleKeyFrame(aim.Value.X, KeyTime.FromTimeSpan(Seconds(t)),
                                                           new KeySpline(0.3, 0, RocketAcceleration, 1)));
-                y.KeyFrames.Add(new SplineDoubleKeyFrame(aim.Value.Y, KeyTime.FromTimeSpan(Show(t)),
+                y.KeyFrames.Add(new SplineDoubleKeyFrame(aim.Value.Y, KeyTime.FromTimeSpan(Seconds(t)),
                                                           new KeySpline(0.3, 0, RocketAcceleration, 1)));
                 turns.Add((t, aimHeading));
                 heading = aimHeading;
@@ -158,6 +158,17 @@ namespace IslandGolf {
                 Timeline.SetDesiredFrameRate(line, 20);
             pair.BeginAnimation(Canvas.LeftProperty, x);
             pair.BeginAnimation(Canvas.TopProperty, y);
+
+            // The headings along the walk as key frames, turned the other way for what must
+            // keep its own bearing.
+            AnimationTimeline Turning(int sign) {
+                var frames = new DoubleAnimationUsingKeyFrames() { BeginTime = delay };
+                foreach (var (secs, way) in turns)
+                    frames.KeyFrames.Add(new SplineDoubleKeyFrame(sign * way, KeyTime.FromTimeSpan(Seconds(secs)),
+                                                                  new KeySpline(0.3, 0, RocketAcceleration, 1)));
+                Timeline.SetDesiredFrameRate(frames, 20);
+                return frames;
+            }
 
             // Nose out the way it's going.
             var figure = (Canvas)pair.Children[0];
@@ -173,10 +184,10 @@ namespace IslandGolf {
             figure.Children[2].BeginAnimation(OpacityProperty, Guttering());
 
             var lights = new DoubleAnimationUsingKeyFrames() { BeginTime = delay };
-            lights.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Show(0))));
-            lights.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Show(1.5))));
-            lights.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Show(t - 1.5))));
-            lights.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Show(t))));
+            lights.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(0))));
+            lights.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(1.5))));
+            lights.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(t - 1.5))));
+            lights.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(t))));
             lights.Completed += (_, _) => {
                 pair.BeginAnimation(OpacityProperty, null);
                 Creep(pair, TimeSpan.FromSeconds(_birdRandom.NextDouble() * 20 + 10));

@@ -57,7 +57,7 @@ namespace IslandGolf
                 dim.KeyFrames.Add(new SplineDoubleKeyFrame(Between(0.5, 1), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds)), new KeySpline(0.4, 0, 0.6, 1)));
             dim.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(duration)));
             Timeline.SetDesiredFrameRate(dim, 15);
-            dim.Completed += (_, _) => DriftFog(fog, TimeSpan.FromSeconds(far ? 180 : 50));
+            dim.Completed += (_, _) => DriftFog(fog, TimeSpan.FromSeconds(first ? 180 : 50));
             fog.BeginAnimation(OpacityProperty, dim);
         }
 
@@ -197,6 +197,14 @@ namespace IslandGolf
             double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
             if (!HauntedHere(ghost, BirdLayer)) return;
             var view = InView();
+            // A point on the edge of the view, on any side.
+            Point Enter() => _birdRandom.Next(4) switch
+            {
+                0 => new Point(view.Left, Between(view.Top, view.Bottom)),
+                1 => new Point(view.Right, Between(view.Top, view.Bottom)),
+                2 => new Point(Between(view.Left, view.Right), view.Top),
+                _ => new Point(Between(view.Left, view.Right), view.Bottom),
+            };
             var path = new PathFigure { StartPoint = Enter() };
             var here = path.StartPoint;
             var distance = 0d;
