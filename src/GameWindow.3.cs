@@ -206,7 +206,7 @@ namespace IslandGolf
 			{
 				if (HauntedHere(scene, HauntedLayer))
 				{
-					scene.Visibility = Visibility.Collapsed;
+					Dig(scene, TimeSpan.FromSeconds(BirdBetween(10, 30)));
 				}
 			};
 			scene.BeginAnimation(UIElement.OpacityProperty, fade);

@@ -31,7 +31,7 @@ public partial class GameWindow : Window
         if (route == null)
         {
             var wait = new DoubleAnimation(0, 0, TimeSpan.FromSeconds(8)) { BeginTime = delay };
-            wait.Completed += (_, _) => BirdLayer.Children.Remove(bike);
+            wait.Completed += (_, _) => FlyBird(bike, TimeSpan.Zero);
             bike.BeginAnimation(OpacityProperty, wait);
             return;
         }
@@ -214,7 +214,7 @@ public partial class GameWindow : Window
         fadeOut.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         fadeOut.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(ride)));
         fadeOut.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(ride + TimeSpan.FromSeconds(0.1))));
-        fadeOut.Completed += (_, _) => BirdLayer.Children.Remove(bike);
+        fadeOut.Completed += (_, _) => FlyBird(bike, TimeSpan.FromSeconds(Between(20, 60)));
         bike.BeginAnimation(OpacityProperty, fadeOut);
     }
 

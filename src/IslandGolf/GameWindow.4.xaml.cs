@@ -22,7 +22,7 @@ public partial class GameWindow : Window
         if (OpenGround(GhostGap) is not { } at)
         {
             DoubleAnimation linger = new(0, 0, TimeSpan.FromSeconds(4)) { BeginTime = delay };
-            linger.Completed += (_, _) => HauntedLayer.Children.Remove(spot);
+            linger.Completed += (_, _) => Claw(spot, TimeSpan.Zero);
             owl.BeginAnimation(OpacityProperty, linger);
             return;
         }
@@ -41,7 +41,7 @@ public partial class GameWindow : Window
         ownLight.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         ownLight.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(5))));
         ownLight.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(8))));
-        ownLight.Completed += (_, _) => HauntedLayer.Children.Remove(spot);
+        ownLight.Completed += (_, _) => Claw(spot, TimeSpan.FromSeconds(Between(10, 30)));
         owl.BeginAnimation(OpacityProperty, ownLight);
 
         for (int tuft = 2; tuft < spot.Children.Count; tuft++)
@@ -110,7 +110,7 @@ public partial class GameWindow : Window
         if (OpenGround(GhostGap) is not { } at)
         {
             DoubleAnimation linger = new(0, 0, TimeSpan.FromSeconds(4)) { BeginTime = delay };
-            linger.Completed += (_, _) => HauntedLayer.Children.Remove(lantern);
+            linger.Completed += (_, _) => Flicker(lantern, TimeSpan.Zero);
             lantern.BeginAnimation(OpacityProperty, linger);
             return;
         }
@@ -123,7 +123,7 @@ public partial class GameWindow : Window
         show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(2))));
         show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(passTime - 2))));
         show.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(passTime))));
-        show.Completed += (_, _) => HauntedLayer.Children.Remove(lantern);
+        show.Completed += (_, _) => Flicker(lantern, TimeSpan.FromSeconds(BirdBetween(5, 20)));
         lantern.BeginAnimation(OpacityProperty, show);
         DoubleAnimationUsingKeyFrames guttering = Guttering();
         lantern.Children[0].BeginAnimation(OpacityProperty, guttering);
