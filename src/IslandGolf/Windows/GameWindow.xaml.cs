@@ -71,114 +71,6 @@ public partial class GameWindow : Window
         }, false);
     }
 
-    private void Slink(Canvas snake, List<Point>? trail, TimeSpan delay)
-    {
-        After(snake, delay, () =>
-        {
-            double scale = Math.Min(3.0, 2.0 + (trail?.Count ?? 0) * 0.25);
-            snake.RenderTransform = new ScaleTransform(scale, scale, 13, 0);
-            void Take(int index)
-            {
-                if (index >= (trail?.Count ?? 0))
-                {
-                    Move(index == 0 ? -1 : index - 1);
-                    return;
-                }
-                double dx = trail![index].X - snake.X;
-                double dy = trail[index].Y - snake.Y;
-                double speed = GameViewModel.RoadSpeed;
-                double facing = Arrive(ref dx, ref dy, speed);
-                After(snake, TimeSpan.Zero, () => snake.RenderTransform = new TransformGroup
-                {
-                    Children =
-                    {
-                        new ScaleTransform(scale, scale, 13, 0),
-                        new RotateTransform(facing, 13, 0),
-                    },
-                });
-                Walk(snake, dx, dy, speed, () => Take(index + 1));
-            }
-
-            void Move(int index)
-            {
-                if (index < 0)
-                {
-                    After(snake, TimeSpan.Zero, () => snake.Opacity = 0);
-                    return;
-                }
-                if (index == 0)
-                {
-                    double dx = 0, dy = 32;
-                    double facing = Arrive(ref dx, ref dy, GameViewModel.RoadSpeed);
-                    After(snake, TimeSpan.Zero, () => snake.RenderTransform = new TransformGroup
-                        {
-                            Children =
-                            {
-                                new ScaleTransform(scale, scale, 13, 0),
-                                new RotateTransform(facing, 13, 0),
-                            },
-                        });
-                    Walk(snake, dx, dy, GameViewModel.RoadSpeed, () => After(snake,
-                        TimeSpan.FromSeconds(1), () => Take(0)));
-                    return;
-                }
-                Take(0);
-            }
-
-            Move(_gameVm.HoleIndex);
-        }, trail != null);
-    }
-
-    private void ShootRock(Canvas shoot, TimeSpan delay)
-    {
-        After(shoot, delay, async () =>
-        {
-            var wheel = (TransformGroup)shoot.RenderTransform;
-            shoot.Opacity = 1;
-            BallEllipse.Visibility = Visibility.Collapsed;
-            static void GoDown(Canvas cruiser, double speed, double fromX, double fromY,
-                out Point ball, out double duration)
-            {
-                ball = new Point(fromX + GameViewModel.BallDx * 13, fromY + GameViewModel.BallDy * 13);
-                Arrive(ref fromX, ref fromY, speed);
-                On(cruiser, fromX + GameViewModel.BallDx * 13, fromY + GameViewModel.BallDy * 13, speed, out duration);
-            }
-
-            Point ball;
-            if (_gameVm.Result == HoleResult.GolferWins)
-            {
-                double fromX = 10 - GameViewModel.BallDx * 13, fromY = 37 - GameViewModel.BallDy * 13;
-                GoDown(shoot, GameViewModel.BicycleSpeed, fromX, fromY, out ball, out _);
-                shoot.X = fromX;
-                shoot.Y = fromY;
-                wheel.Children[0] = new RotateTransform(Facing(GameViewModel.BallDx, GameViewModel.BallDy));
-                shoot.RenderTransform = wheel;
-                await PauseUnlessSkipped(TimeSpan.FromMilliseconds(HoleProgressPause));
-                double x, y;
-                On(shoot, fromX, fromY, GameViewModel.BicycleSpeed, out _);
-                By(fromX, fromY, GameViewModel.BicycleSpeed, out x, out y);
-                wheel.Children[0] = new RotateTransform(Facing(GameViewModel.BallDx, GameViewModel.BallDy));
-                shoot.RenderTransform = wheel;
-                Walk(shoot, x, y, GameViewModel.BicycleSpeed, () => shoot.Opacity = 0);
-                return;
-            }
-            if (_gameVm.Result == HoleResult.ComputerWins)
-            {
-                GoDown(shoot, GameViewModel.BicycleSpeed,
-                    GameViewModel.ComputersSpot.X - GameViewModel.BallDx * 10,
-                    GameViewModel.ComputersSpot.Y - GameViewModel.BallDy * 10 - 27, out ball, out _);
-            }
-            else
-            {
-                GoDown(shoot, GameViewModel.BicycleSpeed, 27, 14, out ball, out _);
-            }
-            wheel.Children[0] = new RotateTransform(Facing(ball.X - shoot.X, ball.Y - shoot.Y));
-            shoot.RenderTransform = wheel;
-            Walk(shoot, ball.X - shoot.X, ball.Y - shoot.Y, GameViewModel.BicycleSpeed,
-                () => shoot.Opacity = 0);
-        }, false);
-    }
-
     private static Vector MarchAt(int beat)
     {
         int lap = beat / 7, split = beat % 7;
@@ -365,9 +257,9 @@ public partial class GameWindow : Window
     private async void PlayIfComputer()
     {
         int turn = ++_computerTurn;
-        if (!CanStartShot(turn)) return;
+        if (!IsComputerShotDue(turn)) return;
         await Task.Delay(_gameVm.Strokes == 0 ? 2600 : 1400);
-        if (!CanStartShot(turn)) return;
+        if (!IsComputerShotDue(turn)) return;
         if (_gameVm.PickUp())
         {
             BallEllipse.Visibility = Visibility.Collapsed;
