@@ -215,7 +215,7 @@ namespace IslandGolf
             if (route is not var (from, to))
             {
                 var vanish = new DoubleAnimation(0, 0, Seconds(10)) { BeginTime = delay };
-                vanish.Completed += (_, _) => SailNext(TimeSpan.Zero);
+                vanish.Completed += (_, _) => { if (ReferenceEquals(ship.Parent, WhaleLayer)) SailNext(TimeSpan.Zero); };
                 ship.BeginAnimation(UIElement.OpacityProperty, vanish);
                 return;
             }
@@ -240,7 +240,7 @@ namespace IslandGolf
             show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
             show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(time))));
             show.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(time + 0.1))));
-            show.Completed += (_, _) => SailNext(Seconds(BirdBetween(15, 40)));
+            show.Completed += (_, _) => { if (ReferenceEquals(ship.Parent, WhaleLayer)) SailNext(Seconds(BirdBetween(15, 40))); };
             ship.BeginAnimation(UIElement.OpacityProperty, show);
 
             var visibleFrom = 0.0; var visibleTill = time;
