@@ -38,4 +38,21 @@ public class CrashReporterTests
         Assert.False(CrashReporter.AutoSend);
         Assert.Contains("\"autoSend\": false", File.ReadAllText(Path.Combine(AppLog.BaseFolder, "error-reporting.json")));
     }
+
+    [Fact]
+    public async Task A_pending_report_the_player_declines_is_dropped_and_not_asked_about_again()
+    {
+        CrashReporter.Start("islandgolf", "Island Golf", "wpf");
+        CrashReporter.AutoSend = null;
+        var pending = Path.Combine(AppLog.BaseFolder, "Pending");
+        Directory.CreateDirectory(pending);
+        var file = Path.Combine(pending, "crash-20260101-000000-000.json");
+        File.WriteAllText(file, "{\"product\": \"islandgolf\"}");
+        CrashReporter.Ask = prompt => new CrashAnswer(Send: false, AlwaysSend: false, Note: null, Contact: null);
+
+        await CrashReporter.SendPendingAsync();
+
+        Assert.False(File.Exists(file));
+        Assert.False(CrashReporter.AutoSend);
+    }
 }

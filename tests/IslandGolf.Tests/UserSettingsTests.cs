@@ -47,4 +47,15 @@ public class UserSettingsTests
         Assert.False(next.MusicMuted);
         Assert.Equal(["Cy"], next.PlayerNames);
     }
+
+    [Fact]
+    public void The_next_course_steps_through_the_backdrops_but_never_to_Clear()
+    {
+        var settings = new UserSettings { Background = UserSettings.HauntedBackground };
+        Assert.Equal(UserSettings.OceanBackground, settings.NextCourseBackground);
+        settings.Background = UserSettings.ClearBackground;
+        Assert.Equal(UserSettings.OceanBackground, settings.NextCourseBackground);
+        settings.Background = UserSettings.OceanBackground;
+        Assert.Equal(UserSettings.LavaBackground, settings.NextCourseBackground);
+    }
 }
