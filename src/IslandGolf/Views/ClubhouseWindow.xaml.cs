@@ -227,6 +227,10 @@ public partial class ClubhouseWindow : Window
     private void Close_Click(object sender, RoutedEventArgs e)
         => Application.Current.Shutdown();
 
+    private void RestartCourse_Click(object sender, RoutedEventArgs e) => RestartCourse();
+
+    private void LeaveCourse_Click(object sender, RoutedEventArgs e) => LeaveCourse();
+
     #endregion
 
     #region Panels
