@@ -22,14 +22,7 @@ public partial class GameWindow
                 Wander(animal, TimeSpan.FromSeconds(8), peacock);
                 return;
             }
-            walker.At = ground;
-            walker.Heading = BirdBetween(0, 360);
-            animal.BeginAnimation(Canvas.LeftProperty, null);
-            animal.BeginAnimation(Canvas.TopProperty, null);
-            Canvas.SetLeft(animal, ground.X);
-            Canvas.SetTop(animal, ground.Y);
-            Face(animal, walker.Heading);
-            animal.Visibility = Visibility.Visible;
+            SetDown(animal, walker, ground);
             var appear = new DoubleAnimation(0, 1, TimeSpan.FromSeconds(1.5));
             appear.Completed += (_, _) => Wander(animal, TimeSpan.FromSeconds(BirdBetween(1, 4)), peacock);
             animal.BeginAnimation(OpacityProperty, appear);
@@ -289,6 +282,19 @@ public partial class GameWindow
         return rabbit;
     }
 
+    // Sets a walker down on open ground, facing a random way and shown, its old run's motion let go.
+    private void SetDown(Canvas animal, Walker walker, Point ground)
+    {
+        walker.At = ground;
+        walker.Heading = BirdBetween(0, 360);
+        animal.BeginAnimation(Canvas.LeftProperty, null);
+        animal.BeginAnimation(Canvas.TopProperty, null);
+        Canvas.SetLeft(animal, ground.X);
+        Canvas.SetTop(animal, ground.Y);
+        Face(animal, walker.Heading);
+        animal.Visibility = Visibility.Visible;
+    }
+
     // A run: three to six hops in a random direction within 120 degrees of the
     // last heading, staying on the island with a clear way. If no such run
     // turns up in a few tries, the rabbit fades out and comes back later.
@@ -301,14 +307,7 @@ public partial class GameWindow
             var walker = (Walker)rabbit.Tag;
             if (OpenGround(GhostGap) is { } ground)
             {
-                walker.At = ground;
-                walker.Heading = BirdBetween(0, 360);
-                rabbit.BeginAnimation(Canvas.LeftProperty, null);
-                rabbit.BeginAnimation(Canvas.TopProperty, null);
-                Canvas.SetLeft(rabbit, ground.X);
-                Canvas.SetTop(rabbit, ground.Y);
-                Face(rabbit, walker.Heading);
-                rabbit.Visibility = Visibility.Visible;
+                SetDown(rabbit, walker, ground);
                 rabbit.BeginAnimation(OpacityProperty, new DoubleAnimation(0, 1, TimeSpan.FromSeconds(1)));
             }
             Bound(rabbit, TimeSpan.FromSeconds(BirdBetween(2, 5)));
