@@ -55,8 +55,8 @@ public class DirectLicence
     /// <summary>Shown above the key box when something needs saying first.</summary>
     public string? Notice { get; }
 
-    /// <summary>Whether a key was activated here.</summary>
-    public bool IsActivated => _activation is { Key.Length: > 0 };
+    /// <summary>Whether a key was activated here and the licence server still says yes to it.</summary>
+    public async Task<bool> IsActivatedAsync() => _activation is { Key.Length: > 0 } kept && (await ActivateAsync(kept.Key)).Ok;
 
     public async Task<ActivationResult> ActivateAsync(string key)
     {

@@ -32,7 +32,7 @@ public partial class StoreLicense : ObservableObject
     {
         try
         {
-            IsFull = IsPackaged ? await StoreOwnsAsync() : _direct.IsActivated;
+            IsFull = IsPackaged ? await StoreOwnsAsync() : await _direct.IsActivatedAsync();
         }
         catch (Exception ex)
         {

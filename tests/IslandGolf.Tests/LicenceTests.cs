@@ -22,6 +22,17 @@ public class LicenceTests(VendorServices vendor)
         var nextRun = new StoreLicense(new DirectLicence());
         await nextRun.RefreshAsync();
         Assert.False(nextRun.IsFull);
+
+        // A licence.json written by hand: its key is kept, but the server refuses it.
+        Directory.CreateDirectory(AppLog.BaseFolder);
+        File.WriteAllText(Stored, """{"key":"MADE-UP-KEY","activatedAt":"2026-12-01T00:00:00+00:00"}""");
+        try
+        {
+            var handWritten = new StoreLicense(new DirectLicence());
+            await handWritten.RefreshAsync();
+            Assert.False(handWritten.IsFull);
+        }
+        finally { File.Delete(Stored); }
     }
 
     [Fact]
