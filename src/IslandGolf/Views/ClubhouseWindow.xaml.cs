@@ -249,6 +249,7 @@ public partial class ClubhouseWindow : Window
         _replaceGameWindow = false;
         Owner = null;
         ending.Close();
+        _vm.GameVm?.FinishShot();   // a ball still moving comes to rest where it was going, so the next load isn't kept waiting
 
         _vm.RoundLeft();
         if (WindowState == WindowState.Minimized)
