@@ -313,7 +313,7 @@ public static class CrashReporter
                     report.Log = string.Join(Environment.NewLine, lines.TakeLast(50));
                     continue;
                 }
-                return new SendResult(response.StatusCode == HttpStatusCode.BadRequest, null);
+                return new SendResult(response.StatusCode is HttpStatusCode.BadRequest or HttpStatusCode.RequestEntityTooLarge, null);
             }
             catch (Exception e)
             {

@@ -1,6 +1,10 @@
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using BravoTra.Diagnostics;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 
 namespace IslandGolf.Tests;
 
@@ -34,6 +38,28 @@ public class CrashSendingTests
         Assert.False(File.Exists(file));
         var id = int.Parse(Regex.Matches(AppLog.Tail(), @"Report sent \(#(\d+)\)").Last().Groups[1].Value);
         Assert.Contains("ball lost in the lagoon", Received(id));
+    }
+
+    [Fact]
+    public async Task A_pending_report_refused_as_too_large_even_with_a_short_log_is_dropped()
+    {
+        var builder = WebApplication.CreateSlimBuilder();
+        builder.Logging.ClearProviders();
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        await using var tooLarge = builder.Build();
+        tooLarge.MapPost("/api/crash", () => Results.StatusCode(StatusCodes.Status413PayloadTooLarge));
+        await tooLarge.StartAsync();
+        Environment.SetEnvironmentVariable("CALVINIX_CRASH_ENDPOINT", tooLarge.Urls.First() + "/api/crash/");
+        var pending = Path.Combine(AppLog.BaseFolder, "Pending");
+        if (Directory.Exists(pending)) Directory.Delete(pending, recursive: true);
+        Directory.CreateDirectory(pending);
+        var file = Path.Combine(pending, "crash-20260101-000000-000.json");
+        File.WriteAllText(file, "{\"product\": \"islandgolf\"}");
+        CrashReporter.Ask = prompt => new CrashAnswer(Send: true, AlwaysSend: false, Note: null, Contact: null);
+
+        await CrashReporter.SendPendingAsync();
+
+        Assert.False(File.Exists(file));
     }
 
     [Fact]
