@@ -297,6 +297,9 @@ namespace IslandGolf
         private void MoveThumb_Loaded(object sender, RoutedEventArgs e)
         {
             var thumb = (Thumb)sender;
+            thumb.DragDelta -= MoveThumb_DragDelta;
+            thumb.DragStarted -= MoveThumb_DragStarted;
+            thumb.DragCompleted -= MoveThumb_DragCompleted;
             thumb.DragDelta += MoveThumb_DragDelta;
             thumb.DragStarted += MoveThumb_DragStarted;
             thumb.DragCompleted += MoveThumb_DragCompleted;
@@ -326,7 +329,7 @@ namespace IslandGolf
             {
                 var currentPoint = Point.Subtract(Mouse.GetPosition(thumb), _centerPoint);
                 double change = Vector.AngleBetween(_startVector, currentPoint);
-                double rotation = Math.Round(_gameVm!.ClubOrientation + change);
+                double rotation = Math.Round(move.A + change);
                 move.A = rotation;
                 return;
             }
