@@ -24,6 +24,8 @@ public partial class GameWindow
             return;
         }
         _spaceAlive = on;
+        if (!on && SpaceLayer.Children.Count > 0)
+            ((Ellipse)((Canvas)SpaceLayer.Children[0]).Children[1]).OpacityMask.RelativeTransform.BeginAnimation(RotateTransform.AngleProperty, null);
         SpaceLayer.Children.Clear();
         if (!on)
         {
