@@ -186,10 +186,10 @@ public partial class GameWindow
         Vector along = new Vector(Math.Cos(path), Math.Sin(path));
         Point through = new Point(view.Left + view.Width * BirdBetween(0.2, 0.8),
             view.Top + view.Height * BirdBetween(0.2, 0.8));
-        double reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2;
+        double reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height);
         Point enter = through - along * reach;
         Point exit = through + along * reach;
-        TimeSpan duration = TimeSpan.FromSeconds(BirdBetween(30, 45));
+        TimeSpan duration = TimeSpan.FromSeconds(BirdBetween(60, 90));
         satellite.BeginAnimation(Canvas.LeftProperty,
             new DoubleAnimation(enter.X, exit.X, duration) { BeginTime = delay });
         satellite.BeginAnimation(Canvas.TopProperty,

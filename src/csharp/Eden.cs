@@ -310,6 +310,7 @@ public partial class GameWindow
                 SetDown(rabbit, walker, ground);
                 rabbit.BeginAnimation(OpacityProperty, new DoubleAnimation(0, 1, TimeSpan.FromSeconds(1)));
             }
+            else walker.At = new Point(double.NaN, double.NaN);
             Bound(rabbit, TimeSpan.FromSeconds(BirdBetween(2, 5)));
         }
 

@@ -253,7 +253,7 @@ public partial class GameWindow : Window
 
             foreach ((double gap, int state) in new[] { (0d, 0), (0.1, 1), (0.2, 0), (0.3, 1) })
             {
-                flash.KeyFrames.Add(new DiscreteDoubleKeyFrame(state, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(gap))));
+                flash.KeyFrames.Add(new DiscreteDoubleKeyFrame(state, KeyTime.FromTimeSpan(through - TimeSpan.FromSeconds(0.4 - gap))));
             }
 
             flash.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(through)));
