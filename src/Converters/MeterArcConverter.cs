@@ -24,7 +24,7 @@ public class MeterArcConverter : IValueConverter
         if (filled <= floor) return Geometry.Empty;
         var start = PointAt(floor, r);
         var end = PointAt(filled, r);
-        bool largeArc = (filled - floor) / 125 * Sweep > 180;
+        bool largeArc = (Math.Clamp(filled, 0, 125) - floor) / 125 * Sweep > 180;
         var figure = new PathFigure { StartPoint = start };
         figure.Segments.Add(new ArcSegment(end, new System.Windows.Size(r, r), 0, largeArc, SweepDirection.Clockwise, true));
         var geometry = new PathGeometry(new[] { figure });

@@ -488,7 +488,7 @@ public partial class ClubhouseWindow : Window
         try
         {
             Directory.CreateDirectory(AppLog.Folder);
-            Process.Start("explorer.exe", AppLog.Folder);
+            Process.Start("explorer.exe", AppLog.Folder)?.Dispose();
         }
         catch (Exception ex) when (ex is System.ComponentModel.Win32Exception or IOException or UnauthorizedAccessException)
         {

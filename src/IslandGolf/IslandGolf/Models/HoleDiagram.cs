@@ -123,6 +123,7 @@ public static class HoleDiagram
         reaches.AddRange(hole.Fairways.Select(f => AreaOf(f, R(f))));
         reaches.AddRange(hole.Bunkers.Select(b => AreaOf(b, R(b))));
         reaches.AddRange(hole.Palms.Select(p => AreaOf(p, p.CanopyRadius)));
+        reaches.AddRange(hole.Boulders.Select(b => AreaOf(b, b.Radius)));
         var surroundings = reaches.Select(turned.TransformBounds).Aggregate(Rect.Union);
 
         // ~40 points of margin, then stretched out to exactly twice as tall as
