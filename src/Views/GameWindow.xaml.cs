@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,313 +10,305 @@ using System.Windows.Shapes;
 using IslandGolf.Models;
 using IslandGolf.Services;
 using IslandGolf.ViewModels;
-using Path = System.Windows.Shapes.Path;
+using Microsoft.Extensions.DependencyInjection;
+using CheckBox = System.Windows.Controls.CheckBox;
+using ComboBox = System.Windows.Controls.ComboBox;
+using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
+using Slider = System.Windows.Controls.Slider;
+using Point = System.Windows.Point;
+using Color = System.Windows.Media.Color;
+using Brushes = System.Windows.Media.Brushes;
+using Panel = System.Windows.Controls.Panel;
 
-namespace IslandGolf
+namespace IslandGolf;
+
+public partial class GameWindow : Window
 {
-    public partial class GameWindow : Window
+    // A star spirals into the hole along a tightening curve, speeding up and
+    // stretching as it goes, then fades; once it is done another falls in.
+    private void FallIn(Ellipse star, Canvas hole, TimeSpan delay)
     {
-        private static Canvas MakeWerewolf()
+        if (!_spaceAlive || hole.Parent != SpaceLayer) return;
+
+        PathFigure curve = new();
+        double bend = BirdBetween(0, 2 * Math.PI);
+        double radiusNear = DiskSize * BirdBetween(0.6, 0.8), radiusFar = 22;
+        const int steps = 90;
+        for (int step = 0; step <= steps; step++)
         {
-            var wolf = new Canvas { Opacity = 0 };
-            var body = Frozen(Color.FromArgb(160, 4, 4, 8));
+            double radius = radiusNear + (radiusFar - radiusNear) * step / steps;
+            double angle = bend - DragonSize * Math.Log(radiusNear / radius);
+            Point point = new(Math.Cos(angle) * radius, Math.Sin(angle) * radius);
+            if (step == 0) curve.StartPoint = point;
+            else curve.Segments.Add(new LineSegment(point, true));
+        }
+        PathGeometry path = new() { Figures = { curve } };
+        path.Freeze();
+        TimeSpan sweep = TimeSpan.FromSeconds(BirdBetween(4, 7));
+        TransformCollection transforms = ((TransformGroup)star.RenderTransform).Children;
+        foreach (var (target, property, animation) in new[]
+        {
+            ((IAnimatable)star, Canvas.LeftProperty, (AnimationTimeline)new DoubleAnimationUsingPath
+                {PathGeometry = path, Source = PathAnimationSource.X}),
+            ((IAnimatable)star, Canvas.TopProperty, (AnimationTimeline)new DoubleAnimationUsingPath
+                {PathGeometry = path, Source = PathAnimationSource.Y}),
+            ((IAnimatable)(RotateTransform)transforms[2], RotateTransform.AngleProperty,
+                (AnimationTimeline)new DoubleAnimationUsingPath
+                {PathGeometry = path, Source = PathAnimationSource.Angle}),
+            ((IAnimatable)(ScaleTransform)transforms[1], ScaleTransform.ScaleXProperty,
+                (AnimationTimeline)new DoubleAnimation(1, 7, TimeSpan.Zero))
+        })
+        {
+            animation.Duration = sweep;
+            animation.BeginTime = delay;
+            animation.AccelerationRatio = RocketAcceleration;
+            Timeline.SetDesiredFrameRate(animation, 30);
+            target.BeginAnimation(property, animation);
+        }
+        DoubleAnimationUsingKeyFrames fade = new() { BeginTime = delay };
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0,
+            KeyTime.FromTimeSpan(TimeSpan.Zero)));
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(RocketAcceleration,
+            KeyTime.FromTimeSpan(sweep * 0.3)));  // bright out of the gate
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(1,
+            KeyTime.FromTimeSpan(sweep * AirlinerSize)));
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(sweep)));
+        fade.Completed += (_, _) => FallIn(star, hole, TimeSpan.FromSeconds(BirdBetween(1d, 6d)));
+        star.BeginAnimation(OpacityProperty, fade);
+    }
 
-            wolf.Children.Add(new Path
+    // A drawn comet: the head is the origin and the glowing tail stretches out
+    // behind it along -x.
+    private static Canvas MakeComet()
+    {
+        Canvas comet = new() { Opacity = 0,
+            RenderTransform = new RotateTransform() };
+        RadialGradientBrush headGlow = new()
+        {
+            MappingMode = BrushMappingMode.Absolute, Center = new(0, 0),
+            GradientOrigin = new(0, 0), RadiusX = 250, RadiusY = 250,
+            GradientStops =
             {
-                Data = Geometry.Parse(WolfRunning),
-                Fill = body,
-                Opacity = 0,
-                RenderTransform = new MatrixTransform()
-            });
-            wolf.Children.Add(new Path
+                new(Color.FromArgb(0xE0, 0xFA, 0xF4, 0xE6), 0),
+                new(Color.FromArgb(0x60, 0xF0, 0xE8, 0xD8), 0.4),
+                new(Color.FromArgb(0x00, 0xE8, 0xE0, 0xD0), 0.95)
+            }
+        };
+        Geometry tailShape = Geometry.Parse(
+            "M0,-5 C-60,-12 -160,-6 -250,18 C-230,30 -200,38 -170,42 C-110,22 -50,10 0,5 Z");
+        foreach (double progress in new double[] { 1, 0.8, 0.6, 0.4, 0.2 })
+            comet.Children.Add(new Path { Data = tailShape, Fill = headGlow, Opacity = 0.45,
+                RenderTransform = new ScaleTransform(1, progress) });
+        // A thin trail under the glow: a translucent light blue fading out along
+        // its length — the brightness under the glow, not a cyan ion stream.
+        LinearGradientBrush tailGlow = new() { StartPoint = new(1, 0.5),
+            EndPoint = new(0, 0.5),
+            GradientStops = { new(Color.FromArgb(0xC0, 0x9C, 0xD8, 0xFF), 0),
+                new(Color.FromArgb(0x50, 0x6C, 0xB0, 0xFF), 0.5),
+                new(Color.FromArgb(0x00, 0x50, 0x90, 0xFF), 1) } };
+        comet.Children.Add(new Path { Fill = tailGlow,
+            Data = Geometry.Parse("M0,-2.2 L-320,-7 L-320,-3 L0,2.2 Z") });
+        Ellipse halo = new() { Width = 17 * 2, Height = 17 * 2,
+            Fill = new RadialGradientBrush
             {
-                Data = Geometry.Parse(WolfHowling),
-                Fill = body,
-                Opacity = 0,
-                RenderTransform = new MatrixTransform()
-            });
-
-            var blue = Frozen(Color.FromRgb(62, 54, 46));
-            var line = Frozen(Color.FromRgb(34, 28, 24));
-            var trim = Frozen(Color.FromRgb(94, 84, 72));
-            var eye = Frozen(Color.FromRgb(255, 216, 48));
-            var eyePen = new Pen(line, 1)
-            {
-                StartLineCap = PenLineCap.Round,
-                EndLineCap = PenLineCap.Round
-            };
-            var limbPen = new Pen(blue, 3)
-            {
-                StartLineCap = PenLineCap.Round,
-                EndLineCap = PenLineCap.Round
-            };
-            var clawPen = new Pen(Frozen(Color.FromRgb(200, 192, 168)), RocketAcceleration)
-            {
-                StartLineCap = PenLineCap.Round,
-                EndLineCap = PenLineCap.Round
-            };
-
-            var wolfMesh = new Canvas
-            {
-                Opacity = 0,
-                RenderTransform = new TransformGroup
+                GradientStops =    // light blue center, gossamer at the edge
                 {
-                    Children =
-                    {
-                        new ScaleTransform(WolfScale, WolfScale),
-                        new RotateTransform()
-                    }
+                    new(Color.FromArgb(0xF0, 0xF0, 0xFA, 0xFF), 0),
+                    new(Color.FromArgb(0x70, 0xA8, 0xE0, 0xFF), 0.35),
+                    new(Color.FromArgb(0x00, 0x80, 0xC8, 0xFF), 1)
                 }
-            };
+            } };
+        Canvas.SetLeft(halo, -17);
+        Canvas.SetTop(halo, -17);
+        comet.Children.Add(halo);
+        Ellipse core = new() { Width = 2.5 * 2, Height = 2.5 * 2,
+            Fill = Brushes.White };
+        Canvas.SetLeft(core, -2.5);
+        Canvas.SetTop(core, -2.5);
+        comet.Children.Add(core);
+        return comet;
+    }
 
-            wolfMesh.Children.Add(new Path
-            {
-                Data = Geometry.Parse("M0,15 C4,18 5,24 2,31 L0,28 L-1,32 C-5,25 -4,18 0,15 Z"),
-                Fill = blue,
-                Stroke = line,
-                StrokeThickness = 0.6
-            });
+    // Sends the comet across the view on a gently bent course through the
+    // middle, out past both edges, pointing along its path; the crossing takes
+    // 30 to 45 seconds and now and then shimmers on the way.
+    private void CrossComet(Canvas comet, TimeSpan delay)
+    {
+        if (!_spaceAlive || comet.Parent != SpaceLayer) return;
 
-            var foreLegs = new Path
-            {
-                Data = Geometry.Parse("M-5,-9 L-7,-18 M5,-9 L7,-17"),
-                Stroke = limbPen.Brush,
-                StrokeThickness = 3,
-                StrokeStartLineCap = PenLineCap.Round,
-                StrokeEndLineCap = PenLineCap.Round,
-                RenderTransform = new ScaleTransform(1, 1, 0, -9)
-            };
-            var hindLegs = new Path
-            {
-                Data = Geometry.Parse("M-5,9 L-7,19 M5,9 L7,18"),
-                Stroke = limbPen.Brush,
-                StrokeThickness = 3,
-                StrokeStartLineCap = PenLineCap.Round,
-                StrokeEndLineCap = PenLineCap.Round,
-                RenderTransform = new ScaleTransform(1, 1, 0, 9)
-            };
-            wolfMesh.Children.Add(foreLegs);
-            wolfMesh.Children.Add(hindLegs);
+        Rect view = _gameVm.CameraView ?? new(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
+        double course = BirdBetween(0, 2 * Math.PI);
+        Vector along = new(Math.Cos(course), Math.Sin(course));
+        Vector across = new(-along.Y, along.X);
+        Point center = new(view.Left + view.Width * BirdBetween(0.25, 0.75),
+            view.Top + view.Height * BirdBetween(0.25, 0.75));
+        double half = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2 + 340;
+        PathGeometry path = new(new[] { new PathFigure(center - along * half,
+            new PathSegment[] { new QuadraticBezierSegment(
+                    center + across * half * BirdBetween(-0.25, 0.25),
+                    center + along * half, true) }, false) });
+        path.Freeze();
+        TimeSpan sweep = TimeSpan.FromSeconds(BirdBetween(30, 45));
+        DoubleAnimationUsingPath x = new() { PathGeometry = path,
+            Source = PathAnimationSource.X, Duration = sweep, BeginTime = delay };
+        DoubleAnimationUsingPath y = new() { PathGeometry = path,
+            Source = PathAnimationSource.Y, Duration = sweep, BeginTime = delay };
+        DoubleAnimationUsingPath angle = new() { PathGeometry = path,
+            Source = PathAnimationSource.Angle, Duration = sweep, BeginTime = delay };
+        foreach (Timeline animation in new Timeline[] { x, y, angle })
+            Timeline.SetDesiredFrameRate(animation, 30);
+        comet.BeginAnimation(Canvas.LeftProperty, x);
+        comet.BeginAnimation(Canvas.TopProperty, y);
+        ((RotateTransform)comet.RenderTransform).BeginAnimation(RotateTransform.AngleProperty, angle);
+        DoubleAnimationUsingKeyFrames fade = new() { BeginTime = delay };
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.9, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.9, KeyTime.FromTimeSpan(sweep)));
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0,
+            KeyTime.FromTimeSpan(sweep + TimeSpan.FromSeconds(0.1))));
+        if (_birdRandom.Next(2) == 0)
+            BackdropSound("Space", SoundEffects.Kind.Shimmer,
+                delay + sweep * BirdBetween(0.35, 0.6), 0.25);
+        fade.Completed += (_, _) => CrossComet(comet, TimeSpan.FromSeconds(BirdBetween(50d, 110d)));
+        comet.BeginAnimation(OpacityProperty, fade);
+    }
 
-            wolfMesh.Children.Add(new Path
-            {
-                Data = Geometry.Parse("M0,-15 L3,-14 L6,-13 L7,-9 L9,-6 L8,-2 L9,2 L7,6 L8,9 L5,12 L4,15 L0,17 L-4,15 L-5,12 L-8,9 L-7,6 L-9,2 L-8,-2 L-9,-6 L-7,-9 L-6,-13 L-3,-14 Z"),
-                Fill = blue,
-                Stroke = line,
-                StrokeThickness = 0.6
-            });
-            wolfMesh.Children.Add(Strokes(Geometry.Parse("M0,-12 L0,14 M-3,-8 L-5,-4 M3,-8 L5,-4 M-3,2 L-5,6 M3,2 L5,6"), eyePen));
-
-            var nose = new Ellipse { Width = SnakeCell, Height = SnakeCell, Fill = blue, Stroke = line, StrokeThickness = 0.6, RenderTransform = new TranslateTransform(-5, -23) };
-            wolfMesh.Children.Add(nose);
-            var rim = new Ellipse { Width = 4.4, Height = 8, Fill = trim, Stroke = line, StrokeThickness = 0.5, RenderTransform = new TranslateTransform(-2.2, -30) };
-            wolfMesh.Children.Add(rim);
-            wolfMesh.Children.Add(new Path
-            {
-                Data = Geometry.Parse("M-4.5,-19 L-6,-14.5 L-2.5,-17 Z M4.5,-19 L6,-14.5 L2.5,-17 Z"), Fill = line
-            });
-            wolfMesh.Children.Add(new Ellipse { Width = BarrelSize, Height = BarrelSize, Fill = eye, RenderTransform = new TranslateTransform(-3.3, -24.5) });
-            wolfMesh.Children.Add(new Ellipse { Width = BarrelSize, Height = BarrelSize, Fill = eye, RenderTransform = new TranslateTransform(RailSize, -24.5) });
-            wolf.Children.Add(wolfMesh);
-
-            foreach ((Path pickup, double facing, double landing) in new[]
-            {
-                (foreLegs, 1d, 0.35), (hindLegs, 0.35, 1d)
-            })
-            {
-                var gait = new DoubleAnimation(facing, landing, TimeSpan.FromSeconds(0.16));
-                gait.AutoReverse = true;
-                gait.RepeatBehavior = RepeatBehavior.Forever;
-                Timeline.SetDesiredFrameRate(gait, MarchSteps);
-                ((ScaleTransform)pickup.RenderTransform).BeginAnimation(ScaleTransform.ScaleYProperty, gait);
-            }
-
-            var fuzzyWerewolfForm = new Canvas
-            {
-                Opacity = 0,
-                RenderTransform = new TransformGroup
-                {
-                    Children =
-                    {
-                        new ScaleTransform(WolfScale, WolfScale),
-                        new RotateTransform()
-                    }
-                }
-            };
-            fuzzyWerewolfForm.Children.Add(new Path
-            {
-                Data = Geometry.Parse("M-11,-1 L-20,-5 M11,-1 L20,-5"),
-                Stroke = limbPen.Brush,
-                StrokeThickness = 3.4,
-                StrokeStartLineCap = PenLineCap.Round,
-                StrokeEndLineCap = PenLineCap.Round
-            });
-
-            fuzzyWerewolfForm.Children.Add(Strokes(
-                Geometry.Parse("M-20,-5 L-24,-9 M-20,-5 L-25,-6 M-20,-5 L-24,-2 M20,-5 L24,-9 M20,-5 L25,-6 M20,-5 L24,-2"), clawPen));
-
-            fuzzyWerewolfForm.Children.Add(new Path
-            {
-                Data = Geometry.Parse("M0,-8 L4,-9 L8,-7 L12,-6 L14,-2 L12,2 L13,5 L9,6 L6,9 L2,8 L0,10 L-2,8 L-6,9 L-9,6 L-13,5 L-12,2 L-14,-2 L-12,-6 L-8,-7 L-4,-9 Z"),
-                Fill = blue,
-                Stroke = line,
-                StrokeThickness = 0.6
-            });
-
-            fuzzyWerewolfForm.Children.Add(Strokes(Geometry.Parse("M-6,-4 L-8,0 M6,-4 L8,0 M-3,3 L-4,7 M3,3 L4,7"), eyePen));
-            fuzzyWerewolfForm.Children.Add(new Ellipse { Width = SnakeCell, Height = SnakeCell, Fill = blue, Stroke = line, StrokeThickness = 0.6, RenderTransform = new TranslateTransform(-5, -6) });
-            fuzzyWerewolfForm.Children.Add(new Ellipse { Width = 4.4, Height = 4.4, Fill = trim, Stroke = line, StrokeThickness = 0.5, RenderTransform = new TranslateTransform(-2.2, -0.4) });
-            fuzzyWerewolfForm.Children.Add(new Ellipse { Width = 2, Height = BarrelSize, Fill = Frozen(Color.FromRgb(16, 8, 8)), RenderTransform = new TranslateTransform(-1, 0.8) });
-            fuzzyWerewolfForm.Children.Add(new Path { Data = Geometry.Parse("M-4.5,-4 L-6,-8.5 L-2.5,-6 Z M4.5,-4 L6,-8.5 L2.5,-6 Z"), Fill = line });
-            wolf.Children.Add(fuzzyWerewolfForm);
-            return wolf;
-        }
-
-        private void Prowl(Canvas wolf, TimeSpan delay)
+    // An asteroid: a wobbly lumpy rock, 7 to 26 pixels in radius and shaded
+    // its own tone, with craters pressed into it.
+    private Canvas MakeAsteroid()
+    {
+        double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
+        double radius = Between(7, 26);
+        Canvas rock = new() { Opacity = 0, RenderTransform = new RotateTransform() };
+        Geometry body = MoonSurface.Wobbly(new Point(0, 0), radius,
+            [(2, Between(0.08, 0.2), Between(0, Math.PI)),
+            (3, Between(0.05, 0.12), Between(0, 6.3)),
+            (5, Between(0.02, 0.06), Between(0, 6.3)),
+            (7, Between(0.0, 0.03), Between(0, 6.3))]);
+        byte shade = (byte)Between(0, 24);  // each rock its own value
+        rock.Children.Add(new Path
         {
-            if (!HauntedHere(wolf, HauntedLayer)) return;
-
-            var start = default(Point);
-            var turn = default(Point);
-            var end = default(Point);
-            var heading = default(Vector);
-            var clear = false;
-            for (var attempt = 0; attempt < 20 && !clear; attempt++)
-            {
-                var ground = OpenGround(AirlinerSpeed);
-                if (ground is not { } spot) break;
-                var angle = BirdBetween(0, 2 * Math.PI);
-                heading = new Vector(Math.Cos(angle), Math.Sin(angle));
-                start = spot;
-                turn = start + heading * BirdBetween(160, 260);
-                end = turn + heading * BirdBetween(160, 260);
-                clear = _gameVm.IsClearWay(start, end, 50);
-            }
-
-            if (!clear)
-            {
-                var idle = new DoubleAnimation(0, 0, TimeSpan.FromSeconds(5)) { BeginTime = delay };
-                idle.Completed += (_, _) => ProwlSkipped(wolf);
-                wolf.BeginAnimation(UIElement.OpacityProperty, idle);
-                return;
-            }
-
-            var shadow = HauntedSurface.ShadowWay * 1.9;
-            var skew = new Matrix(heading.X * WolfScale, heading.Y * WolfScale,
-                -shadow.X * WolfScale, -shadow.Y * WolfScale, 0, 0);
-            ((MatrixTransform)wolf.Children[0].RenderTransform).Matrix = skew;
-            ((MatrixTransform)wolf.Children[1].RenderTransform).Matrix = skew;
-            var facing = Math.Atan2(heading.X, -heading.Y) * 180 / Math.PI;
-            foreach (var index in new[] { 2, 3 })
-                ((RotateTransform)((TransformGroup)wolf.Children[index].RenderTransform).Children[1]).Angle = facing;
-
-            var run1 = (turn - start).Length / 130;
-            var howl = BirdBetween(3, 4.5);
-            var run2 = (end - turn).Length / 150;
-            var reared = run1 + 0.3;
-            var dropped = run1 + 0.3 + howl;
-            var total = dropped + 0.3 + run2;
-
-            var left = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-            var top = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-            foreach (var (at, point) in new[] { (0d, start), (run1, turn), (dropped + 0.3, turn), (total, end) })
-            {
-                var spline = new KeySpline(0.2, 0, 0.6, 1);
-                left.KeyFrames.Add(new SplineDoubleKeyFrame(point.X, KeyTime.FromTimeSpan(Seconds(at)), spline));
-                top.KeyFrames.Add(new SplineDoubleKeyFrame(point.Y, KeyTime.FromTimeSpan(Seconds(at)), spline));
-            }
-            Timeline.SetDesiredFrameRate(left, 30);
-            Timeline.SetDesiredFrameRate(top, 30);
-            wolf.BeginAnimation(Canvas.LeftProperty, left);
-            wolf.BeginAnimation(Canvas.TopProperty, top);
-
-            wolf.Children[0].BeginAnimation(UIElement.OpacityProperty, GaitFade(false, delay, run1, reared, dropped));
-            wolf.Children[2].BeginAnimation(UIElement.OpacityProperty, GaitFade(false, delay, run1, reared, dropped));
-            wolf.Children[1].BeginAnimation(UIElement.OpacityProperty, GaitFade(true, delay, run1, reared, dropped));
-            wolf.Children[3].BeginAnimation(UIElement.OpacityProperty, GaitFade(true, delay, run1, reared, dropped));
-
-            HauntedSound(SoundEffects.Kind.Howl, delay + Seconds(reared - 0.15), 1);
-
-            var sway = new DoubleAnimation(facing - 6, facing + 6, Seconds(RocketAcceleration))
-            {
-                BeginTime = delay + Seconds(reared),
-                AutoReverse = true,
-                RepeatBehavior = new RepeatBehavior(Seconds(howl - 0.3)),
-                EasingFunction = new SineEase { EasingMode = EasingMode.EaseInOut }
-            };
-            Timeline.SetDesiredFrameRate(sway, 20);
-            ((RotateTransform)((TransformGroup)wolf.Children[3].RenderTransform).Children[1])
-                .BeginAnimation(RotateTransform.AngleProperty, sway);
-
-            var fade = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-            fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(0))));
-            fade.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(0.8))));
-            fade.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(total - 0.8))));
-            fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(total))));
-            fade.Completed += (_, _) => ProwlEnded(wolf);
-            wolf.BeginAnimation(UIElement.OpacityProperty, fade);
-        }
-
-        // The running form shows while the wolf runs and the howling one while it stands reared,
-        // from rearing up until it drops back onto all fours.
-        private static DoubleAnimationUsingKeyFrames GaitFade(bool howling, TimeSpan delay, double run1, double reared, double dropped)
+            Data = body,
+            Fill = new RadialGradientBrush(
+                    Color.FromRgb((byte)(140 + shade), (byte)(132 + shade / 2), (byte)120),
+                    Color.FromRgb(42, 38, 36))
+                { GradientOrigin = new(0.3, 0.3), Center = new(0.4, 0.4),
+                    RadiusX = 0.7, RadiusY = 0.7 },
+            Stroke = new SolidColorBrush(Color.FromArgb(0x60, 0x18, 0x16, 0x14)),
+            StrokeThickness = 0.6
+        });
+        for (int pock = (int)(radius / 6); pock > 0; pock--)
         {
-            var running = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-            running.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(0))));
-            running.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(run1))));
-            running.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(reared))));
-            running.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(dropped))));
-            return howling ? Opposite(running) : running;
+            Point center = new(Between(-radius, radius) * 0.5,
+                Between(-radius, radius) * 0.5);
+            double size = Between(1.2, radius * 0.22);
+            rock.Children.Add(new Ellipse { Width = size * 2, Height = size * 2,
+                Fill = new RadialGradientBrush(
+                        Color.FromArgb(0x70, 0x20, 0x1C, 0x1A),
+                        Color.FromArgb(0x20, 0x20, 0x1C, 0x1A))
+                    { GradientOrigin = new(0.35, 0.35) },
+                RenderTransform = new TranslateTransform(center.X - size, center.Y - size) });
         }
+        return rock;
+    }
 
-        // No clear run for the wolf this time: it tries again a little later.
-        private void ProwlSkipped(Canvas wolf) => Prowl(wolf, Seconds(BirdBetween(10, 20)));
+    // Drifts the rock straight across the view through a point near the middle
+    // in 45 to 90 seconds, turning once every 20 to 60 seconds either way.
+    private void DriftAsteroid(Canvas rock, TimeSpan delay)
+    {
+        if (!_spaceAlive || rock.Parent != SpaceLayer) return;
 
-        // The wolf is gone into the dark until its next prowl.
-        private void ProwlEnded(Canvas wolf) => Prowl(wolf, Seconds(BirdBetween(40, 90)));
+        Rect view = _gameVm.CameraView ?? new(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
+        double course = BirdBetween(0, 2 * Math.PI);
+        Vector along = new(Math.Cos(course), Math.Sin(course));
+        Point center = new(view.Left + view.Width * BirdBetween(0.15, 0.85),
+            view.Top + view.Height * BirdBetween(0.15, 0.85));
+        double half = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2 + 40;
+        Point from = center - along * half, to = center + along * half;
+        TimeSpan pacing = TimeSpan.FromSeconds(BirdBetween(45, 90));
+        DoubleAnimation x = new(from.X, to.X, pacing) { BeginTime = delay };
+        DoubleAnimation y = new(from.Y, to.Y, pacing) { BeginTime = delay };
+        double heading = BirdBetween(0, 360);
+        DoubleAnimation spin = new(heading,
+            heading + (_birdRandom.Next(2) == 0 ? 1 : -1) * 360 * pacing.TotalSeconds / BirdBetween(20, 60),
+            pacing) { BeginTime = delay };
+        foreach (AnimationTimeline animation in new AnimationTimeline[] { x, y, spin })
+            Timeline.SetDesiredFrameRate(animation, 20);
+        rock.BeginAnimation(Canvas.LeftProperty, x);
+        rock.BeginAnimation(Canvas.TopProperty, y);
+        ((RotateTransform)rock.RenderTransform).BeginAnimation(RotateTransform.AngleProperty, spin);
+        // Dissolve at the end of the run, like the comet.
+        DoubleAnimationUsingKeyFrames fade = new() { BeginTime = delay };
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.9, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.9, KeyTime.FromTimeSpan(pacing)));
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0,
+            KeyTime.FromTimeSpan(pacing + TimeSpan.FromSeconds(0.1))));
+        fade.Completed += (_, _) => DriftAsteroid(rock, TimeSpan.FromSeconds(BirdBetween(3d, 20d)));
+        rock.BeginAnimation(OpacityProperty, fade);
+    }
 
-        private void UpdateMoon()
+    private readonly List<Canvas> _owlTrees = new();
+
+    private readonly List<Canvas> _ships = new();
+
+    readonly List<AuroraCurtain> _curtains = new();
+    readonly Stopwatch _auroraTicks = new();
+
+    private readonly List<UIElement> _edenFliers = new();
+    readonly List<FogPatch> _fogPatches = new();
+    Vector _fogWay = new(1, 0);
+    readonly Stopwatch _fogTicks = new();
+    readonly Random _birdRandom = new();
+    string _birdsFor = "";
+    string _lavaFor = "";
+    string _whalesFor = "";
+    readonly List<(Ellipse, ScaleTransform, TranslateTransform)> _trail = new();
+    (double Wheel, double X, double Y) _cameraTo = (1, 0, 0);
+
+    public GameWindow()
+    {
+        InitializeComponent();
+        PreviewKeyDown += GameWindow_PreviewKeyDown;
+        SizeChanged += (_, _) => PlaceOwlTrees();
+        AddTrail();
+        SoundEffects.Preload();
+        _gameVm = App.Current.Services.GetRequiredService<GameViewModel>();
+        DataContext = _gameVm;
+        AllowsTransparency = IsTransparencyFor(_gameVm.Settings.Background);
+        if (!AllowsTransparency)
+            Background = Brushes.Black;
+        PlaceOnScreens();
+        _gameVm.PropertyChanged += GameVm_PropertyChanged;
+        _gameVm.RoundChanged += GameVm_RoundChanged;
+        _gameVm.RoundEnded += GameVm_RoundEnded;
+        _gameVm.Settings.PropertyChanged += Settings_PropertyChanged;
+        Loaded += (_, _) =>
         {
-            var abnormal = _gameVm.Settings.Background == "Moon";
-            if (abnormal == _moonAlive) return;
-            _moonAlive = abnormal;
-
-            MoonLayer.Children.Clear();
-            var crafts = from free in BirdLayer.Children.OfType<Canvas>()
-                where free.Tag is "Station" or "Shuttle"
-                select free;
-            foreach (var craft in crafts.ToList())
-                BirdLayer.Children.Remove(craft);
-            if (!abnormal) return;
-
-            var challenger = MakeImpact();
-            MoonLayer.Children.Add(challenger);
-            Strike(challenger,
-                TimeSpan.FromSeconds(6 + _birdRandom.NextDouble() * 10));
-
-            var station = MakeCraft("Station", AddStation, 0.95);
-            BirdLayer.Children.Add(station);
-            FlyOver(station,
-                TimeSpan.FromSeconds(12 + _birdRandom.NextDouble() * 15));
-            var mobile = MakeCraft("Shuttle", AddShuttle, BiplaneSize);
-            BirdLayer.Children.Add(mobile);
-            FlyOver(mobile, TimeSpan.FromSeconds(25 + _birdRandom.NextDouble() * 20));
-
-            for (var i = 0; i < 2; i++)
-            {
-                var gray = MakeGray();
-                MoonLayer.Children.Add(gray);
-                Sneak(gray, TimeSpan.FromSeconds(3 + i * 6 + _birdRandom.NextDouble() * 4));
-            }
-
-            if (OpenGround(BarrelSpeed) is { } spot)
-            {
-                var rover = MakeRover();
-                Canvas.SetLeft(rover, spot.X);
-                Canvas.SetTop(rover, spot.Y);
-                MoonLayer.Children.Add(rover);
-                Rove(rover, TimeSpan.FromSeconds(3));
-            }
-        }
+            if (_gameVm.IsRoundOver) ShowGameOver();
+        };
+        Loaded += (_, _) => PlayIfComputer();
+        CourseScoreCard.DataContext = App.Current.Services.GetRequiredService<ClubhouseViewModel>();
+        Loaded += (_, _) =>
+        {
+            UpdateBackdropPill();
+            UpdateScoreCard();
+            CacheDrawnBackdrops();
+        };
+        Loaded += (_, _) =>
+        {
+            MoveCamera(CameraMove.Glide, TimeSpan.FromSeconds(0.8));
+            UpdateBirds();
+            UpdateWhales();
+            UpdateLava();
+            UpdateMoon();
+            UpdateSpace();
+            UpdateEden();
+            UpdateArcade();
+            UpdateHaunted();
+            UpdateAurora();
+            UpdateOwls();
+            UpdateWindsock();
+            UpdateMusic();
+            UpdateAmbience();
+        };
     }
 }
