@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using System.Windows.Shapes;
 using BravoTra.Diagnostics;
 using IslandGolf.Models;
 using IslandGolf.Services;
@@ -152,10 +151,10 @@ public partial class ClubhouseWindow : Window
             return;
         }
 
-        string flying = _vm.Settings.NextCourseBackground;
+        string nextBackground = _vm.Settings.NextCourseBackground;
         if (PlayAgain())
         {
-            _vm.Settings.Background = flying;
+            _vm.Settings.Background = nextBackground;
         }
     }
 
@@ -653,8 +652,7 @@ public partial class ClubhouseWindow : Window
         }
 
         _choosingColorFor = player;
-        ItemsControl picker = ColorChoices;
-        picker.ItemsSource ??= Player.Palette;
+        ColorChoices.ItemsSource ??= Player.Palette;
         ColorPopup.PlacementTarget = sender as UIElement;
         ColorPopup.IsOpen = true;
         e.Handled = true; // Not a click on the panel itself.
