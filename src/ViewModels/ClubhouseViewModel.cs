@@ -25,7 +25,7 @@ public partial class ClubhouseViewModel : ObservableObject {
 
     public StoreLicense License { get; }
     public UserSettings Settings { get; }
-    public System.Collections.Generic.IReadOnlyList<GolferSlot> Golfers { get; }
+    public IReadOnlyList<GolferSlot> Golfers { get; }
     public UpdateCheck Updates { get; }
 
     [ObservableProperty, NotifyPropertyChangedFor(nameof(IsRoundInPlay))]
