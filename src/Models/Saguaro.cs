@@ -1,5 +1,3 @@
-using CommunityToolkit.Mvvm.ComponentModel;
-
 namespace IslandGolf.Models
 {
     // cactus: tall standing prop, island space

@@ -1,5 +1,3 @@
-using CommunityToolkit.Mvvm.ComponentModel;
-
 namespace IslandGolf.Models
 {
     // waterside: wood decor, island space
