@@ -51,7 +51,7 @@ public partial class Boulder : ObservableObject, IMove
         int points = random.Next(6, 10);
 
         // Vertical squash applied to the outline.
-        double facing = 0.75 + random.NextDouble() * 0.2;
+        double squash = 0.75 + random.NextDouble() * 0.2;
 
         var vertices = new Point[points];
         for (int i = 0; i < points; i++)
@@ -60,7 +60,7 @@ public partial class Boulder : ObservableObject, IMove
             double reach = radius * (0.68 + random.NextDouble() * 0.32);
 
             vertices[i] = new Point(radius, radius)
-                + new Vector(Math.Cos(angle) * reach, Math.Sin(angle) * reach * facing);
+                + new Vector(Math.Cos(angle) * reach, Math.Sin(angle) * reach * squash);
         }
 
         Outline = Polygon(vertices);
@@ -68,7 +68,7 @@ public partial class Boulder : ObservableObject, IMove
         // The same outline shrunk to 58% and shifted toward the top-left.
         var shift = new Vector(-radius * 0.14, -radius * 0.16);
         Facet = Polygon(vertices.Select(
-            p => new Point(radius, radius) + shift + ((Vector)(p - new Point(radius, radius))) * 0.58).ToArray());
+            p => new Point(radius, radius) + shift + (p - new Point(radius, radius)) * 0.58).ToArray());
     }
 
     public Point GetCenterPoint() => new(X + W * 0.5, Y + H * 0.5);
