@@ -56,9 +56,9 @@ public class Bunker : Fairway
                 int crest = 0;
                 while (x < W)
                 {
-                    double w = crest % 2 == 0 ? -GrooveWave : GrooveWave;
+                    double bulge = crest % 2 == 0 ? -GrooveWave : GrooveWave;
                     c.QuadraticBezierTo(
-                        new Point(x + WaveLength / 4, y + w * 2),
+                        new Point(x + WaveLength / 4, y + bulge * 2),
                         new Point(x + WaveLength / 2, y),
                         true, true);
 
