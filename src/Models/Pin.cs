@@ -43,7 +43,7 @@ namespace IslandGolf.Models
             var flat = 0.68 + random.NextDouble() * 0.32;     // squash: 0.68 gives 2:3 ovals, 1.0 a circle
             var angle = random.NextDouble() * Math.PI * 2;
             var picks = random.NextDouble();                  // one roll, two rarities
-            var spike = random.Next(Lobes);
+            var dipped = random.Next(Lobes);
 
             var center = new Point(radius, radius);
             var pts = new Point[Lobes];
@@ -52,9 +52,9 @@ namespace IslandGolf.Models
                 var t = Math.PI * 2 * i / Lobes;
                 // >= 0.88 always, before any dip
                 var k = 0.88 + random.NextDouble() * 0.12;
-                if (picks < 0.2 && (i == spike || i == (spike + Lobes / 2) % Lobes)) k *= 0.72;
-                else if (picks < 0.45 && i == spike) k *= 0.7;
-                var u = new System.Windows.Vector(Math.Cos(t) * r * k, Math.Sin(t) * r * k * flat);
+                if (picks < 0.2 && (i == dipped || i == (dipped + Lobes / 2) % Lobes)) k *= 0.72;
+                else if (picks < 0.45 && i == dipped) k *= 0.7;
+                var u = new Vector(Math.Cos(t) * r * k, Math.Sin(t) * r * k * flat);
                 pts[i] = center + new Vector(u.X * Math.Cos(angle) - u.Y * Math.Sin(angle), u.X * Math.Sin(angle) + u.Y * Math.Cos(angle));
             }
 
