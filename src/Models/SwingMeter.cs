@@ -65,17 +65,17 @@ public partial class SwingMeter : ObservableObject
     void Strike()
     {
         Phase = SwingPhase.Flight;
-        var speed = Math.Abs(Power - PowerTarget) - Tolerance;
-        _pull = speed <= 0 ? 0 : Math.Min(speed * PullPerPercent, MaxPull) * (Random.Shared.Next(2) == 0 ? 1 : -1);
-        Prompt = speed <= 0 ? "Perfect!" : Power < PowerTarget ? "Short" : "Long";
+        var miss = Math.Abs(Power - PowerTarget) - Tolerance;
+        _pull = miss <= 0 ? 0 : Math.Min(miss * PullPerPercent, MaxPull) * (Random.Shared.Next(2) == 0 ? 1 : -1);
+        Prompt = miss <= 0 ? "Perfect!" : Power < PowerTarget ? "Short" : "Long";
         Struck();
     }
     public bool Hit()
     {
         if (Phase != SwingPhase.Downswing) return false;
         Phase = SwingPhase.Flight;
-        var curve = Curve; var true_ = Math.Abs(Power - PowerTarget) <= Tolerance;
-        Prompt = curve == 0 ? (true_ ? "Perfect!" : "Straight") : curve < 0 ? "Hook" : Math.Abs(Backswing - Perfect) <= Tolerance ? "Overswung" : "Slice";
+        var curve = Curve; var onTarget = Math.Abs(Power - PowerTarget) <= Tolerance;
+        Prompt = curve == 0 ? (onTarget ? "Perfect!" : "Straight") : curve < 0 ? "Hook" : Math.Abs(Backswing - Perfect) <= Tolerance ? "Overswung" : "Slice";
         Struck();
         return true;
     }
