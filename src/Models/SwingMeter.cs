@@ -112,7 +112,7 @@ public partial class SwingMeter : ObservableObject
                 if (Backswing >= Max) Release();
                 break;
             case SwingPhase.Downswing:
-                Power = Math.Min(Max, Power + Max * seconds);
+                Power = Math.Min(Max, Power + DownswingRate * seconds);
                 return Power >= Max && Hit();
         }
         return false;
