@@ -75,7 +75,7 @@ public partial class Hole : ObservableObject, IMove
     {
         HoleAir.Airless or HoleAir.Still => 0.0,
         HoleAir.Gale => Math.Round(GaleLow
-            + (22.0 - GaleLow) * Math.Min(1.0, Wind.Speed / 22.0)),
+            + (Wind.MaxSpeed - GaleLow) * Math.Min(1.0, Wind.Speed / Wind.MaxSpeed)),
         _ => Wind.Speed,
     };
 
