@@ -43,18 +43,18 @@ public static class HoleDiagram
         // nearest to, so the islands spread apart while their own pieces stay
         // together on them.
         List<IMove> islands = [hole.TeeLoc, hole.PinLoc, .. hole.Fairways];
-        IMove At(Point p)
+        IMove NearestIsland(Point p)
             => islands.MinBy(i => (p - i.GetCenterPoint()).Length - Math.Max(i.W, i.H) / 2);
         void Blown(DrawingContext dc, Point at, Action draw)
         {
-            var centre = At(at).GetCenterPoint();
+            var centre = NearestIsland(at).GetCenterPoint();
             dc.PushTransform(new ScaleTransform(Enlarge, Enlarge, centre.X, centre.Y));
             draw();
             dc.Pop();
         }
         Rect AreaOf(IMove item, double reach)
         {
-            var centre = At(item.GetCenterPoint()).GetCenterPoint();
+            var centre = NearestIsland(item.GetCenterPoint()).GetCenterPoint();
             var magnified = centre + (item.GetCenterPoint() - centre) * Enlarge;
             reach *= Enlarge;
             return new Rect(magnified.X - reach, magnified.Y - reach, reach * 2, reach * 2);
@@ -119,9 +119,9 @@ public static class HoleDiagram
         }
 
         var turned = new RotateTransform(heading, start.X, start.Y);
-        var reaches = new List<Rect> { AreaOf(hole.TeeLoc, R(hole.TeeLoc)), AreaOf(hole.PinLoc, R(hole.PinLoc)) };
-        reaches.AddRange(hole.Fairways.Select(f => AreaOf(f, R(f))));
-        reaches.AddRange(hole.Bunkers.Select(b => AreaOf(b, R(b))));
+        var reaches = new List<Rect> { AreaOf(hole.TeeLoc, HalfDiagonal(hole.TeeLoc)), AreaOf(hole.PinLoc, HalfDiagonal(hole.PinLoc)) };
+        reaches.AddRange(hole.Fairways.Select(f => AreaOf(f, HalfDiagonal(f))));
+        reaches.AddRange(hole.Bunkers.Select(b => AreaOf(b, HalfDiagonal(b))));
         reaches.AddRange(hole.Palms.Select(p => AreaOf(p, p.CanopyRadius)));
         reaches.AddRange(hole.Boulders.Select(b => AreaOf(b, b.Radius)));
         var surroundings = reaches.Select(turned.TransformBounds).Aggregate(Rect.Union);
@@ -153,7 +153,7 @@ public static class HoleDiagram
         dc.Pop();
     }
 
-    internal static double R(IMove item) => Math.Sqrt(item.W * item.W + item.H * item.H) / 2;
+    internal static double HalfDiagonal(IMove item) => Math.Sqrt(item.W * item.W + item.H * item.H) / 2;
 
     static T Frozen<T>(T freezable) where T : Freezable
     {
