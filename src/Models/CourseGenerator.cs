@@ -557,13 +557,13 @@ public static class CourseGenerator
 
     // --- Bunkers and fairways ---------------------------------------------------------------------
 
-    private static void AddBunkers(Hole hole, int greenBunkers, double approach, double size, Random random)
+    private static void AddBunkers(Hole hole, int greenBunkers, double finalHeading, double size, Random random)
     {
         Point pin = hole.PinLoc.GetCenterPoint();
         double side = random.Next(2) == 0 ? -1 : 1;
         for (int i = 0; i < greenBunkers; i++)
         {
-            double angle = approach + Degrees(Between(random, 40, hole.Contest == Contest.ClosestToPin ? 90 : 140)) * side;
+            double angle = finalHeading + Degrees(Between(random, 40, hole.Contest == Contest.ClosestToPin ? 90 : 140)) * side;
             double length = Between(random, 90, 130) * size;
             Point at = pin + new Vector(Math.Cos(angle), Math.Sin(angle)) * (hole.PinLoc.EdgeToward(angle) + length * 0.5 * 0.3);
             hole.Bunkers.Add(MakeBunker(at, angle + Math.PI / 2, length, Between(random, 60, 85) * size, random));
