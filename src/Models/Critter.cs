@@ -1,10 +1,10 @@
 namespace IslandGolf.Models;
 
 // anything that wanders on an island with a position and heading
-// the id is the index into Main's critter brush table
+// its kind picks how the game window draws it and how it roams
 public class Critter
 {
-    // base kinds, index into Main._critter
+    // base kinds
     public const int SandLizard = 0, CollaredLizard = 1, Tarantula = 2, SwampKinds = 3;
     public const int Alligator = 3, Frog = 4, Python = 5, ArcticKinds = 5;
     public const int Penguins = 6, SealOnIce = 7, Seal = 8, PolarBear = 9, SwimmingBear = 10;
