@@ -121,7 +121,7 @@ public partial class GameWindow : Window
             After(chase, TimeSpan.FromSeconds(over), () =>
             {
                 chase.Children.Clear();
-                Chase(chase, TimeSpan.FromSeconds(BirdBetween(GhostGap, BarrelSpeed)));
+                Chase(chase, TimeSpan.FromSeconds(BirdBetween(30, 60)));
             }, true);
         });
     }
@@ -129,8 +129,8 @@ public partial class GameWindow : Window
     private static Vector MarchAt(int beat)
     {
         int lap = beat / 7, split = beat % 7;
-        return new((lap % 2 == 0 ? split : 6 - split) * 8.0,
-                   lap * 12.0);
+        return new((lap % 2 == 0 ? split : 6 - split) * MarchStep,
+                   lap * MarchDrop);
     }
 
     // Space invaders: two rows march side to side and down the view on the beat while the
@@ -146,12 +146,12 @@ public partial class GameWindow : Window
             invasion.Opacity = 1;
             const double width = 208;
             const double height = 180;
-            Point start = new(BirdBetween(view.Left + GhostGap, Math.Max(view.Left + GhostGap, view.Right - width - GhostGap)), BirdBetween(view.Top + GhostGap, Math.Max(view.Top + GhostGap, view.Bottom - height - GhostGap)));
+            Point start = new(BirdBetween(view.Left + 30, Math.Max(view.Left + 30, view.Right - width - 30)), BirdBetween(view.Top + 30, Math.Max(view.Top + 30, view.Bottom - height - 30)));
             Canvas.SetLeft(invasion, start.X);
             Canvas.SetTop(invasion, start.Y);
-            TimeSpan beat = TimeSpan.FromSeconds(0.5);
+            TimeSpan beat = TimeSpan.FromSeconds(MarchBeat);
             List<Vector> march = Enumerable.Range(0, MarchSteps).Select(MarchAt).ToList();
-            TimeSpan through = beat * DeerSpeed;
+            TimeSpan through = beat * MarchSteps;
             Color[] hues = [Color.FromRgb(255, 79, 216), Color.FromRgb(124, 255, 90)];
 
             for (int wave = 0; wave < 6; wave++)
@@ -159,14 +159,14 @@ public partial class GameWindow : Window
                 BackdropSound("Retro", SoundEffects.Kind.March, (beat * 4 * wave), 0.25);
             }
 
-            List<int> doomed = Enumerable.Range(0, EmberCount).OrderBy(_ => _birdRandom.Next()).Take(4).ToList();
-            List<double> payday = doomed.Select((_, i) => 2 + (i * DiggerScale) + BirdBetween(0, 0.6)).ToList();
+            List<int> doomed = Enumerable.Range(0, InvaderColumns * InvaderRows).OrderBy(_ => _birdRandom.Next()).Take(4).ToList();
+            List<double> payday = doomed.Select((_, i) => 2 + (i * 2.6) + BirdBetween(0, 0.6)).ToList();
 
-            for (int row = 0; row < 2; row++)
+            for (int row = 0; row < InvaderRows; row++)
             {
-                for (int column = 0; column < 5; column++)
+                for (int column = 0; column < InvaderColumns; column++)
                 {
-                    Point home = new(column * InvaderGap + PeacockSpeed, row * 28 + 12);
+                    Point home = new(column * InvaderGap + 14, row * 28 + 12);
                     Canvas invader = new();
                     SolidColorBrush hue = Frozen(hues[row % hues.Length]);
                     Path one = new() { Data = InvaderFrames[0], Fill = hue };
@@ -179,12 +179,12 @@ public partial class GameWindow : Window
                     one.BeginAnimation(OpacityProperty, Steps(Enumerable.Range(0, MarchSteps).Select(s => s % 2 == 0 ? 1.0 : 0.0), beat, TimeSpan.Zero));
                     two.BeginAnimation(OpacityProperty, Steps(Enumerable.Range(0, MarchSteps).Select(s => s % 2 == 0 ? 0.0 : 1.0), beat, TimeSpan.Zero));
 
-                    int slot = doomed.IndexOf((row * 5) + column);
+                    int slot = doomed.IndexOf((row * InvaderColumns) + column);
 
                     if (slot >= 0)
                     {
                         double t = payday[slot];
-                        int beats = (int)((t + 0.3) / 0.5);
+                        int beats = (int)((t + 0.3) / MarchBeat);
                         Vector here = MarchAt(Math.Min(beats, 23));
                         double dive = (150 - (home.Y + here.Y)) / 420;
                         TimeSpan death = TimeSpan.FromSeconds(t + dive);
@@ -207,13 +207,13 @@ public partial class GameWindow : Window
 
                         Rectangle bolt = new()
                         {
-                            Width = DragonSize,
+                            Width = 2.2,
                             Height = 9,
                             Fill = Brushes.White,
                             Opacity = 0
                         };
 
-                        Canvas.SetLeft(bolt, at.X - BiplaneSize);
+                        Canvas.SetLeft(bolt, at.X - 1.1);
                         _ = invasion.Children.Add(bolt);
 
                         bolt.BeginAnimation(Canvas.TopProperty, new DoubleAnimation
@@ -239,10 +239,10 @@ public partial class GameWindow : Window
 
             for (int slot = 0; slot < doomed.Count; slot++)
             {
-                int column = doomed[slot] % 5;
-                int beats = (int)((payday[slot] + 0.3) / 0.5);
-                double under = column * InvaderGap + PeacockSpeed + MarchAt(Math.Min(beats, 23)).X;
-                slide.KeyFrames.Add(new LinearDoubleKeyFrame(at0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(Math.Max(0, payday[slot] - AirlinerSize)))));
+                int column = doomed[slot] % InvaderColumns;
+                int beats = (int)((payday[slot] + 0.3) / MarchBeat);
+                double under = column * InvaderGap + 14 + MarchAt(Math.Min(beats, 23)).X;
+                slide.KeyFrames.Add(new LinearDoubleKeyFrame(at0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(Math.Max(0, payday[slot] - 0.9)))));
                 slide.KeyFrames.Add(new LinearDoubleKeyFrame(under, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(payday[slot]))));
                 at0 = under;
             }
@@ -257,7 +257,7 @@ public partial class GameWindow : Window
             }
 
             flash.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(through)));
-            flash.Completed += (_, _) => Invade(invasion, TimeSpan.FromSeconds(BirdBetween(GhostGap, BarrelSpeed)));
+            flash.Completed += (_, _) => Invade(invasion, TimeSpan.FromSeconds(BirdBetween(30, 60)));
             invasion.BeginAnimation(OpacityProperty, flash);
         });
     }
@@ -269,7 +269,7 @@ public partial class GameWindow : Window
         StopAurora();
         _auroraOn = wanted;
         var my = _auroraShowing;
-        if (wanted) AuroraAfter(20 * (1 + _birdRandom.NextDouble()), my, () => LightAurora(my));
+        if (wanted) AuroraAfter(FirstDarkSpell * (1 + _birdRandom.NextDouble()), my, () => LightAurora(my));
     }
 
     private void StopAurora()
@@ -308,10 +308,10 @@ public partial class GameWindow : Window
 
         var view = _gameVm.CameraView
                    ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < AuroraCurtains; i++)
         {
             var spot = new Point(
-                view.Left + view.Width * (i + Between(0.25, 0.75)) / 3,
+                view.Left + view.Width * (i + Between(0.25, 0.75)) / AuroraCurtains,
                 view.Top + view.Height * Between(0.18, 0.55));
             var transform = new TransformGroup
             {
@@ -348,7 +348,7 @@ public partial class GameWindow : Window
         _auroraTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(0.25) };
         _auroraTimer.Tick += (_, _) => TickAurora();
         _auroraTimer.Start();
-        AuroraAfter(150 * Between(1, 1.6), showing, () => FadeAurora(showing));
+        AuroraAfter(AuroraStays * Between(1, 1.6), showing, () => FadeAurora(showing));
     }
 
     // Four times a second: each curtain gathers over AuroraGathers seconds from its own delay,
@@ -484,7 +484,7 @@ public partial class GameWindow : Window
             {
                 Children =
                 {
-                    new ScaleTransform(1.25, 1.25),
+                    new ScaleTransform(CoyoteSize, CoyoteSize),
                     new RotateTransform(),
                     new TranslateTransform(BikeShadow.X, BikeShadow.Y),
                 },
@@ -494,7 +494,7 @@ public partial class GameWindow : Window
         {
             RenderTransform = new TransformGroup
             {
-                Children = { new ScaleTransform(1.25, 1.25), new RotateTransform() },
+                Children = { new ScaleTransform(CoyoteSize, CoyoteSize), new RotateTransform() },
             },
         };
         var coat = Brushes.Black;
