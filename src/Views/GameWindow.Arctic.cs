@@ -160,7 +160,7 @@ public partial class GameWindow : Window
             }
 
             List<int> doomed = Enumerable.Range(0, InvaderColumns * InvaderRows).OrderBy(_ => _birdRandom.Next()).Take(4).ToList();
-            List<double> payday = doomed.Select((_, i) => 2 + (i * 2.6) + BirdBetween(0, 0.6)).ToList();
+            List<double> shotAt = doomed.Select((_, i) => 2 + (i * 2.6) + BirdBetween(0, 0.6)).ToList();
 
             for (int row = 0; row < InvaderRows; row++)
             {
@@ -183,11 +183,11 @@ public partial class GameWindow : Window
 
                     if (slot >= 0)
                     {
-                        double t = payday[slot];
+                        double t = shotAt[slot];
                         int beats = (int)((t + 0.3) / MarchBeat);
                         Vector here = MarchAt(Math.Min(beats, 23));
-                        double dive = (150 - (home.Y + here.Y)) / 420;
-                        TimeSpan death = TimeSpan.FromSeconds(t + dive);
+                        double flight = (150 - (home.Y + here.Y)) / 420;
+                        TimeSpan death = TimeSpan.FromSeconds(t + flight);
                         invader.BeginAnimation(OpacityProperty, Steps([1.0, 0.0], death, TimeSpan.Zero));
                         BackdropSound("Retro", SoundEffects.Kind.Laser, TimeSpan.FromSeconds(t), 0.14);
                         BackdropSound("Retro", SoundEffects.Kind.Zapped, death, 0.18);
@@ -220,35 +220,35 @@ public partial class GameWindow : Window
                         {
                             From = 138,
                             To = at.Y,
-                            Duration = TimeSpan.FromSeconds(dive),
+                            Duration = TimeSpan.FromSeconds(flight),
                             BeginTime = TimeSpan.FromSeconds(t)
                         });
 
-                        bolt.BeginAnimation(OpacityProperty, Steps([1.0, 0.0], TimeSpan.FromSeconds(dive), TimeSpan.FromSeconds(t)));
+                        bolt.BeginAnimation(OpacityProperty, Steps([1.0, 0.0], TimeSpan.FromSeconds(flight), TimeSpan.FromSeconds(t)));
                     }
                 }
             }
 
             // The cannon starts mid-row and slides under each doomed invader as it fires.
-            Path bin = new() { Data = CannonShape, Fill = Frozen(Color.FromRgb(79, 255, 106)) };
-            Canvas.SetTop(bin, 150);
-            _ = invasion.Children.Add(bin);
+            Path cannon = new() { Data = CannonShape, Fill = Frozen(Color.FromRgb(79, 255, 106)) };
+            Canvas.SetTop(cannon, 150);
+            _ = invasion.Children.Add(cannon);
             DoubleAnimationUsingKeyFrames slide = new();
-            double at0 = width / 2;
-            slide.KeyFrames.Add(new LinearDoubleKeyFrame(at0, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            double cannonX = width / 2;
+            slide.KeyFrames.Add(new LinearDoubleKeyFrame(cannonX, KeyTime.FromTimeSpan(TimeSpan.Zero)));
 
             for (int slot = 0; slot < doomed.Count; slot++)
             {
                 int column = doomed[slot] % InvaderColumns;
-                int beats = (int)((payday[slot] + 0.3) / MarchBeat);
+                int beats = (int)((shotAt[slot] + 0.3) / MarchBeat);
                 double under = column * InvaderGap + 14 + MarchAt(Math.Min(beats, 23)).X;
-                slide.KeyFrames.Add(new LinearDoubleKeyFrame(at0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(Math.Max(0, payday[slot] - 0.9)))));
-                slide.KeyFrames.Add(new LinearDoubleKeyFrame(under, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(payday[slot]))));
-                at0 = under;
+                slide.KeyFrames.Add(new LinearDoubleKeyFrame(cannonX, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(Math.Max(0, shotAt[slot] - 0.9)))));
+                slide.KeyFrames.Add(new LinearDoubleKeyFrame(under, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(shotAt[slot]))));
+                cannonX = under;
             }
 
             Timeline.SetDesiredFrameRate(slide, 30);
-            bin.BeginAnimation(Canvas.LeftProperty, slide);
+            cannon.BeginAnimation(Canvas.LeftProperty, slide);
             DoubleAnimationUsingKeyFrames flash = new();
 
             foreach ((double gap, int state) in new[] { (0d, 0), (0.1, 1), (0.2, 0), (0.3, 1) })
@@ -268,8 +268,8 @@ public partial class GameWindow : Window
         if (wanted == _auroraOn) return;
         StopAurora();
         _auroraOn = wanted;
-        var my = _auroraShowing;
-        if (wanted) AuroraAfter(FirstDarkSpell * (1 + _birdRandom.NextDouble()), my, () => LightAurora(my));
+        var showing = _auroraShowing;
+        if (wanted) AuroraAfter(FirstDarkSpell * (1 + _birdRandom.NextDouble()), showing, () => LightAurora(showing));
     }
 
     private void StopAurora()
@@ -386,36 +386,36 @@ public partial class GameWindow : Window
         using (var context = drawn.RenderOpen())
         {
             const double width = CurtainWidth, height = CurtainHeight;
-            const double dragon = 2.2;
-            for (double x = 4; x < width - 4; x += dragon)
+            const double stride = 2.2;
+            for (double x = 4; x < width - 4; x += stride)
             {
                 double share = x / width;
                 double y = height * 0.74
                            + 14 * Math.Sin(2 * Math.PI * share * 1.2 + phase)
                            + 6 * Math.Sin(2 * Math.PI * share * 3.4 + slant);
-                double samples = Math.Pow(Math.Sin(Math.PI * share), 0.9);
-                double bright = samples * Math.Clamp(
+                double envelope = Math.Pow(Math.Sin(Math.PI * share), 0.9);
+                double bright = envelope * Math.Clamp(
                     0.45 + 0.3 * Math.Sin(2 * Math.PI * share * 2.3 + crease)
                          + 0.25 * Math.Sin(2 * Math.PI * share * 7.1 + ragged)
                          + Between(-0.15, 0.15), 0.05, 1.0);
-                byte AlphaAt(double share) => (byte)Math.Clamp(255 * share * bright, 0, 255);
+                byte AlphaAt(double strength) => (byte)Math.Clamp(255 * strength * bright, 0, 255);
                 double reach = (60 + 55 * (0.5 + 0.5 * Math.Sin(2 * Math.PI * share * 1.7 + slant))
-                                + Between(-12, 12)) * (0.6 + 0.4 * samples);
+                                + Between(-12, 12)) * (0.6 + 0.4 * envelope);
                 double span = reach + 14;
-                var backdrop = new LinearGradientBrush
+                var streak = new LinearGradientBrush
                 {
                     MappingMode = BrushMappingMode.Absolute,
                     StartPoint = new Point(x, y + 14),
                     EndPoint = new Point(x, y - reach),
                 };
-                backdrop.GradientStops.Add(new GradientStop(Color.FromArgb(0, 108, 255, 168), 0));
-                backdrop.GradientStops.Add(new GradientStop(
+                streak.GradientStops.Add(new GradientStop(Color.FromArgb(0, 108, 255, 168), 0));
+                streak.GradientStops.Add(new GradientStop(
                     Color.FromArgb(AlphaAt(.55), 108, 255, 168), 14 * 1.4 / span));
-                backdrop.GradientStops.Add(new GradientStop(Color.FromArgb(AlphaAt(.32), 60, 232, 200), .45));
-                backdrop.GradientStops.Add(new GradientStop(Color.FromArgb(AlphaAt(.16), 154, 112, 255), .78));
-                backdrop.GradientStops.Add(new GradientStop(Color.FromArgb(0, 154, 112, 255), 1));
-                backdrop.Freeze();
-                context.DrawRectangle(backdrop, null, new Rect(x - 3.2 / 2, y - reach, 3.2, span));
+                streak.GradientStops.Add(new GradientStop(Color.FromArgb(AlphaAt(.32), 60, 232, 200), .45));
+                streak.GradientStops.Add(new GradientStop(Color.FromArgb(AlphaAt(.16), 154, 112, 255), .78));
+                streak.GradientStops.Add(new GradientStop(Color.FromArgb(0, 154, 112, 255), 1));
+                streak.Freeze();
+                context.DrawRectangle(streak, null, new Rect(x - 3.2 / 2, y - reach, 3.2, span));
             }
         }
         var rendered = new RenderTargetBitmap(CurtainWidth, CurtainHeight, 96, 96, PixelFormats.Pbgra32);
@@ -507,15 +507,15 @@ public partial class GameWindow : Window
         var pupil = Solid(26, 20, 14);
         foreach (var place in PackPlaces)
         {
-            var underneath = new Canvas
+            var shadow = new Canvas
             {
                 RenderTransform = new TranslateTransform(place.X, place.Y),
             };
-            Add(underneath, CoyoteBody, coat);
-            Add(underneath, CoyoteTail, coat);
-            Add(underneath, CoyoteHead, coat);
-            Add(underneath, CoyoteEars, coat);
-            shadows.Children.Add(underneath);
+            Add(shadow, CoyoteBody, coat);
+            Add(shadow, CoyoteTail, coat);
+            Add(shadow, CoyoteHead, coat);
+            Add(shadow, CoyoteEars, coat);
+            shadows.Children.Add(shadow);
 
             var figure = new Canvas
             {
