@@ -32,8 +32,8 @@ public partial class GameWindow
         var walker = (Walker)animal.Tag;
         double speed = peacock ? PeacockSpeed : DeerSpeed;
         var body = (Canvas)animal.Children[1];
-        var room = new Rect(GhostGap, GhostGap,
-            _gameVm.ScreenWidth - BarrelSpeed, _gameVm.ScreenHeight - BarrelSpeed);
+        var room = new Rect(30, 30,
+            _gameVm.ScreenWidth - 60, _gameVm.ScreenHeight - 60);
 
         // Up to a dozen random tries for somewhere to walk: a turn of up to
         // 110 degrees either way, 40 to 140 units on, inside the island and
@@ -45,10 +45,10 @@ public partial class GameWindow
             for (var candidate = 0; candidate < 12 && bearing is null; candidate++)
             {
                 double turn = walker.Heading + BirdBetween(-110, 110);
-                double length = BirdBetween(40, TreeRoom);
+                double length = BirdBetween(40, 140);
                 var point = walker.At + new Vector(
                     Math.Cos(turn * Math.PI / 180), Math.Sin(turn * Math.PI / 180)) * length;
-                if (room.Contains(point) && _gameVm.IsClearWay(walker.At, point, DeerSpeed))
+                if (room.Contains(point) && _gameVm.IsClearWay(walker.At, point, 24))
                 {
                     bearing = point;
                     heading = turn;
@@ -116,13 +116,13 @@ public partial class GameWindow
             }
             clock.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.Zero)));
             clock.KeyFrames.Add(new EasingDoubleKeyFrame(tailUp,
-                KeyTime.FromTimeSpan(TimeSpan.FromSeconds(AirlinerSize)),
+                KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.9)),
                 new BackEase { Amplitude = 0.2 }));
-            for (double at = AirlinerSize + 0.6; display && at < pause.TotalSeconds - 1.2; at += 0.12)
+            for (double at = 0.9 + 0.6; display && at < pause.TotalSeconds - 1.2; at += 0.12)
                 clock.KeyFrames.Add(new DiscreteDoubleKeyFrame(at % 0.24 < 0.12 ? 0.97 : 1.0,
                     KeyTime.FromTimeSpan(TimeSpan.FromSeconds(at))));
             clock.KeyFrames.Add(new LinearDoubleKeyFrame(tailUp,
-                KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(AirlinerSize))));
+                KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(0.9))));
             clock.KeyFrames.Add(new LinearDoubleKeyFrame(0,
                 KeyTime.FromTimeSpan(pause)));
             var runs = Enumerable.Range(0, 3).Select(_ => clock.Clone()).ToArray();
@@ -147,21 +147,21 @@ public partial class GameWindow
             // look round, and is up again as the pause ends.
             var dig = (ScaleTransform)((Canvas)body.Children[^1]).RenderTransform;
             clock.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
-            clock.KeyFrames.Add(new EasingDoubleKeyFrame(StagingAt, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6)),
+            clock.KeyFrames.Add(new EasingDoubleKeyFrame(0.72, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6)),
                 new SineEase()));
             for (double start = BirdBetween(2, 4);
-                 start < pause.TotalSeconds - DiggerScale; start += BirdBetween(3, 6))
+                 start < pause.TotalSeconds - 2.6; start += BirdBetween(3, 6))
             {
-                clock.KeyFrames.Add(new LinearDoubleKeyFrame(StagingAt,
+                clock.KeyFrames.Add(new LinearDoubleKeyFrame(0.72,
                     KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start))));
                 clock.KeyFrames.Add(new EasingDoubleKeyFrame(1,
                     KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start + 0.4)), new SineEase()));
                 clock.KeyFrames.Add(new LinearDoubleKeyFrame(1,
-                    KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start + BaronLag))));
-                clock.KeyFrames.Add(new EasingDoubleKeyFrame(StagingAt,
+                    KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start + 1.4))));
+                clock.KeyFrames.Add(new EasingDoubleKeyFrame(0.72,
                     KeyTime.FromTimeSpan(TimeSpan.FromSeconds(start + 1.9)), new SineEase()));
             }
-            clock.KeyFrames.Add(new LinearDoubleKeyFrame(StagingAt,
+            clock.KeyFrames.Add(new LinearDoubleKeyFrame(0.72,
                 KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(0.6))));
             clock.KeyFrames.Add(new EasingDoubleKeyFrame(1,
                 KeyTime.FromTimeSpan(pause), new SineEase()));
@@ -274,7 +274,7 @@ public partial class GameWindow
             Add(c, Geometry.Parse("M4.4,-1.4 C2,-2.6 -.4,-3 -2.6,-2.6 M4.4,1.4 C2,2.6 -.4,3 -2.6,2.6"),
                 null, shade(Solid(138, 116, 90)), 1.5);
             // Pink nose.
-            Add(c, new EllipseGeometry(new Point(8.2, 0), RocketAcceleration, RocketAcceleration), shade(Solid(216, 154, 154)));
+            Add(c, new EllipseGeometry(new Point(8.2, 0), 0.7, 0.7), shade(Solid(216, 154, 154)));
         }, 3, 0.3, 1.5);
         // Tag holds the position and heading between runs, NaN until the first one.
         rabbit.Tag = new Walker { At = new Point(double.NaN, double.NaN) };
@@ -305,7 +305,7 @@ public partial class GameWindow
         {
             if (!EdenHere(rabbit, EdenLayer)) return;
             var walker = (Walker)rabbit.Tag;
-            if (OpenGround(GhostGap) is { } ground)
+            if (OpenGround(30) is { } ground)
             {
                 SetDown(rabbit, walker, ground);
                 rabbit.BeginAnimation(OpacityProperty, new DoubleAnimation(0, 1, TimeSpan.FromSeconds(1)));
@@ -316,19 +316,19 @@ public partial class GameWindow
 
         if (!EdenHere(rabbit, EdenLayer)) return;
         var walker = (Walker)rabbit.Tag;
-        var room = new Rect(GhostGap, GhostGap,
-            _gameVm.ScreenWidth - BarrelSpeed, _gameVm.ScreenHeight - BarrelSpeed);
+        var room = new Rect(30, 30,
+            _gameVm.ScreenWidth - 60, _gameVm.ScreenHeight - 60);
         int count = _birdRandom.Next(3, 7);
         Point? end = null;
         double heading = walker.Heading;
         if (!double.IsNaN(walker.At.X))
         {
-            for (var candidate = 0; candidate < EmberCount && end is null; candidate++)
+            for (var candidate = 0; candidate < 10 && end is null; candidate++)
             {
-                double turn = walker.Heading + BirdBetween(-120, DarkSpell);
+                double turn = walker.Heading + BirdBetween(-120, 120);
                 var hop = walker.At + new Vector(
                     Math.Cos(turn * Math.PI / 180), Math.Sin(turn * Math.PI / 180)) * 16 * count;
-                if (room.Contains(hop) && _gameVm.IsClearWay(walker.At, hop, PeacockSpeed))
+                if (room.Contains(hop) && _gameVm.IsClearWay(walker.At, hop, 14))
                 {
                     end = hop;
                     heading = turn;
@@ -401,13 +401,13 @@ public partial class GameWindow
             Add(set, Geometry.Parse("M0,0 C2,-4 6,-8 4,-10 C0,-11 -2,-6 0,0 Z M0,0 C2,4 6,8 4,10 C0,11 -2,6 0,0 Z"), shade(new SolidColorBrush(wing)), shade(new SolidColorBrush(edge)), 0.8);
             Add(set, Geometry.Parse("M0,0 C-1,-4 -5,-7 -6,-5 C-6,-2 -3,-1 0,0 Z M0,0 C-1,4 -5,7 -6,5 C-6,2 -3,1 0,0 Z"), shade(new SolidColorBrush(wing)), shade(new SolidColorBrush(edge)), 0.8);
             foreach (var dot in new[] { new Point(3.4, -8.4), new Point(3.4, 8.4), new Point(-4.4, -4.6), new Point(-4.4, 4.6) })
-                Add(set, new EllipseGeometry(dot, AirlinerSize, AirlinerSize), shade(new SolidColorBrush(spot)));
+                Add(set, new EllipseGeometry(dot, 0.9, 0.9), shade(new SolidColorBrush(spot)));
             c.Children.Add(set);
             wingsets.Add(set);
             Add(c, Geometry.Parse("M-4,0 L3.4,0"), null, shade(new SolidColorBrush(edge)), 1.2);
             Add(c, Geometry.Parse("M3.4,0 L6,-2 M3.4,0 L6,2"), null, shade(new SolidColorBrush(edge)), 0.4);
         }, 22, 0.18, 1.3);
-        var flap = new DoubleAnimation(1, 0.15, TimeSpan.FromSeconds(SnakeStep))
+        var flap = new DoubleAnimation(1, 0.15, TimeSpan.FromSeconds(0.11))
             { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever };
         Timeline.SetDesiredFrameRate(flap, 30);
         foreach (var set in wingsets)
