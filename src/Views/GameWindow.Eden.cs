@@ -12,7 +12,7 @@ public partial class GameWindow
     {
         // Back on open ground facing a random way, fading in before the next walk; with no open
         // ground in view it waits a while and looks again.
-        void BackdropRun()
+        void ComeBack()
         {
             if (!EdenHere(animal, EdenLayer)) return;
             var walker = (Walker)animal.Tag;
@@ -38,11 +38,11 @@ public partial class GameWindow
         // Up to a dozen random tries for somewhere to walk: a turn of up to
         // 110 degrees either way, 40 to 140 units on, inside the island and
         // with a clear way there.
-        Point? bearing = null;
+        Point? target = null;
         double heading = walker.Heading;
         if (!double.IsNaN(walker.At.X))
         {
-            for (var candidate = 0; candidate < 12 && bearing is null; candidate++)
+            for (var candidate = 0; candidate < 12 && target is null; candidate++)
             {
                 double turn = walker.Heading + BirdBetween(-110, 110);
                 double length = BirdBetween(40, 140);
@@ -50,13 +50,13 @@ public partial class GameWindow
                     Math.Cos(turn * Math.PI / 180), Math.Sin(turn * Math.PI / 180)) * length;
                 if (room.Contains(point) && _gameVm.IsClearWay(walker.At, point, 24))
                 {
-                    bearing = point;
+                    target = point;
                     heading = turn;
                 }
             }
         }
 
-        if (bearing is not { } destination)
+        if (target is not { } destination)
         {
             // Nowhere to go: out with a fade, back later.
             var fade = new DoubleAnimation(0, TimeSpan.FromSeconds(animal.Opacity > 0 ? 1 : 0)) 
@@ -70,7 +70,7 @@ public partial class GameWindow
                 animal.Opacity = 0;
                 var timer = new System.Windows.Threading.DispatcherTimer
                     { Interval = delay + TimeSpan.FromSeconds(2) };
-                timer.Tick += (_, _) => { timer.Stop(); BackdropRun(); };
+                timer.Tick += (_, _) => { timer.Stop(); ComeBack(); };
                 timer.Start();
             };
             animal.BeginAnimation(OpacityProperty, fade);
@@ -129,11 +129,11 @@ public partial class GameWindow
             clock.Completed += (_, _) => Wander(animal, TimeSpan.Zero, peacock);
             tail.BeginAnimation(ScaleTransform.ScaleYProperty, clock);
             tail.BeginAnimation(ScaleTransform.ScaleXProperty, runs[0]);
-            var wingRuns = new DoubleAnimationUsingKeyFrames { BeginTime = pausing };
-            wingRuns.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
-            wingRuns.KeyFrames.Add(new DiscreteDoubleKeyFrame(1 - tailUp, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.3))));
-            wingRuns.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(0.3))));
-            wings.BeginAnimation(OpacityProperty, wingRuns);
+            var wingsShown = new DoubleAnimationUsingKeyFrames { BeginTime = pausing };
+            wingsShown.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            wingsShown.KeyFrames.Add(new DiscreteDoubleKeyFrame(1 - tailUp, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.3))));
+            wingsShown.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(pause - TimeSpan.FromSeconds(0.3))));
+            wings.BeginAnimation(OpacityProperty, wingsShown);
             foreach (var part in new[] { (Canvas)((Canvas)animal.Children[0]).Children[^1] })
             {
                 var crown = (ScaleTransform)part.RenderTransform;
@@ -145,7 +145,7 @@ public partial class GameWindow
         {
             // Grazing: the head goes down, comes up every few seconds for a
             // look round, and is up again as the pause ends.
-            var dig = (ScaleTransform)((Canvas)body.Children[^1]).RenderTransform;
+            var head = (ScaleTransform)((Canvas)body.Children[^1]).RenderTransform;
             clock.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
             clock.KeyFrames.Add(new EasingDoubleKeyFrame(0.72, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6)),
                 new SineEase()));
@@ -167,7 +167,7 @@ public partial class GameWindow
                 KeyTime.FromTimeSpan(pause), new SineEase()));
             Timeline.SetDesiredFrameRate(clock, 20);
             clock.Completed += (_, _) => Wander(animal, TimeSpan.Zero, peacock);
-            dig.BeginAnimation(ScaleTransform.ScaleXProperty, clock);
+            head.BeginAnimation(ScaleTransform.ScaleXProperty, clock);
         }
     }
 
@@ -301,7 +301,7 @@ public partial class GameWindow
     private void Bound(Canvas rabbit, TimeSpan delay)
     {
         // Back on open ground facing a random way, then off on the next run.
-        void BackdropRun()
+        void ComeBack()
         {
             if (!EdenHere(rabbit, EdenLayer)) return;
             var walker = (Walker)rabbit.Tag;
@@ -345,7 +345,7 @@ public partial class GameWindow
                 rabbit.Opacity = 0;
                 var timer = new System.Windows.Threading.DispatcherTimer
                     { Interval = delay + TimeSpan.FromSeconds(2) };
-                timer.Tick += (_, _) => { timer.Stop(); BackdropRun(); };
+                timer.Tick += (_, _) => { timer.Stop(); ComeBack(); };
                 timer.Start();
             };
             rabbit.BeginAnimation(OpacityProperty, fade);
