@@ -47,8 +47,8 @@ public partial class GameWindow : Window
 
         var rail = (bike.Tag as string) == "SandRail";
         var boat = (bike.Tag as string) == "Airboat";
-        var size = boat ? AirboatSize : rail ? RailSize : 2;
-        var ride = TimeSpan.FromSeconds(length / (boat ? 150 : rail ? RailSpeed : BikeSpeed));
+        var size = boat ? AirboatSize : rail ? RailSize : BikeSize;
+        var ride = TimeSpan.FromSeconds(length / (boat ? AirboatSpeed : rail ? RailSpeed : BikeSpeed));
         if (boat)
         {
             BackdropSound("Swamp", SoundEffects.Kind.Airboat,
@@ -305,7 +305,7 @@ public partial class GameWindow : Window
         EdenLayer.Children.Add(lion);
         Rest(lion, TimeSpan.FromSeconds(0.5));
 
-        for (var i = 0; i < 2; i++)
+        for (var i = 0; i < DeerCount; i++)
         {
             var deer = MakeDeer(i == 0);
             EdenLayer.Children.Add(deer);
@@ -316,21 +316,21 @@ public partial class GameWindow : Window
         EdenLayer.Children.Add(peacock);
         Wander(peacock, TimeSpan.FromSeconds(3), true);
 
-        for (var i = 0; i < 3; i++)
+        for (var i = 0; i < RabbitCount; i++)
         {
             var rabbit = MakeRabbit();
             EdenLayer.Children.Add(rabbit);
             Bound(rabbit, TimeSpan.FromSeconds(1 + i * 1.5));
         }
 
-        for (var i = 0; i < 7; i++)
+        for (var i = 0; i < ButterflyCount; i++)
         {
             var butterfly = MakeButterfly(i);
             Fly(butterfly);
             Flutter(butterfly, TimeSpan.FromSeconds(i * 1.6 + _birdRandom.NextDouble() * 2));
         }
 
-        for (var i = 0; i < 2; i++)
+        for (var i = 0; i < DovePairs; i++)
         {
             var doves = MakeDoves();
             Fly(doves);
