@@ -23,7 +23,7 @@ public partial class GameWindow : Window
     /// Sends a bike, sand rail or airboat along a route across the view,
     /// leaving dust or spray behind it. Bikes and rails sometimes jump.
     /// </summary>
-    private void TearAcross(Canvas bike, TimeSpan delay, Rect view)
+    private void TearAcross(Canvas vehicle, TimeSpan delay, Rect view)
     {
         double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
 
@@ -31,8 +31,8 @@ public partial class GameWindow : Window
         if (route == null)
         {
             var wait = new DoubleAnimation(0, 0, TimeSpan.FromSeconds(8)) { BeginTime = delay };
-            wait.Completed += (_, _) => FlyBird(bike, TimeSpan.Zero);
-            bike.BeginAnimation(OpacityProperty, wait);
+            wait.Completed += (_, _) => FlyBird(vehicle, TimeSpan.Zero);
+            vehicle.BeginAnimation(OpacityProperty, wait);
             return;
         }
 
@@ -45,8 +45,8 @@ public partial class GameWindow : Window
             last = point;
         }
 
-        var rail = (bike.Tag as string) == "SandRail";
-        var boat = (bike.Tag as string) == "Airboat";
+        var rail = (vehicle.Tag as string) == "SandRail";
+        var boat = (vehicle.Tag as string) == "Airboat";
         var size = boat ? AirboatSize : rail ? RailSize : BikeSize;
         var ride = TimeSpan.FromSeconds(length / (boat ? AirboatSpeed : rail ? RailSpeed : BikeSpeed));
         if (boat)
@@ -63,10 +63,10 @@ public partial class GameWindow : Window
 
         var tracks = new List<(IAnimatable Target, DependencyProperty Property, AnimationTimeline Animation)>
         {
-            (bike, Canvas.LeftProperty, new DoubleAnimationUsingPath { PathGeometry = route, Source = PathAnimationSource.X }),
-            (bike, Canvas.TopProperty, new DoubleAnimationUsingPath { PathGeometry = route, Source = PathAnimationSource.Y }),
+            (vehicle, Canvas.LeftProperty, new DoubleAnimationUsingPath { PathGeometry = route, Source = PathAnimationSource.X }),
+            (vehicle, Canvas.TopProperty, new DoubleAnimationUsingPath { PathGeometry = route, Source = PathAnimationSource.Y }),
         };
-        foreach (Canvas part in bike.Children)
+        foreach (Canvas part in vehicle.Children)
         {
             tracks.Add(((RotateTransform)((TransformGroup)part.RenderTransform).Children[1], RotateTransform.AngleProperty,
                 new DoubleAnimationUsingPath { PathGeometry = route, Source = PathAnimationSource.Angle }));
@@ -105,10 +105,10 @@ public partial class GameWindow : Window
             }
         }
 
-        var body = (ScaleTransform)((TransformGroup)((Canvas)bike.Children[1]).RenderTransform).Children[0];
+        var body = (ScaleTransform)((TransformGroup)((Canvas)vehicle.Children[1]).RenderTransform).Children[0];
         body.BeginAnimation(ScaleTransform.ScaleXProperty, scale);
         body.BeginAnimation(ScaleTransform.ScaleYProperty, scale.Clone());
-        var shadow = (TranslateTransform)((TransformGroup)((Canvas)bike.Children[0]).RenderTransform).Children[2];
+        var shadow = (TranslateTransform)((TransformGroup)((Canvas)vehicle.Children[0]).RenderTransform).Children[2];
         var shadowX = lift.Clone();
         foreach (var frame in shadowX.KeyFrames.Cast<DoubleKeyFrame>())
         {
@@ -214,8 +214,8 @@ public partial class GameWindow : Window
         fadeOut.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         fadeOut.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(ride)));
         fadeOut.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(ride + TimeSpan.FromSeconds(0.1))));
-        fadeOut.Completed += (_, _) => FlyBird(bike, TimeSpan.FromSeconds(Between(20, 60)));
-        bike.BeginAnimation(OpacityProperty, fadeOut);
+        fadeOut.Completed += (_, _) => FlyBird(vehicle, TimeSpan.FromSeconds(Between(20, 60)));
+        vehicle.BeginAnimation(OpacityProperty, fadeOut);
     }
 
     protected override void OnSourceInitialized(EventArgs e)
