@@ -24,14 +24,14 @@ public partial class GameWindow : Window
 
             snake.BeginAnimation(OpacityProperty, null);
             snake.Opacity = 1;
-            if (trail == null || !_gameVm.IsOpenWater(trail[0], PeacockSpeed))
+            if (trail == null || !_gameVm.IsOpenWater(trail[0], 14))
             {
                 if (OpenGround(40) is not Point start)
                 {
                     Slink(snake, null, TimeSpan.FromSeconds(5));
                     return;
                 }
-                trail = Enumerable.Repeat(SnapToSnakeCell(start), 6).ToList();
+                trail = Enumerable.Repeat(SnapToSnakeCell(start), SnakeStart).ToList();
             }
 
             Point head = trail[0];
@@ -41,12 +41,12 @@ public partial class GameWindow : Window
             {
                 double bearing = Demo(0, 2 * Math.PI);
                 goal = SnapToSnakeCell(head + new Vector(Math.Cos(bearing), Math.Sin(bearing)) *
-                    Demo(BarrelSpeed, BikeSpeed));
+                    Demo(60, 170));
                 Point corner = _birdRandom.Next(2) == 0
                     ? new Point(goal.X, head.Y)
                     : new Point(head.X, goal.Y);
-                if (_gameVm.IsClearWay(head, corner, PeacockSpeed) &&
-                    _gameVm.IsClearWay(corner, goal, PeacockSpeed))
+                if (_gameVm.IsClearWay(head, corner, 14) &&
+                    _gameVm.IsClearWay(corner, goal, 14))
                 {
                     path = [];
                     foreach ((Point from, Point to) in new[] { (head, corner), (corner, goal) })
@@ -68,12 +68,12 @@ public partial class GameWindow : Window
             Canvas apple = new();
             apple.Children.Add(new Path
             {
-                Data = Pixels(BarrelSize, [" ## ", "####", "####", " ## "]),
+                Data = Pixels(1.6, [" ## ", "####", "####", " ## "]),
                 Fill = Frozen(Color.FromRgb(255, 48, 48))
             });
             apple.Children.Add(new Path
             {
-                Data = Pixels(BarrelSize, ["  #", " # ", "   ", "   ", "   "]),
+                Data = Pixels(1.6, ["  #", " # ", "   ", "   ", "   "]),
                 Fill = Frozen(Color.FromRgb(80, 224, 64)),
                 RenderTransform = new TranslateTransform(1, -3)
             });
@@ -126,10 +126,10 @@ public partial class GameWindow : Window
             Geometry Blast(double size)
             {
                 PathFigure outline = new() { IsClosed = true };
-                for (int corner = 0; corner < EmberCount; corner++)
+                for (int corner = 0; corner < 10; corner++)
                 {
                     double angle = corner * Math.PI / 5;
-                    double radius = size * Demo(RocketAcceleration, 1.05);
+                    double radius = size * Demo(0.7, 1.05);
                     Point point = new(Math.Cos(angle) * radius, Math.Sin(angle) * radius);
                     if (corner == 0)
                         outline.StartPoint = point;
@@ -150,7 +150,7 @@ public partial class GameWindow : Window
             shoot.Opacity = 1;
 
             SolidColorBrush ink = Frozen(Color.FromRgb(232, 255, 255));
-            if (OpenGround(BarrelSpeed) is not Point aim)
+            if (OpenGround(60) is not Point aim)
             { ShootRock(shoot, TimeSpan.FromSeconds(10)); return; }
 
             double bearing = Demo(0, 2 * Math.PI);
@@ -161,13 +161,13 @@ public partial class GameWindow : Window
             Point farther = aim - outward * reach;
             Point nearer = aim + outward * reach;
 
-            TimeSpan crossing = TimeSpan.FromSeconds((reach - 150) / TreeRoom);
+            TimeSpan crossing = TimeSpan.FromSeconds((reach - 150) / 140);
             TimeSpan arrival = crossing + TimeSpan.FromSeconds(150.0 / 380);
-            TimeSpan wander = TimeSpan.FromSeconds(reach * 2 / TreeRoom);
+            TimeSpan wander = TimeSpan.FromSeconds(reach * 2 / 140);
             TimeSpan hold = arrival + TimeSpan.FromSeconds(3) > wander
                 ? arrival + TimeSpan.FromSeconds(3)
                 : wander;
-            double length = Demo(PeacockSpeed, 20);
+            double length = Demo(14, 20);
             Path rock = new()
             {
                 Data = Blast(length),
@@ -177,7 +177,7 @@ public partial class GameWindow : Window
                 RenderTransform = new RotateTransform()
             };
             shoot.Children.Add(rock);
-            Vector flight = sideways * SnakeCell;
+            Vector flight = sideways * 10;
             Point look = aim - flight * arrival.TotalSeconds;
             rock.BeginAnimation(Canvas.LeftProperty,
                 new DoubleAnimation(look.X, aim.X, arrival));
@@ -233,7 +233,7 @@ public partial class GameWindow : Window
                 double angle = Demo(0, 2 * Math.PI);
                 Vector drift = new Vector(Math.Cos(angle), Math.Sin(angle)) *
                     Demo(15, 35);
-                Fling(ember, arrival, drift, TimeSpan.FromSeconds(RocketAcceleration));
+                Fling(ember, arrival, drift, TimeSpan.FromSeconds(0.7));
             }
 
             Canvas plane = new() { RenderTransform =
@@ -249,7 +249,7 @@ public partial class GameWindow : Window
             {
                 Data = Geometry.Parse("M-5,-3 L-12,0 L-5,3"),
                 Stroke = ink,
-                StrokeThickness = BiplaneSize
+                StrokeThickness = 1.1
             };
             plane.Children.Add(wing);
             shoot.Children.Add(plane);
@@ -276,8 +276,8 @@ public partial class GameWindow : Window
             {
                 Ellipse piece = new()
                 {
-                    Width = DiggerScale,
-                    Height = DiggerScale,
+                    Width = 2.6,
+                    Height = 2.6,
                     Fill = ink,
                     Opacity = 0,
                     RenderTransform = new TranslateTransform(-1.3, -1.3)
@@ -285,7 +285,7 @@ public partial class GameWindow : Window
                 shoot.Children.Add(piece);
                 TimeSpan from = crossing + TimeSpan.FromSeconds(laying * 0.18);
                 BackdropSound("Retro", SoundEffects.Kind.Pew, from, 0.14);
-                Point start = farther + outward * (TreeRoom * from.TotalSeconds + 11);
+                Point start = farther + outward * (140 * from.TotalSeconds + 11);
                 Point down = laying == 0 ? aim : start + outward * 180;
                 TimeSpan fling = TimeSpan.FromSeconds((down - start).Length / 380);
                 piece.BeginAnimation(Canvas.LeftProperty,
@@ -308,7 +308,7 @@ public partial class GameWindow : Window
             erase.KeyFrames.Add(new DiscreteDoubleKeyFrame(0,
                 KeyTime.FromTimeSpan(hold)));
             erase.Completed += (_, _) => ShootRock(shoot,
-                TimeSpan.FromSeconds(Demo(GhostGap, BarrelSpeed)));
+                TimeSpan.FromSeconds(Demo(30, 60)));
             shoot.BeginAnimation(OpacityProperty, erase);
         }));
     }
@@ -336,7 +336,7 @@ public partial class GameWindow : Window
         // A hop is worth walking when it is neither too short nor too long and
         // nothing stands in the way.
         internal bool IsFairHop((Point, double) from, (Point, double) to, double distance) =>
-            distance > DarkSpell && distance < 520 && Window.ClearRun(from.Item1, to.Item1);
+            distance > 120 && distance < 520 && Window.ClearRun(from.Item1, to.Item1);
 
         internal void Restart(object? sender, EventArgs e) =>
             Window.Sneak(Gray, TimeSpan.Zero);
