@@ -15,11 +15,11 @@ public partial class GameWindow : Window
 {
     // A pixel snake crawls an L-shaped path to an apple, eats it and grows by
     // one segment up to its longest, then looks for the next apple.
-    void Slink(Canvas snake, List<Point>? trail, TimeSpan after)
+    void Slink(Canvas snake, List<Point>? trail, TimeSpan delay)
     {
-        _ = Task.Delay(after).ContinueWith(task => Dispatcher.InvokeAsync(() =>
+        _ = Task.Delay(delay).ContinueWith(task => Dispatcher.InvokeAsync(() =>
         {
-            double Demo(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
+            double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
             if (!_arcadeAlive || !ReferenceEquals(snake.Parent, ArcadeLayer)) return;
 
             snake.BeginAnimation(OpacityProperty, null);
@@ -39,9 +39,9 @@ public partial class GameWindow : Window
             Point goal = head;
             for (int attempt = 0; attempt < 12 && path == null; attempt++)
             {
-                double bearing = Demo(0, 2 * Math.PI);
+                double bearing = Between(0, 2 * Math.PI);
                 goal = SnapToSnakeCell(head + new Vector(Math.Cos(bearing), Math.Sin(bearing)) *
-                    Demo(60, 170));
+                    Between(60, 170));
                 Point corner = _birdRandom.Next(2) == 0
                     ? new Point(goal.X, head.Y)
                     : new Point(head.X, goal.Y);
@@ -53,7 +53,7 @@ public partial class GameWindow : Window
                     {
                         int cells = (int)Math.Round((to - from).Length / SnakeCell);
                         for (int cell = 1; cell <= cells; cell++)
-                            path.Add(from + (to - from) * (double)cell / (double)cells);
+                            path.Add(from + (to - from) * cell / cells);
                     }
                 }
             }
@@ -112,24 +112,24 @@ public partial class GameWindow : Window
             List<Point> next = steps.AsEnumerable().Reverse().Take(length).ToList();
             if (length < SnakeLongest)
                 next.Add(next[next.Count - 1]);
-            Slink(snake, next, crawl + TimeSpan.FromSeconds(Demo(0.2, 1.5)));
+            Slink(snake, next, crawl + TimeSpan.FromSeconds(Between(0.2, 1.5)));
         }));
     }
 
-    void ShootRock(Canvas shoot, TimeSpan until)
+    void ShootRock(Canvas shoot, TimeSpan delay)
     {
-        _ = Task.Delay(until).ContinueWith(task => Dispatcher.InvokeAsync(() =>
+        _ = Task.Delay(delay).ContinueWith(task => Dispatcher.InvokeAsync(() =>
         {
-            double Demo(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
+            double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
 
             // A ragged ring of points, so no two rocks look quite alike.
-            Geometry Blast(double size)
+            Geometry RockOutline(double size)
             {
                 PathFigure outline = new() { IsClosed = true };
                 for (int corner = 0; corner < 10; corner++)
                 {
                     double angle = corner * Math.PI / 5;
-                    double radius = size * Demo(0.7, 1.05);
+                    double radius = size * Between(0.7, 1.05);
                     Point point = new(Math.Cos(angle) * radius, Math.Sin(angle) * radius);
                     if (corner == 0)
                         outline.StartPoint = point;
@@ -153,7 +153,7 @@ public partial class GameWindow : Window
             if (OpenGround(60) is not Point aim)
             { ShootRock(shoot, TimeSpan.FromSeconds(10)); return; }
 
-            double bearing = Demo(0, 2 * Math.PI);
+            double bearing = Between(0, 2 * Math.PI);
             Vector outward = new(Math.Cos(bearing), Math.Sin(bearing));
             Vector sideways = new(-outward.Y, outward.X);
             double reach = Math.Sqrt(camera.Width * camera.Width +
@@ -163,14 +163,14 @@ public partial class GameWindow : Window
 
             TimeSpan crossing = TimeSpan.FromSeconds((reach - 150) / 140);
             TimeSpan arrival = crossing + TimeSpan.FromSeconds(150.0 / 380);
-            TimeSpan wander = TimeSpan.FromSeconds(reach * 2 / 140);
-            TimeSpan hold = arrival + TimeSpan.FromSeconds(3) > wander
+            TimeSpan flyover = TimeSpan.FromSeconds(reach * 2 / 140);
+            TimeSpan hold = arrival + TimeSpan.FromSeconds(3) > flyover
                 ? arrival + TimeSpan.FromSeconds(3)
-                : wander;
-            double length = Demo(14, 20);
+                : flyover;
+            double rockSize = Between(14, 20);
             Path rock = new()
             {
-                Data = Blast(length),
+                Data = RockOutline(rockSize),
                 Stroke = ink,
                 StrokeThickness = 1.3,
                 StrokeLineJoin = PenLineJoin.Round,
@@ -178,11 +178,11 @@ public partial class GameWindow : Window
             };
             shoot.Children.Add(rock);
             Vector flight = sideways * 10;
-            Point look = aim - flight * arrival.TotalSeconds;
+            Point entry = aim - flight * arrival.TotalSeconds;
             rock.BeginAnimation(Canvas.LeftProperty,
-                new DoubleAnimation(look.X, aim.X, arrival));
+                new DoubleAnimation(entry.X, aim.X, arrival));
             rock.BeginAnimation(Canvas.TopProperty,
-                new DoubleAnimation(look.Y, aim.Y, arrival));
+                new DoubleAnimation(entry.Y, aim.Y, arrival));
             // The rock streaks in from the side, tumbling until it lands.
             ((RotateTransform)rock.RenderTransform).BeginAnimation(
                 RotateTransform.AngleProperty, new DoubleAnimation(0, 40, arrival));
@@ -192,26 +192,26 @@ public partial class GameWindow : Window
             // On landing it breaks into two smaller pieces that curl away sideways.
             foreach (int sign in new[] { -1, 1 })
             {
-                Path spark = new()
+                Path fragment = new()
                 {
-                    Data = Blast(length * 0.55),
+                    Data = RockOutline(rockSize * 0.55),
                     Stroke = ink,
                     StrokeThickness = 1.2,
                     StrokeLineJoin = PenLineJoin.Round,
                     Opacity = 0,
                     RenderTransform = new RotateTransform()
                 };
-                shoot.Children.Add(spark);
-                Point sideways_end = aim + (outward * 0.5 + sideways * sign) * 40;
-                spark.BeginAnimation(Canvas.LeftProperty, new DoubleAnimation(
-                    aim.X, sideways_end.X, TimeSpan.FromSeconds(3)) { BeginTime = arrival });
-                spark.BeginAnimation(Canvas.TopProperty, new DoubleAnimation(
-                    aim.Y, sideways_end.Y, TimeSpan.FromSeconds(3)) { BeginTime = arrival });
-                ((RotateTransform)spark.RenderTransform).BeginAnimation(
+                shoot.Children.Add(fragment);
+                Point away = aim + (outward * 0.5 + sideways * sign) * 40;
+                fragment.BeginAnimation(Canvas.LeftProperty, new DoubleAnimation(
+                    aim.X, away.X, TimeSpan.FromSeconds(3)) { BeginTime = arrival });
+                fragment.BeginAnimation(Canvas.TopProperty, new DoubleAnimation(
+                    aim.Y, away.Y, TimeSpan.FromSeconds(3)) { BeginTime = arrival });
+                ((RotateTransform)fragment.RenderTransform).BeginAnimation(
                     RotateTransform.AngleProperty,
                     new DoubleAnimation(0, sign * 120, TimeSpan.FromSeconds(3))
                     { BeginTime = arrival });
-                spark.BeginAnimation(OpacityProperty, new DoubleAnimationUsingKeyFrames
+                fragment.BeginAnimation(OpacityProperty, new DoubleAnimationUsingKeyFrames
                 {
                     BeginTime = arrival,
                     KeyFrames =
@@ -223,16 +223,16 @@ public partial class GameWindow : Window
             }
 
             // ...and throws out embers where it fell.
-            for (int saved = 0; saved < 6; saved++)
+            for (int i = 0; i < 6; i++)
             {
                 Ellipse ember = new() { Width = 2, Height = 2, Fill = ink, Opacity = 0,
                     RenderTransform = new TranslateTransform() };
                 Canvas.SetLeft(ember, aim.X);
                 Canvas.SetTop(ember, aim.Y);
                 shoot.Children.Add(ember);
-                double angle = Demo(0, 2 * Math.PI);
+                double angle = Between(0, 2 * Math.PI);
                 Vector drift = new Vector(Math.Cos(angle), Math.Sin(angle)) *
-                    Demo(15, 35);
+                    Between(15, 35);
                 Fling(ember, arrival, drift, TimeSpan.FromSeconds(0.7));
             }
 
@@ -253,12 +253,12 @@ public partial class GameWindow : Window
             };
             plane.Children.Add(wing);
             shoot.Children.Add(plane);
-            DoubleAnimation plunge = new(farther.X, nearer.X, wander);
-            DoubleAnimation depth = new(farther.Y, nearer.Y, wander);
-            Timeline.SetDesiredFrameRate(plunge, 30);
-            Timeline.SetDesiredFrameRate(depth, 30);
-            plane.BeginAnimation(Canvas.LeftProperty, plunge);
-            plane.BeginAnimation(Canvas.TopProperty, depth);
+            DoubleAnimation flyX = new(farther.X, nearer.X, flyover);
+            DoubleAnimation flyY = new(farther.Y, nearer.Y, flyover);
+            Timeline.SetDesiredFrameRate(flyX, 30);
+            Timeline.SetDesiredFrameRate(flyY, 30);
+            plane.BeginAnimation(Canvas.LeftProperty, flyX);
+            plane.BeginAnimation(Canvas.TopProperty, flyY);
             wing.BeginAnimation(OpacityProperty, new DoubleAnimationUsingKeyFrames
             {
                 RepeatBehavior = RepeatBehavior.Forever,
@@ -269,12 +269,12 @@ public partial class GameWindow : Window
                     new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.16)))
                 ]
             });
-            plane.BeginAnimation(OpacityProperty, Steps([1, 0], wander, TimeSpan.Zero));
+            plane.BeginAnimation(OpacityProperty, Steps([1, 0], flyover, TimeSpan.Zero));
 
             // The plane fires three shots ahead of itself; the first hits the rock.
-            for (int laying = 0; laying < 3; laying++)
+            for (int shot = 0; shot < 3; shot++)
             {
-                Ellipse piece = new()
+                Ellipse bullet = new()
                 {
                     Width = 2.6,
                     Height = 2.6,
@@ -282,17 +282,17 @@ public partial class GameWindow : Window
                     Opacity = 0,
                     RenderTransform = new TranslateTransform(-1.3, -1.3)
                 };
-                shoot.Children.Add(piece);
-                TimeSpan from = crossing + TimeSpan.FromSeconds(laying * 0.18);
+                shoot.Children.Add(bullet);
+                TimeSpan from = crossing + TimeSpan.FromSeconds(shot * 0.18);
                 BackdropSound("Retro", SoundEffects.Kind.Pew, from, 0.14);
                 Point start = farther + outward * (140 * from.TotalSeconds + 11);
-                Point down = laying == 0 ? aim : start + outward * 180;
+                Point down = shot == 0 ? aim : start + outward * 180;
                 TimeSpan fling = TimeSpan.FromSeconds((down - start).Length / 380);
-                piece.BeginAnimation(Canvas.LeftProperty,
+                bullet.BeginAnimation(Canvas.LeftProperty,
                     new DoubleAnimation(start.X, down.X, fling) { BeginTime = from });
-                piece.BeginAnimation(Canvas.TopProperty,
+                bullet.BeginAnimation(Canvas.TopProperty,
                     new DoubleAnimation(start.Y, down.Y, fling) { BeginTime = from });
-                piece.BeginAnimation(OpacityProperty, new DoubleAnimationUsingKeyFrames
+                bullet.BeginAnimation(OpacityProperty, new DoubleAnimationUsingKeyFrames
                 {
                     BeginTime = from,
                     KeyFrames =
@@ -308,7 +308,7 @@ public partial class GameWindow : Window
             erase.KeyFrames.Add(new DiscreteDoubleKeyFrame(0,
                 KeyTime.FromTimeSpan(hold)));
             erase.Completed += (_, _) => ShootRock(shoot,
-                TimeSpan.FromSeconds(Demo(30, 60)));
+                TimeSpan.FromSeconds(Between(30, 60)));
             shoot.BeginAnimation(OpacityProperty, erase);
         }));
     }
