@@ -39,7 +39,7 @@ public partial class GameWindow
         double? beak = null;
         for (var k = 0; k <= 120; k++)
         {
-            route.GetPointAtFractionLength(k / DarkSpell, out var p, out var tangent);
+            route.GetPointAtFractionLength(k / 120.0, out var p, out var tangent);
             if (route2.Count > 0)
             {
                 travel += (p - route2[^1]).Length;
@@ -74,13 +74,13 @@ public partial class GameWindow
         };
         for (var k = 0; k <= 120; k++)
         {
-            var u = k / DarkSpell;
+            var u = k / 120.0;
             if (k > 0)
             {
-                var before = (k - 1) / DarkSpell;
+                var before = (k - 1) / 120.0;
                 if (before <= stopAt && u > stopAt)
                 {
-                    var edge = (stopAt - before) * DarkSpell;
+                    var edge = (stopAt - before) * 120;
                     var p = route2[k - 1] + (route2[k] - route2[k - 1]) * edge;
                     var h = route3[k - 1] + (route3[k] - route3[k - 1]) * edge;
                     foreach (var (axis, v) in new (DoubleAnimationUsingKeyFrames, double)[] { (x, p.X), (y, p.Y), (heading, h) })
@@ -112,7 +112,7 @@ public partial class GameWindow
 
         var barrel = _birdRandom.Next(2) == 0;
         var pause = stopAt * run;
-        var roll = pause + BirdBetween(0.8, BaronLag);
+        var roll = pause + BirdBetween(0.8, 1.4);
         if (barrel)
         {
             BackdropSound("Desert", SoundEffects.Kind.CoyoteHowl, delay + Seconds(roll), 0.55);
@@ -168,7 +168,7 @@ public partial class GameWindow
             if (barrel)
             {
                 var folded = roll + k * 0.25;
-                var out2 = Math.Min(pause + hold - 0.3, folded + DragonSize);
+                var out2 = Math.Min(pause + hold - 0.3, folded + 2.2);
                 fold.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(folded))));
                 fold.KeyFrames.Add(new EasingDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Seconds(folded + 0.35)), new SineEase()));
                 fold.KeyFrames.Add(new LinearDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Seconds(out2))));
@@ -225,7 +225,7 @@ public partial class GameWindow
                 }
             }
         };
-        Add(craft, CruiseHull, Solid(246, 248, 250), Solid(28, 42, 78), DragonSize);
+        Add(craft, CruiseHull, Solid(246, 248, 250), Solid(28, 42, 78), 2.2);
         Add(craft, Geometry.Parse(
             "M110,0 C102,-8 88,-15.5 60,-16.5 L-106,-16.5 C-112,-16.5 -115,-12 -115,-7 " +
             "L-115,7 C-115,12 -112,16.5 -106,16.5 L60,16.5 C88,15.5 102,8 110,0 Z"),
@@ -234,19 +234,19 @@ public partial class GameWindow
             Solid(228, 232, 236), null, 0);
         Add(craft, new EllipseGeometry(new Point(98, -3.5), 2, 2), Solid(80, 88, 96), null, 0);
         Add(craft, new EllipseGeometry(new Point(98, 3.5), 2, 2), Solid(80, 88, 96), null, 0);
-        Add(craft, new RectangleGeometry(new Rect(-96, -15, 176, GhostGap), 4, 4),
+        Add(craft, new RectangleGeometry(new Rect(-96, -15, 176, 30), 4, 4),
             Solid(255, 255, 255), Solid(184, 196, 208), 0.6);
         var stripes = new Path
         {
             Data = Geometry.Parse("M-92,-13 H66 M-92,13 H66 M-90,-10.6 H64 M-90,10.6 H64"),
             Stroke = Solid(46, 106, 168),
-            StrokeThickness = BaronLag,
-            StrokeDashArray = new DoubleCollection { BaronLag, 1 }
+            StrokeThickness = 1.4,
+            StrokeDashArray = new DoubleCollection { 1.4, 1 }
         };
         craft.Children.Add(stripes);
         Add(craft, new RectangleGeometry(new Rect(66, -19, 10, 38), 2, 2), Solid(255, 255, 255),
             Solid(184, 196, 208), 0.6);
-        Add(craft, Geometry.Parse("M75,-17 V17"), null, Solid(30, 60, 100), BarrelSize);
+        Add(craft, Geometry.Parse("M75,-17 V17"), null, Solid(30, 60, 100), 1.6);
         for (var gx = -72.0; gx <= 48; gx += 24)
         {
             Add(craft, new RectangleGeometry(new Rect(gx, -20.5, 14, 3.4), 1.7, 1.7), Solid(255, 122, 26),
@@ -262,18 +262,18 @@ public partial class GameWindow
             null, new SolidColorBrush(Color.FromArgb(144, 255, 255, 255)), 0.6);
         for (var x = 26.0; x <= 30; x += 4)
         {
-            Add(craft, new RectangleGeometry(new Rect(x, -7, DiggerScale, 6), 0.6, 0.6), Solid(255, 255, 255),
+            Add(craft, new RectangleGeometry(new Rect(x, -7, 2.6, 6), 0.6, 0.6), Solid(255, 255, 255),
                 Solid(48, 128, 192), 0.4);
         }
 
         for (var x = 26.0; x <= 30; x += 4)
         {
-            Add(craft, new RectangleGeometry(new Rect(x, 1, DiggerScale, 6), 0.6, 0.6), Solid(255, 255, 255),
+            Add(craft, new RectangleGeometry(new Rect(x, 1, 2.6, 6), 0.6, 0.6), Solid(255, 255, 255),
                 Solid(255, 80, 128), 0.4);
         }
 
         Add(craft, new EllipseGeometry(new Point(-46, 0), 11, 7.5), Solid(216, 30, 40),
-            Solid(128, SnakeLongest, 20), 0.6);
+            Solid(128, 16, 20), 0.6);
         Add(craft, new EllipseGeometry(new Point(-46, 0), 7.6, 4.6), Solid(255, 255, 255), null, 0);
         Add(craft, new EllipseGeometry(new Point(-46, 0), 6, 3.4), Solid(32, 32, 36), null, 0);
         Add(craft, Geometry.Parse("M-60,-10 C-74,-16 -80,-4 -70,0 C-60,4 -66,14 -80,10 C-90,7 -86,-6 -78,-8"), null,
@@ -281,7 +281,7 @@ public partial class GameWindow
         Add(craft, Geometry.Parse("M-60,-10 C-74,-16 -80,-4 -70,0 C-60,4 -66,14 -80,10 C-90,7 -86,-6 -78,-8"), null,
             Solid(255, 112, 32), 0.8);
         Add(craft, new RectangleGeometry(new Rect(-112, -12, 18, 24), 3, 3), Solid(42, 36, 64), null, 0);
-        Add(craft, new RectangleGeometry(new Rect(-111, -5, 4, 10), 1, 1), Solid(SnakeLongest, SnakeLongest, 20),
+        Add(craft, new RectangleGeometry(new Rect(-111, -5, 4, 10), 1, 1), Solid(16, 16, 20),
             Solid(96, 96, 112), 0.4);
         var rng = new Random();
         for (var flag = 0; flag < 2; flag++)
@@ -346,7 +346,7 @@ public partial class GameWindow
             var bunch = new GeometryGroup();
             for (var j = k; j < trail.Count; j += PartyColors.Length)
             {
-                bunch.Children.Add(new EllipseGeometry(trail[j], BiplaneSize, BiplaneSize));
+                bunch.Children.Add(new EllipseGeometry(trail[j], 1.1, 1.1));
             }
 
             Add(craft, bunch, new SolidColorBrush(PartyColors[k]), null, 0);
