@@ -33,27 +33,27 @@ public partial class GameWindow
             body!.Children[k].Visibility = shadow!.Children[k].Visibility = k < present ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        var route2 = new List<Point>();
-        var route3 = new List<double>();
+        var points = new List<Point>();
+        var headings = new List<double>();
         var travel = 0.0;
-        double? beak = null;
+        double? lastFacing = null;
         for (var k = 0; k <= 120; k++)
         {
             route.GetPointAtFractionLength(k / 120.0, out var p, out var tangent);
-            if (route2.Count > 0)
+            if (points.Count > 0)
             {
-                travel += (p - route2[^1]).Length;
+                travel += (p - points[^1]).Length;
             }
 
             var facing = Math.Atan2(tangent.Y, tangent.X) * 180 / Math.PI;
-            if (beak.HasValue)
+            if (lastFacing.HasValue)
             {
-                facing = beak.Value + Math.IEEERemainder(facing - beak.Value, 360);
+                facing = lastFacing.Value + Math.IEEERemainder(facing - lastFacing.Value, 360);
             }
 
-            route2.Add(p);
-            route3.Add(facing);
-            beak = facing;
+            points.Add(p);
+            headings.Add(facing);
+            lastFacing = facing;
         }
 
         var run = travel / CoyoteSpeed;
@@ -81,8 +81,8 @@ public partial class GameWindow
                 if (before <= stopAt && u > stopAt)
                 {
                     var edge = (stopAt - before) * 120;
-                    var p = route2[k - 1] + (route2[k] - route2[k - 1]) * edge;
-                    var h = route3[k - 1] + (route3[k] - route3[k - 1]) * edge;
+                    var p = points[k - 1] + (points[k] - points[k - 1]) * edge;
+                    var h = headings[k - 1] + (headings[k] - headings[k - 1]) * edge;
                     foreach (var (axis, v) in new (DoubleAnimationUsingKeyFrames, double)[] { (x, p.X), (y, p.Y), (heading, h) })
                     {
                         axis.KeyFrames.Add(new LinearDoubleKeyFrame(v, KeyTime.FromTimeSpan(Seconds(stopAt * run))));
@@ -91,10 +91,10 @@ public partial class GameWindow
                 }
             }
 
-            var at = KeyTime.FromTimeSpan(Seconds(Keynote(u)));
-            x.KeyFrames.Add(new LinearDoubleKeyFrame(route2[k].X, at));
-            y.KeyFrames.Add(new LinearDoubleKeyFrame(route2[k].Y, at));
-            heading.KeyFrames.Add(new LinearDoubleKeyFrame(route3[k], at));
+            var at = KeyTime.FromTimeSpan(Seconds(TimeAt(u)));
+            x.KeyFrames.Add(new LinearDoubleKeyFrame(points[k].X, at));
+            y.KeyFrames.Add(new LinearDoubleKeyFrame(points[k].Y, at));
+            heading.KeyFrames.Add(new LinearDoubleKeyFrame(headings[k], at));
         }
 
         DoubleAnimationUsingKeyFrames[] animations = [x, y, heading];
@@ -105,78 +105,77 @@ public partial class GameWindow
 
         pack.BeginAnimation(Canvas.LeftProperty, x);
         pack.BeginAnimation(Canvas.TopProperty, y);
-        foreach (Canvas craft in pack.Children)
+        foreach (Canvas part in pack.Children)
         {
-            ((RotateTransform)((TransformGroup)craft.RenderTransform).Children[1]).BeginAnimation(RotateTransform.AngleProperty, heading);
+            ((RotateTransform)((TransformGroup)part.RenderTransform).Children[1]).BeginAnimation(RotateTransform.AngleProperty, heading);
         }
 
-        var barrel = _birdRandom.Next(2) == 0;
+        var howl = _birdRandom.Next(2) == 0;
         var pause = stopAt * run;
-        var roll = pause + BirdBetween(0.8, 1.4);
-        if (barrel)
+        var howlAt = pause + BirdBetween(0.8, 1.4);
+        if (howl)
         {
-            BackdropSound("Desert", SoundEffects.Kind.CoyoteHowl, delay + Seconds(roll), 0.55);
+            BackdropSound("Desert", SoundEffects.Kind.CoyoteHowl, delay + Seconds(howlAt), 0.55);
         }
 
         for (var k = 0; k < present; k++)
         {
-            var biplane = (Canvas)body!.Children[k];
-            const double flap = 0.16;
-            var flapStart = k * 0.07;
-            var showFrame = new DoubleAnimationUsingKeyFrames
+            var coyote = (Canvas)body!.Children[k];
+            const double stride = 0.16;
+            var strideStart = k * 0.07;
+            var firstPose = new DoubleAnimationUsingKeyFrames
             {
                 BeginTime = delay
             };
-            var restFrame = new DoubleAnimationUsingKeyFrames
+            var secondPose = new DoubleAnimationUsingKeyFrames
             {
                 BeginTime = delay
             };
-            var frame0 = true;
-            DoubleAnimationUsingKeyFrames strut;
-            for (var at = flapStart; at < park; at += flap)
+            var onFirst = true;
+            for (var at = strideStart; at < park; at += stride)
             {
                 var onRest = at >= pause && at < pause + hold;
-                showFrame.KeyFrames.Add(new DiscreteDoubleKeyFrame(onRest || frame0 ? 1 : 0, KeyTime.FromTimeSpan(Seconds(at))));
-                restFrame.KeyFrames.Add(new DiscreteDoubleKeyFrame(onRest || !frame0 ? 1 : 0, KeyTime.FromTimeSpan(Seconds(at))));
-                frame0 = !frame0;
+                firstPose.KeyFrames.Add(new DiscreteDoubleKeyFrame(onRest || onFirst ? 1 : 0, KeyTime.FromTimeSpan(Seconds(at))));
+                secondPose.KeyFrames.Add(new DiscreteDoubleKeyFrame(onRest || !onFirst ? 1 : 0, KeyTime.FromTimeSpan(Seconds(at))));
+                onFirst = !onFirst;
             }
 
-            Timeline.SetDesiredFrameRate(showFrame, 12);
-            Timeline.SetDesiredFrameRate(restFrame, 12);
-            ((UIElement)biplane.Children[0]).BeginAnimation(UIElement.OpacityProperty, showFrame);
-            ((UIElement)biplane.Children[1]).BeginAnimation(UIElement.OpacityProperty, restFrame);
+            Timeline.SetDesiredFrameRate(firstPose, 12);
+            Timeline.SetDesiredFrameRate(secondPose, 12);
+            coyote.Children[0].BeginAnimation(UIElement.OpacityProperty, firstPose);
+            coyote.Children[1].BeginAnimation(UIElement.OpacityProperty, secondPose);
 
-            var wings = (TransformGroup)((Canvas)biplane.Children[4]).RenderTransform;
-            strut = new DoubleAnimationUsingKeyFrames
+            var head = (TransformGroup)((Canvas)coyote.Children[4]).RenderTransform;
+            var look = new DoubleAnimationUsingKeyFrames
             {
                 BeginTime = delay
             };
-            strut.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(pause))));
-            strut.KeyFrames.Add(new EasingDoubleKeyFrame(BirdBetween(-35, -20), KeyTime.FromTimeSpan(Seconds(pause + hold * 0.25)),
+            look.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(pause))));
+            look.KeyFrames.Add(new EasingDoubleKeyFrame(BirdBetween(-35, -20), KeyTime.FromTimeSpan(Seconds(pause + hold * 0.25)),
                 new SineEase()));
-            strut.KeyFrames.Add(new EasingDoubleKeyFrame(BirdBetween(20, 35), KeyTime.FromTimeSpan(Seconds(pause + hold * 0.6)),
+            look.KeyFrames.Add(new EasingDoubleKeyFrame(BirdBetween(20, 35), KeyTime.FromTimeSpan(Seconds(pause + hold * 0.6)),
                 new SineEase()));
-            strut.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(pause + hold)), new SineEase()));
-            Timeline.SetDesiredFrameRate(strut, 20);
-            ((RotateTransform)wings.Children[1]).BeginAnimation(RotateTransform.AngleProperty, strut);
+            look.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(Seconds(pause + hold)), new SineEase()));
+            Timeline.SetDesiredFrameRate(look, 20);
+            ((RotateTransform)head.Children[1]).BeginAnimation(RotateTransform.AngleProperty, look);
 
-            var fold = new DoubleAnimationUsingKeyFrames
+            var lift = new DoubleAnimationUsingKeyFrames
             {
                 BeginTime = delay
             };
-            fold.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
-            if (barrel)
+            lift.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            if (howl)
             {
-                var folded = roll + k * 0.25;
-                var out2 = Math.Min(pause + hold - 0.3, folded + 2.2);
-                fold.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(folded))));
-                fold.KeyFrames.Add(new EasingDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Seconds(folded + 0.35)), new SineEase()));
-                fold.KeyFrames.Add(new LinearDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Seconds(out2))));
-                fold.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(out2 + 0.3)), new SineEase()));
+                var lifted = howlAt + k * 0.25;
+                var lowered = Math.Min(pause + hold - 0.3, lifted + 2.2);
+                lift.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(lifted))));
+                lift.KeyFrames.Add(new EasingDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Seconds(lifted + 0.35)), new SineEase()));
+                lift.KeyFrames.Add(new LinearDoubleKeyFrame(0.55, KeyTime.FromTimeSpan(Seconds(lowered))));
+                lift.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(lowered + 0.3)), new SineEase()));
             }
 
-            Timeline.SetDesiredFrameRate(fold, 20);
-            ((ScaleTransform)wings.Children[0]).BeginAnimation(ScaleTransform.ScaleXProperty, fold);
+            Timeline.SetDesiredFrameRate(lift, 20);
+            ((ScaleTransform)head.Children[0]).BeginAnimation(ScaleTransform.ScaleXProperty, lift);
         }
 
         var fade = new DoubleAnimationUsingKeyFrames
@@ -190,12 +189,12 @@ public partial class GameWindow
         pack.BeginAnimation(UIElement.OpacityProperty, fade);
 
         // The time at a share of the route: the stop's hold comes after its place
-        double Keynote(double u) => u <= stopAt ? u * run : u * run + hold;
+        double TimeAt(double u) => u <= stopAt ? u * run : u * run + hold;
     }
 
     private static Canvas MakeCruiseLiner()
     {
-        var pack = new Canvas
+        var liner = new Canvas
         {
             Opacity = 0,
             Tag = "CruiseLiner"
@@ -284,58 +283,58 @@ public partial class GameWindow
         Add(craft, new RectangleGeometry(new Rect(-111, -5, 4, 10), 1, 1), Solid(16, 16, 20),
             Solid(96, 96, 112), 0.4);
         var rng = new Random();
-        for (var flag = 0; flag < 2; flag++)
+        for (var crowd = 0; crowd < 2; crowd++)
         {
-            var waver = new Canvas
+            var dancers = new Canvas
             {
                 RenderTransform = new TranslateTransform()
             };
-            for (var dot = 0; dot < 22; dot++)
+            for (var dancer = 0; dancer < 22; dancer++)
             {
-                var point = dot % 3 == 0
+                var point = dancer % 3 == 0
                     ? new Point(-104 + rng.NextDouble() * 9, -10 + rng.NextDouble() * 20)
                     : new Point(-28 + rng.NextDouble() * 54, (rng.Next(2) == 0 ? -1 : 1) * (6.6 + rng.NextDouble() * 1.8));
                 var brush = new SolidColorBrush(PartyColors[rng.Next(PartyColors.Length)]);
-                Add(waver, new EllipseGeometry(point, 1.9, 1.9), brush, null, 0);
-                Add(waver, new EllipseGeometry(point, 1, 1), Solid(90, 58, 34), null, 0);
+                Add(dancers, new EllipseGeometry(point, 1.9, 1.9), brush, null, 0);
+                Add(dancers, new EllipseGeometry(point, 1, 1), Solid(90, 58, 34), null, 0);
             }
 
-            craft.Children.Add(waver);
+            craft.Children.Add(dancers);
         }
 
-        var army = new Canvas
+        var beams = new Canvas
         {
             RenderTransform = new RotateTransform(0, -100, 0)
         };
         for (var k = 0; k < 4; k++)
         {
-            var baron = k * Math.PI / 2;
-            var tail = new Point(-100 + Math.Cos(baron) * 22, Math.Sin(baron) * 22);
-            var side = new Vector(-Math.Sin(baron), Math.Cos(baron)) * 5;
-            var wreath = new PathGeometry();
-            wreath.Figures.Add(new PathFigure(new Point(-100, 0), [
-                new LineSegment(tail + side, false),
-                new LineSegment(tail - side, false)
+            var angle = k * Math.PI / 2;
+            var tip = new Point(-100 + Math.Cos(angle) * 22, Math.Sin(angle) * 22);
+            var side = new Vector(-Math.Sin(angle), Math.Cos(angle)) * 5;
+            var beam = new PathGeometry();
+            beam.Figures.Add(new PathFigure(new Point(-100, 0), [
+                new LineSegment(tip + side, false),
+                new LineSegment(tip - side, false)
             ], true));
-            Add(army, wreath,
+            Add(beams, beam,
                 new SolidColorBrush(Color.FromArgb(112, PartyColors[k].R, PartyColors[k].G, PartyColors[k].B)),
                 null, 0);
         }
 
-        craft.Children.Add(army);
+        craft.Children.Add(beams);
         Add(craft, new EllipseGeometry(new Point(-100, 0), 2.8, 2.8),
             new RadialGradientBrush(Colors.White, Color.FromRgb(144, 152, 164)), Solid(96, 104, 112), 0.3);
-        var trail = new List<Point>();
+        var bulbs = new List<Point>();
         for (var x = 108.0; x > 76; x -= 4.5)
         {
-            trail.Add(new Point(x, 0));
+            bulbs.Add(new Point(x, 0));
         }
 
         foreach (var lane in new double[] { -8.6, 8.6 })
         {
             for (var x = 64.0; x > -96; x -= 5)
             {
-                trail.Add(new Point(x, lane + Math.Sin(x * 0.4) * 0.8));
+                bulbs.Add(new Point(x, lane + Math.Sin(x * 0.4) * 0.8));
             }
         }
 
@@ -344,9 +343,9 @@ public partial class GameWindow
         for (var k = 0; k < PartyColors.Length; k++)
         {
             var bunch = new GeometryGroup();
-            for (var j = k; j < trail.Count; j += PartyColors.Length)
+            for (var j = k; j < bulbs.Count; j += PartyColors.Length)
             {
-                bunch.Children.Add(new EllipseGeometry(trail[j], 1.1, 1.1));
+                bunch.Children.Add(new EllipseGeometry(bulbs[j], 1.1, 1.1));
             }
 
             Add(craft, bunch, new SolidColorBrush(PartyColors[k]), null, 0);
@@ -354,8 +353,8 @@ public partial class GameWindow
 
         Flatten(shadow, 0);
         Flatten(craft, PartyColors.Length);
-        pack.Children.Add(shadow);
-        pack.Children.Add(craft);
-        return pack;
+        liner.Children.Add(shadow);
+        liner.Children.Add(craft);
+        return liner;
     }
 }
