@@ -34,7 +34,7 @@ namespace IslandGolf
             flying.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(0.25)));
             wings.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
             wings.KeyFrames.Add(new EasingDoubleKeyFrame(1, At(0.5), new SineEase()));
-            for (var beat = Between(BarrelSize, DiggerScale); beat < stretch - 0.8; beat += Between(BaronLag, DiggerScale))
+            for (var beat = Between(1.6, 2.6); beat < stretch - 0.8; beat += Between(1.4, 2.6))
             {
                 flying.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, At(beat)));
                 flying.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, At(beat + 0.14)));
@@ -42,7 +42,7 @@ namespace IslandGolf
             flying.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(stretch)));
             flying.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(stretch + 0.3)));
             wings.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(stretch)));
-            wings.KeyFrames.Add(new EasingDoubleKeyFrame(0, At(stretch + RocketAcceleration), new SineEase()));
+            wings.KeyFrames.Add(new EasingDoubleKeyFrame(0, At(stretch + 0.7), new SineEase()));
             foreach (var animation in new[] { flying, wings })
                 Timeline.SetDesiredFrameRate(animation, 20);
             legs.BeginAnimation(UIElement.OpacityProperty, flying);
@@ -50,14 +50,14 @@ namespace IslandGolf
 
             var lean = new DoubleAnimationUsingKeyFrames();
             lean.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
-            var sway = owls ? SnakeLongest : 28;
-            for (var bend = Between(0.6, 1.2); bend < stretch - 0.4; bend += Between(1.2, DragonSize))
+            var sway = owls ? 16 : 28;
+            for (var bend = Between(0.6, 1.2); bend < stretch - 0.4; bend += Between(1.2, 2.2))
                 lean.KeyFrames.Add(new EasingDoubleKeyFrame(Between(-sway, sway), KeyTime.FromTimeSpan(At(bend)), new SineEase { EasingMode = EasingMode.EaseInOut }));
             lean.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(At(stretch + 0.6)), new SineEase { EasingMode = EasingMode.EaseInOut }));
             Timeline.SetDesiredFrameRate(lean, 20);
 
             ((RotateTransform)moves.Children[0]).BeginAnimation(RotateTransform.AngleProperty, lean);
-            var again = Between(1.0, Math.Max(BiplaneSize, stretch - 2.8));
+            var again = Between(1.0, Math.Max(1.1, stretch - 2.8));
             var start = DateTime.Now + At(again);
             if (owls)
             {
@@ -70,7 +70,7 @@ namespace IslandGolf
                     foreach (var beat in Hoos)
                     {
                         hoots.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(again + beat)));
-                        hoots.KeyFrames.Add(new EasingDoubleKeyFrame(DragonSize, At(again + beat + 0.08), new SineEase()));
+                        hoots.KeyFrames.Add(new EasingDoubleKeyFrame(2.2, At(again + beat + 0.08), new SineEase()));
                         hoots.KeyFrames.Add(new EasingDoubleKeyFrame(0, At(again + beat + 0.2), new SineEase()));
                     }
                     Timeline.SetDesiredFrameRate(hoots, 24);
@@ -307,7 +307,7 @@ namespace IslandGolf
                 foreach (Vector quarter in quarters)
                 {
                     Point origin = position + (way * quarter.X * kind.Size) + (side * quarter.Y * kind.Size);
-                    double size = (quarter.Y == 0 ? BarrelSize : BiplaneSize) * beam;
+                    double size = (quarter.Y == 0 ? 1.6 : 1.1) * beam;
                     Ellipse puff = new()
                     {
                         Width = size,
@@ -323,7 +323,7 @@ namespace IslandGolf
 
                     TimeSpan rise = TimeSpan.FromSeconds(BirdBetween(3.5, 4.5));
                     IEasingFunction soft = new QuadraticEase { EasingMode = EasingMode.EaseOut };
-                    DoubleAnimation swell = new(0.5, BirdBetween(JumpmanSize, 2.4), rise)
+                    DoubleAnimation swell = new(0.5, BirdBetween(1.8, 2.4), rise)
                     {
                         EasingFunction = soft
                     };
@@ -334,7 +334,7 @@ namespace IslandGolf
 
                     if (quarter.Y != 0)
                     {
-                        Vector push = side * Math.Sign(quarter.Y) * beam * BirdBetween(DragonSize, 3d);
+                        Vector push = side * Math.Sign(quarter.Y) * beam * BirdBetween(2.2, 3d);
                         DoubleAnimation left = new(Canvas.GetLeft(puff), Canvas.GetLeft(puff) + push.X, rise) { EasingFunction = soft };
                         DoubleAnimation top = new(Canvas.GetTop(puff), Canvas.GetTop(puff) + push.Y, rise) { EasingFunction = soft };
 
