@@ -21,63 +21,63 @@ namespace IslandGolf
 
             static TimeSpan At(double seconds) => TimeSpan.FromSeconds(seconds);
 
-            var owls = owl.Tag is "Owl";
-            var victim = (Canvas)owl.Children[1];
-            var bird = victim.Children[1];
-            var legs = victim.Children[2];
-            var moves = (TransformGroup)victim.RenderTransform;
+            var mother = owl.Tag is "Owl";
+            var head = (Canvas)owl.Children[1];
+            var mask = head.Children[1];
+            var eyes = head.Children[2];
+            var headMoves = (TransformGroup)head.RenderTransform;
 
-            var stretch = owls ? Between(4.5, 7) : Between(3, 5.5);
-            var flying = new DoubleAnimationUsingKeyFrames();
-            var wings = new DoubleAnimationUsingKeyFrames();
-            flying.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
-            flying.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(0.25)));
-            wings.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
-            wings.KeyFrames.Add(new EasingDoubleKeyFrame(1, At(0.5), new SineEase()));
-            for (var beat = Between(1.6, 2.6); beat < stretch - 0.8; beat += Between(1.4, 2.6))
+            var awake = mother ? Between(4.5, 7) : Between(3, 5.5);
+            var eyesOpen = new DoubleAnimationUsingKeyFrames();
+            var maskShown = new DoubleAnimationUsingKeyFrames();
+            eyesOpen.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
+            eyesOpen.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(0.25)));
+            maskShown.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
+            maskShown.KeyFrames.Add(new EasingDoubleKeyFrame(1, At(0.5), new SineEase()));
+            for (var blink = Between(1.6, 2.6); blink < awake - 0.8; blink += Between(1.4, 2.6))
             {
-                flying.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, At(beat)));
-                flying.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, At(beat + 0.14)));
+                eyesOpen.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, At(blink)));
+                eyesOpen.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, At(blink + 0.14)));
             }
-            flying.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(stretch)));
-            flying.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(stretch + 0.3)));
-            wings.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(stretch)));
-            wings.KeyFrames.Add(new EasingDoubleKeyFrame(0, At(stretch + 0.7), new SineEase()));
-            foreach (var animation in new[] { flying, wings })
+            eyesOpen.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(awake)));
+            eyesOpen.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(awake + 0.3)));
+            maskShown.KeyFrames.Add(new LinearDoubleKeyFrame(1, At(awake)));
+            maskShown.KeyFrames.Add(new EasingDoubleKeyFrame(0, At(awake + 0.7), new SineEase()));
+            foreach (var animation in new[] { eyesOpen, maskShown })
                 Timeline.SetDesiredFrameRate(animation, 20);
-            legs.BeginAnimation(UIElement.OpacityProperty, flying);
-            bird.BeginAnimation(UIElement.OpacityProperty, wings);
+            eyes.BeginAnimation(UIElement.OpacityProperty, eyesOpen);
+            mask.BeginAnimation(UIElement.OpacityProperty, maskShown);
 
             var lean = new DoubleAnimationUsingKeyFrames();
             lean.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
-            var sway = owls ? 16 : 28;
-            for (var bend = Between(0.6, 1.2); bend < stretch - 0.4; bend += Between(1.2, 2.2))
+            var sway = mother ? 16 : 28;
+            for (var bend = Between(0.6, 1.2); bend < awake - 0.4; bend += Between(1.2, 2.2))
                 lean.KeyFrames.Add(new EasingDoubleKeyFrame(Between(-sway, sway), KeyTime.FromTimeSpan(At(bend)), new SineEase { EasingMode = EasingMode.EaseInOut }));
-            lean.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(At(stretch + 0.6)), new SineEase { EasingMode = EasingMode.EaseInOut }));
+            lean.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(At(awake + 0.6)), new SineEase { EasingMode = EasingMode.EaseInOut }));
             Timeline.SetDesiredFrameRate(lean, 20);
 
-            ((RotateTransform)moves.Children[0]).BeginAnimation(RotateTransform.AngleProperty, lean);
-            var again = Between(1.0, Math.Max(1.1, stretch - 2.8));
-            var start = DateTime.Now + At(again);
-            if (owls)
+            ((RotateTransform)headMoves.Children[0]).BeginAnimation(RotateTransform.AngleProperty, lean);
+            var hootAfter = Between(1.0, Math.Max(1.1, awake - 2.8));
+            var hootTime = DateTime.Now + At(hootAfter);
+            if (mother)
             {
-                if (Math.Abs((start - _lastHoot).TotalSeconds) > 4)
+                if (Math.Abs((hootTime - _lastHoot).TotalSeconds) > 4)
                 {
-                    _lastHoot = start;
-                    BackdropSound("Night", SoundEffects.Kind.Owl, At(again), 0.3);
+                    _lastHoot = hootTime;
+                    BackdropSound("Night", SoundEffects.Kind.Owl, At(hootAfter), 0.3);
                     var hoots = new DoubleAnimationUsingKeyFrames();
                     hoots.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(0)));
                     foreach (var beat in Hoos)
                     {
-                        hoots.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(again + beat)));
-                        hoots.KeyFrames.Add(new EasingDoubleKeyFrame(2.2, At(again + beat + 0.08), new SineEase()));
-                        hoots.KeyFrames.Add(new EasingDoubleKeyFrame(0, At(again + beat + 0.2), new SineEase()));
+                        hoots.KeyFrames.Add(new LinearDoubleKeyFrame(0, At(hootAfter + beat)));
+                        hoots.KeyFrames.Add(new EasingDoubleKeyFrame(2.2, At(hootAfter + beat + 0.08), new SineEase()));
+                        hoots.KeyFrames.Add(new EasingDoubleKeyFrame(0, At(hootAfter + beat + 0.2), new SineEase()));
                     }
                     Timeline.SetDesiredFrameRate(hoots, 24);
-                    ((TranslateTransform)moves.Children[1]).BeginAnimation(TranslateTransform.YProperty, hoots);
+                    ((TranslateTransform)headMoves.Children[1]).BeginAnimation(TranslateTransform.YProperty, hoots);
                 }
             }
-            OwlAfter(stretch + Between(owls ? 14 : 9, owls ? 30 : 22), showing, owl, WakeOwl);
+            OwlAfter(awake + Between(mother ? 14 : 9, mother ? 30 : 22), showing, owl, WakeOwl);
         }
         private Rect InView()
         {
@@ -106,24 +106,24 @@ namespace IslandGolf
         private static void Along(Canvas thing, PathGeometry path, double seconds,
             TimeSpan delay, Action then, int frameRate = 30)
         {
-            var distance = TimeSpan.FromSeconds(seconds);
-            var x = new DoubleAnimationUsingPath { PathGeometry = path, Source = PathAnimationSource.X, Duration = distance, BeginTime = delay };
-            var y = new DoubleAnimationUsingPath { PathGeometry = path, Source = PathAnimationSource.Y, Duration = distance, BeginTime = delay };
-            var heading = new DoubleAnimationUsingPath { PathGeometry = path, Source = PathAnimationSource.Angle, Duration = distance, BeginTime = delay };
+            var duration = TimeSpan.FromSeconds(seconds);
+            var x = new DoubleAnimationUsingPath { PathGeometry = path, Source = PathAnimationSource.X, Duration = duration, BeginTime = delay };
+            var y = new DoubleAnimationUsingPath { PathGeometry = path, Source = PathAnimationSource.Y, Duration = duration, BeginTime = delay };
+            var heading = new DoubleAnimationUsingPath { PathGeometry = path, Source = PathAnimationSource.Angle, Duration = duration, BeginTime = delay };
             foreach (var animation in new Timeline[] { x, y, heading })
                 Timeline.SetDesiredFrameRate(animation, frameRate);
 
             thing.BeginAnimation(Canvas.LeftProperty, x);
             thing.BeginAnimation(Canvas.TopProperty, y);
-            var tilt = thing.RenderTransform as RotateTransform
+            var turn = thing.RenderTransform as RotateTransform
                 ?? (RotateTransform)((TransformGroup)thing.RenderTransform).Children[^1];
-            tilt.BeginAnimation(RotateTransform.AngleProperty, heading);
+            turn.BeginAnimation(RotateTransform.AngleProperty, heading);
 
-            var outside = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-            outside.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
-            outside.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(distance)));
-            outside.Completed += (_, _) => then();
-            thing.BeginAnimation(UIElement.OpacityProperty, outside);
+            var shown = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+            shown.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            shown.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(duration)));
+            shown.Completed += (_, _) => then();
+            thing.BeginAnimation(UIElement.OpacityProperty, shown);
         }
         private static double Length(PathGeometry path)
         {
@@ -132,8 +132,8 @@ namespace IslandGolf
             foreach (var figure in flat.Figures)
             {
                 var here = figure.StartPoint;
-                foreach (var pen in figure.Segments.OfType<PolyLineSegment>())
-                    foreach (var next in pen.Points)
+                foreach (var polyline in figure.Segments.OfType<PolyLineSegment>())
+                    foreach (var next in polyline.Points)
                     { total += (next - here).Length; here = next; }
                 foreach (var line in figure.Segments.OfType<LineSegment>())
                 { total += (line.Point - here).Length; here = line.Point; }
@@ -178,7 +178,7 @@ namespace IslandGolf
             double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
 
             var reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2;
-            for (int t = 0; t < 60; t++)
+            for (int attempt = 0; attempt < 60; attempt++)
             {
                 var towards = (_birdRandom.Next(2) == 0 ? 0 : Math.PI) + Between(-0.5, 0.5);
                 var along = new Vector(Math.Cos(towards), Math.Sin(towards));
@@ -191,7 +191,7 @@ namespace IslandGolf
                 int steps = (int)((exit - entry).Length / 15);
                 for (int s = 0; s <= steps && clear; s++)
                 {
-                    var point = entry + (exit - entry) * s / (double)steps;
+                    var point = entry + (exit - entry) * s / steps;
                     var beam = (kind.Beam + 5) * kind.Size;
                     if (view.Contains(point) && (!_gameVm.IsOpenWater(point, beam) || !_gameVm.IsClearOfScenery(point, beam)))
                         clear = false;
@@ -230,12 +230,12 @@ namespace IslandGolf
             if (ship.Tag is "CruiseLiner")
                 StartParty((Canvas)ship.Children[1]);
 
-            var along = new DoubleAnimation(from.X, to.X, Seconds(time)) { BeginTime = delay };
-            var across = new DoubleAnimation(from.Y, to.Y, Seconds(time)) { BeginTime = delay };
-            Timeline.SetDesiredFrameRate(along, 30);
-            Timeline.SetDesiredFrameRate(across, 30);
-            ship.BeginAnimation(Canvas.LeftProperty, along);
-            ship.BeginAnimation(Canvas.TopProperty, across);
+            var moveX = new DoubleAnimation(from.X, to.X, Seconds(time)) { BeginTime = delay };
+            var moveY = new DoubleAnimation(from.Y, to.Y, Seconds(time)) { BeginTime = delay };
+            Timeline.SetDesiredFrameRate(moveX, 30);
+            Timeline.SetDesiredFrameRate(moveY, 30);
+            ship.BeginAnimation(Canvas.LeftProperty, moveX);
+            ship.BeginAnimation(Canvas.TopProperty, moveY);
             var show = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
             show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
             show.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(Seconds(time))));
@@ -321,9 +321,9 @@ namespace IslandGolf
                     Canvas.SetTop(puff, origin.Y - (size / 2) + BirdBetween(-2d, 2d));
                     WhaleLayer.Children.Insert(0, puff);
 
-                    TimeSpan rise = TimeSpan.FromSeconds(BirdBetween(3.5, 4.5));
+                    TimeSpan life = TimeSpan.FromSeconds(BirdBetween(3.5, 4.5));
                     IEasingFunction soft = new QuadraticEase { EasingMode = EasingMode.EaseOut };
-                    DoubleAnimation swell = new(0.5, BirdBetween(1.8, 2.4), rise)
+                    DoubleAnimation swell = new(0.5, BirdBetween(1.8, 2.4), life)
                     {
                         EasingFunction = soft
                     };
@@ -335,8 +335,8 @@ namespace IslandGolf
                     if (quarter.Y != 0)
                     {
                         Vector push = side * Math.Sign(quarter.Y) * beam * BirdBetween(2.2, 3d);
-                        DoubleAnimation left = new(Canvas.GetLeft(puff), Canvas.GetLeft(puff) + push.X, rise) { EasingFunction = soft };
-                        DoubleAnimation top = new(Canvas.GetTop(puff), Canvas.GetTop(puff) + push.Y, rise) { EasingFunction = soft };
+                        DoubleAnimation left = new(Canvas.GetLeft(puff), Canvas.GetLeft(puff) + push.X, life) { EasingFunction = soft };
+                        DoubleAnimation top = new(Canvas.GetTop(puff), Canvas.GetTop(puff) + push.Y, life) { EasingFunction = soft };
 
                         Timeline.SetDesiredFrameRate(left, 15);
                         Timeline.SetDesiredFrameRate(top, 15);
@@ -346,7 +346,7 @@ namespace IslandGolf
 
                     DoubleAnimationUsingKeyFrames fade = new();
                     fade.KeyFrames.Add(new DiscreteDoubleKeyFrame(quarter.Y == 0 ? 0.45 : 0.55, KeyTime.FromTimeSpan(TimeSpan.Zero)));
-                    fade.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(rise), new QuadraticEase { EasingMode = EasingMode.EaseIn }));
+                    fade.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(life), new QuadraticEase { EasingMode = EasingMode.EaseIn }));
                     Timeline.SetDesiredFrameRate(fade, 15);
                     fade.Completed += (_, _) => WhaleLayer.Children.Remove(puff);
                     puff.BeginAnimation(OpacityProperty, fade);
