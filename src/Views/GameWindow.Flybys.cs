@@ -26,7 +26,7 @@ public partial class GameWindow : Window
         Add(canvas, Geometry.Parse("M32,0 C32,-2.6 29,-3.4 25,-3.4 L-28,-3 L-34,-1 L-34,1 L-28,3 L25,3.4 C29,3.4 32,2.6 32,0 Z"),
             fuselage, trim, 0.5);
         Add(canvas, Geometry.Parse("M-22,0 H-35"), null,
-            shade(Solid(30, 80, 168)), BarrelSize);
+            shade(Solid(30, 80, 168)), 1.6);
         Add(canvas, Geometry.Parse("M27,-1.6 L30,-1 L30,1 L27,1.6 Z"),
             shade(Solid(48, 64, 88)), null, 0);
     }
@@ -201,14 +201,14 @@ public partial class GameWindow : Window
 
     /// <summary>The craft is out of sight: the airliner comes back in a minute or two, the biplane sooner.</summary>
     private void FlybyDone(Canvas craft, bool airliner) =>
-        FlyBird(craft, TimeSpan.FromSeconds(airliner ? BirdBetween(40d, 90d) : BirdBetween(GhostGap, BarrelSpeed)));
+        FlyBird(craft, TimeSpan.FromSeconds(airliner ? BirdBetween(40d, 90d) : BirdBetween(30d, 60d)));
 
     /// <summary>
     /// A trail of growing, fading puffs along a path, one every 0.07 seconds of the flight, over
     /// the first <paramref name="until"/> of it and only inside <paramref name="view"/>.
     /// </summary>
     private void Smoke(PathGeometry path, TimeSpan time, TimeSpan delay, Rect view,
-        double size = SnakeCell, double grow = DiggerScale, double behind = 0,
+        double size = 10, double grow = 2.6, double behind = 0,
         double until = 1, Func<double, double> progress = null)
     {
         static double AtWeight(double low, double high, Random rng) =>
@@ -242,7 +242,7 @@ public partial class GameWindow : Window
             BirdLayer.Children.Insert(0, puff);       // Under the craft.
 
             var fadeIn = delay + TimeSpan.FromSeconds(cloud + 0.05);
-            var fadeTime = TimeSpan.FromSeconds(AtWeight(2.5, 3.5, _birdRandom) * (size > SnakeCell ? BarrelSize : 1));
+            var fadeTime = TimeSpan.FromSeconds(AtWeight(2.5, 3.5, _birdRandom) * (size > 10 ? 1.6 : 1));
 
             var grows = new DoubleAnimation(
                 0.6, grow * AtWeight(0.85, 1.15, _birdRandom), fadeTime) { BeginTime = fadeIn,
@@ -296,7 +296,7 @@ public partial class GameWindow : Window
         {
             Data = Geometry.Parse("M-2.6,30 C-4,40 -3,52 0,62 C3,52 4,40 2.6,30 Z"),
             Fill = Flame(),
-            RenderTransform = new ScaleTransform(1, 1, 0, GhostGap),
+            RenderTransform = new ScaleTransform(1, 1, 0, 30),
         });
         lower.Children.Add(new Shapes.Path
         {
