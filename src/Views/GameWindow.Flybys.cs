@@ -57,23 +57,23 @@ public partial class GameWindow : Window
     /// </summary>
     private PathGeometry FlybyRoute(Rect view, int loops)
     {
-        static double AtWeight(double low, double high, Random rng) =>
+        static double Between(double low, double high, Random rng) =>
             low + rng.NextDouble() * (high - low);
 
-        var angle = AtWeight(0, 2 * Math.PI, _birdRandom);
+        var angle = Between(0, 2 * Math.PI, _birdRandom);
         var across = new Vector(Math.Cos(angle), Math.Sin(angle));          // Either way.
         var centre = new Point(
-            view.Left + view.Width * AtWeight(0.3, 0.7, _birdRandom),
-            view.Top + view.Height * AtWeight(0.3, 0.7, _birdRandom));
-        var over = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2 + 200;
+            view.Left + view.Width * Between(0.3, 0.7, _birdRandom),
+            view.Top + view.Height * Between(0.3, 0.7, _birdRandom));
+        var reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2 + 200;
 
-        var figure = new PathFigure { StartPoint = centre - across * over };
+        var figure = new PathFigure { StartPoint = centre - across * reach };
 
         // Each loop leaves the line to one side and comes back around to the same point.
-        for (var at = 0; at < loops; at++)
+        for (var loop = 0; loop < loops; loop++)
         {
-            var point = centre + across * over * ((at + 1.0) / (loops + 1) * 1.2 - 0.6);
-            var bow = AtWeight(50, 90, _birdRandom);
+            var point = centre + across * reach * ((loop + 1.0) / (loops + 1) * 1.2 - 0.6);
+            var bow = Between(50, 90, _birdRandom);
             var side = _birdRandom.Next(2) == 0 ? 1.0 : -1.0;
             var round = point + new Vector(-across.Y, across.X) * bow * side;
             var back = round + (round - point);
@@ -83,7 +83,7 @@ public partial class GameWindow : Window
             figure.Segments.Add(new ArcSegment(point, new Size(bow, bow), 0, false, sweep, true));
         }
 
-        figure.Segments.Add(new LineSegment(centre + across * over, true));
+        figure.Segments.Add(new LineSegment(centre + across * reach, true));
         var geometry = new PathGeometry();
         geometry.Figures.Add(figure);
         geometry.Freeze();
@@ -149,7 +149,7 @@ public partial class GameWindow : Window
     /// </summary>
     private void FlyBy(Canvas craft, TimeSpan delay, Rect view)
     {
-        static double AtWeight(double low, double high, Random rng) =>
+        static double Between(double low, double high, Random rng) =>
             low + rng.NextDouble() * (high - low);
 
         var airliner = craft.Tag as string == "Airliner";
@@ -167,25 +167,25 @@ public partial class GameWindow : Window
         if (airliner) return;
 
         // Half of the time the biplane rolls over once and back somewhere along its flight.
-        var yaw = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-        yaw.KeyFrames.Add(new DiscreteDoubleKeyFrame(BiplaneSize, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+        var roll = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+        roll.KeyFrames.Add(new DiscreteDoubleKeyFrame(BiplaneSize, KeyTime.FromTimeSpan(TimeSpan.Zero)));
 
         if (_birdRandom.Next(2) == 0)
         {
-            var swing = time.TotalSeconds * AtWeight(0.3, 0.6, _birdRandom);
-            yaw.KeyFrames.Add(new DiscreteDoubleKeyFrame(
-                BiplaneSize, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(swing))));
-            yaw.KeyFrames.Add(new EasingDoubleKeyFrame(
-                -BiplaneSize, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(swing + 0.4)),
+            var rollAt = time.TotalSeconds * Between(0.3, 0.6, _birdRandom);
+            roll.KeyFrames.Add(new DiscreteDoubleKeyFrame(
+                BiplaneSize, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(rollAt))));
+            roll.KeyFrames.Add(new EasingDoubleKeyFrame(
+                -BiplaneSize, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(rollAt + 0.4)),
                 new SineEase { EasingMode = EasingMode.EaseInOut }));
-            yaw.KeyFrames.Add(new EasingDoubleKeyFrame(
-                BiplaneSize, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(swing + 0.8)),
+            roll.KeyFrames.Add(new EasingDoubleKeyFrame(
+                BiplaneSize, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(rollAt + 0.8)),
                 new SineEase { EasingMode = EasingMode.EaseInOut }));
         }
 
         foreach (var part in craft.Children.OfType<Canvas>())
             ((ScaleTransform)((TransformGroup)part.RenderTransform).Children[0])
-                .BeginAnimation(ScaleTransform.ScaleYProperty, yaw);
+                .BeginAnimation(ScaleTransform.ScaleYProperty, roll);
 
         Smoke(path, time, delay, view);
 
@@ -211,17 +211,17 @@ public partial class GameWindow : Window
         double size = 10, double grow = 2.6, double behind = 0,
         double until = 1, Func<double, double> progress = null)
     {
-        static double AtWeight(double low, double high, Random rng) =>
+        static double Between(double low, double high, Random rng) =>
             low + rng.NextDouble() * (high - low);
         var puffColour = new RadialGradientBrush();
         puffColour.GradientStops.Add(new GradientStop(Color.FromArgb(224, 255, 255, 255), 0.0));
         puffColour.GradientStops.Add(new GradientStop(Color.FromArgb(144, 244, 246, 250), 0.5));
         puffColour.GradientStops.Add(new GradientStop(Color.FromArgb(0, 240, 242, 248), 1.0));
 
-        for (double cloud = 0; cloud < time.TotalSeconds * until; cloud += 0.07)
+        for (double t = 0; t < time.TotalSeconds * until; t += 0.07)
         {
             path.GetPointAtFractionLength(
-                progress is null ? cloud / time.TotalSeconds : progress(cloud / time.TotalSeconds),
+                progress is null ? t / time.TotalSeconds : progress(t / time.TotalSeconds),
                 out var at, out var forward);
 
             if (behind > 0) at -= (Vector)forward / ((Vector)forward).Length * behind;  // Set back along the route.
@@ -241,16 +241,16 @@ public partial class GameWindow : Window
             Canvas.SetTop(puff, at.Y - size / 2);
             BirdLayer.Children.Insert(0, puff);       // Under the craft.
 
-            var fadeIn = delay + TimeSpan.FromSeconds(cloud + 0.05);
-            var fadeTime = TimeSpan.FromSeconds(AtWeight(2.5, 3.5, _birdRandom) * (size > 10 ? 1.6 : 1));
+            var appears = delay + TimeSpan.FromSeconds(t + 0.05);
+            var fadeTime = TimeSpan.FromSeconds(Between(2.5, 3.5, _birdRandom) * (size > 10 ? 1.6 : 1));
 
             var grows = new DoubleAnimation(
-                0.6, grow * AtWeight(0.85, 1.15, _birdRandom), fadeTime) { BeginTime = fadeIn,
+                0.6, grow * Between(0.85, 1.15, _birdRandom), fadeTime) { BeginTime = appears,
                     EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseOut } };
             ((ScaleTransform)puff.RenderTransform).BeginAnimation(ScaleTransform.ScaleXProperty, grows);
             ((ScaleTransform)puff.RenderTransform).BeginAnimation(ScaleTransform.ScaleYProperty, grows);
 
-            var dies = new DoubleAnimationUsingKeyFrames { BeginTime = fadeIn };
+            var dies = new DoubleAnimationUsingKeyFrames { BeginTime = appears };
             dies.KeyFrames.Add(new DiscreteDoubleKeyFrame(0.8, KeyTime.FromTimeSpan(TimeSpan.Zero)));
             dies.KeyFrames.Add(new EasingDoubleKeyFrame   // No holding: it fades from the moment it appears.
                 (0, KeyTime.FromTimeSpan(fadeTime), new QuadraticEase { EasingMode = EasingMode.EaseIn }));
