@@ -17,14 +17,14 @@ public partial class GameWindow : Window
     private void ShootStar(Canvas star, TimeSpan delay, Rect view)
     {
         var bearing = _birdRandom.Next(2) == 0
-            ? BirdBetween(15, CoyoteSpeed) : BirdBetween(125, 165);
+            ? BirdBetween(15, 55) : BirdBetween(125, 165);
         var runway = new Vector(
             Math.Cos(bearing * Math.PI / 180),
             Math.Sin(bearing * Math.PI / 180));
         var distance = BirdBetween(350, 650);
         var start = new Point(
             BirdBetween(view.Left + 100, view.Right - 100),
-            BirdBetween(view.Top + BarrelSpeed, view.Top + view.Height * 0.6));
+            BirdBetween(view.Top + 60, view.Top + view.Height * 0.6));
         var stop = start + runway * distance;
         var duration = TimeSpan.FromSeconds(distance / BirdBetween(700, 1000));
         if (_birdRandom.Next(4) == 0)
@@ -56,7 +56,7 @@ public partial class GameWindow : Window
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(
             1, KeyTime.FromTimeSpan(duration * 0.2)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(
-            AirlinerSize, KeyTime.FromTimeSpan(duration * 0.75)));
+            0.9, KeyTime.FromTimeSpan(duration * 0.75)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(
             0, KeyTime.FromTimeSpan(duration)));
         fade.Completed += (_, _) => FlyBird(star,
@@ -77,7 +77,7 @@ public partial class GameWindow : Window
             EndPoint = new Point(1, 0.5)
         };
         flame.GradientStops.Add(new GradientStop(
-            Color.FromRgb(255, 58, SnakeLongest), 0));
+            Color.FromRgb(255, 58, 16), 0));
         flame.GradientStops.Add(new GradientStop(
             Color.FromRgb(255, 176, 48), 0.35));
         flame.GradientStops.Add(new GradientStop(
@@ -85,14 +85,14 @@ public partial class GameWindow : Window
         flame.GradientStops.Add(new GradientStop(
             Color.FromRgb(255, 176, 48), 0.65));
         flame.GradientStops.Add(new GradientStop(
-            Color.FromRgb(255, 58, SnakeLongest), 1));
+            Color.FromRgb(255, 58, 16), 1));
         phoenix.Children.Add(new Ellipse
         {
-            Width = HorizonSize,
+            Width = 44,
             Height = 22,
             Fill = new RadialGradientBrush(
                 Color.FromArgb(80, 255, 160, 48),
-                Color.FromArgb(0, 255, 96, SnakeLongest)),
+                Color.FromArgb(0, 255, 96, 16)),
             RenderTransform = new TranslateTransform(-22, -9)
         });
         phoenix.Children.Add(new Path
@@ -100,7 +100,7 @@ public partial class GameWindow : Window
             Data = PhoenixTail,
             Stroke = new SolidColorBrush(
                 Color.FromRgb(255, 122, 26)),
-            StrokeThickness = BarrelSize,
+            StrokeThickness = 1.6,
             StrokeStartLineCap = PenLineCap.Round,
             StrokeEndLineCap = PenLineCap.Round
         });
@@ -135,7 +135,7 @@ public partial class GameWindow : Window
         {
             Data = AlbatrossWings,
             Fill = new SolidColorBrush(
-                Color.FromArgb(48, 0, SnakeLongest, 32)),
+                Color.FromArgb(48, 0, 16, 32)),
             RenderTransform = new TranslateTransform(12, 16)
         });
         albatross.Children.Add(new Path
@@ -204,7 +204,7 @@ public partial class GameWindow : Window
         {
             Data = DragonflyBody,
             Stroke = shadow,
-            StrokeThickness = JumpmanSize,
+            StrokeThickness = 1.8,
             RenderTransform = new TranslateTransform(5, 7)
         });
         dragonfly.Children.Add(new Path
@@ -212,7 +212,7 @@ public partial class GameWindow : Window
             Data = DragonflyBody,
             Stroke = new SolidColorBrush(
                 Color.FromRgb(46, 143, 176)),
-            StrokeThickness = JumpmanSize,
+            StrokeThickness = 1.8,
             StrokeStartLineCap = PenLineCap.Round,
             StrokeEndLineCap = PenLineCap.Round
         });
@@ -221,7 +221,7 @@ public partial class GameWindow : Window
             Data = DragonflyBody,
             Stroke = new SolidColorBrush(
                 Color.FromRgb(26, 74, 92)),
-            StrokeThickness = JumpmanSize,
+            StrokeThickness = 1.8,
             StrokeDashArray = new DoubleCollection { 0.5, 1.2 }
         });
         dragonfly.Children.Add(new Ellipse
@@ -293,10 +293,10 @@ public partial class GameWindow : Window
         var span = _birdRandom.Next(4, 8);
         for (var leg = 0; leg < span; leg++)
         {
-            clock += TimeSpan.FromSeconds(BirdBetween(0.5, BarrelSize));
+            clock += TimeSpan.FromSeconds(BirdBetween(0.5, 1.6));
             Vertex(clock);
             var bearing = BirdBetween(0, Math.PI * 2);
-            var distance = BirdBetween(40.0, DarkSpell);
+            var distance = BirdBetween(40.0, 120.0);
             var waypoint = vertex + new Vector(
                 Math.Cos(bearing), Math.Sin(bearing)) * distance;
             waypoint = new Point(
@@ -320,7 +320,7 @@ public partial class GameWindow : Window
             vertex = waypoint;
         }
 
-        clock += TimeSpan.FromSeconds(BirdBetween(0.5, BarrelSize));
+        clock += TimeSpan.FromSeconds(BirdBetween(0.5, 1.6));
         Vertex(clock);
         var fade = new DoubleAnimationUsingKeyFrames
         {
