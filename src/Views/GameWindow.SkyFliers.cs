@@ -18,14 +18,14 @@ public partial class GameWindow : Window
     {
         var bearing = _birdRandom.Next(2) == 0
             ? BirdBetween(15, 55) : BirdBetween(125, 165);
-        var runway = new Vector(
+        var way = new Vector(
             Math.Cos(bearing * Math.PI / 180),
             Math.Sin(bearing * Math.PI / 180));
         var distance = BirdBetween(350, 650);
         var start = new Point(
             BirdBetween(view.Left + 100, view.Right - 100),
             BirdBetween(view.Top + 60, view.Top + view.Height * 0.6));
-        var stop = start + runway * distance;
+        var stop = start + way * distance;
         var duration = TimeSpan.FromSeconds(distance / BirdBetween(700, 1000));
         if (_birdRandom.Next(4) == 0)
         {
@@ -264,7 +264,7 @@ public partial class GameWindow : Window
     private void FlyDragonfly(Canvas fly, TimeSpan delay,
         Rect view)
     {
-        var vertex = new Point(
+        var here = new Point(
             BirdBetween(view.Left + 80, view.Right - 80),
             BirdBetween(view.Top + 80, view.Bottom - 80));
         var heading = BirdBetween(0, 360);
@@ -287,41 +287,41 @@ public partial class GameWindow : Window
         {
             BeginTime = delay
         };
-        var spot = TimeSpan.FromSeconds(0.5);
+        var fadeTime = TimeSpan.FromSeconds(0.5);
         var clock = TimeSpan.Zero;
-        Vertex(clock);
-        var span = _birdRandom.Next(4, 8);
-        for (var leg = 0; leg < span; leg++)
+        Stay(clock);
+        var legs = _birdRandom.Next(4, 8);
+        for (var leg = 0; leg < legs; leg++)
         {
             clock += TimeSpan.FromSeconds(BirdBetween(0.5, 1.6));
-            Vertex(clock);
+            Stay(clock);
             var bearing = BirdBetween(0, Math.PI * 2);
             var distance = BirdBetween(40.0, 120.0);
-            var waypoint = vertex + new Vector(
+            var waypoint = here + new Vector(
                 Math.Cos(bearing), Math.Sin(bearing)) * distance;
             waypoint = new Point(
                 Math.Clamp(waypoint.X, view.Left + 40, view.Right - 40),
                 Math.Clamp(waypoint.Y, view.Top + 40, view.Bottom - 40));
-            var angle = Math.Atan2(waypoint.X - vertex.X, vertex.Y -
+            var angle = Math.Atan2(waypoint.X - here.X, here.Y -
                 waypoint.Y) * 180 / Math.PI;
             heading += Math.IEEERemainder(angle - heading, 360);
             turn.KeyFrames.Add(new LinearDoubleKeyFrame(
                 heading, KeyTime.FromTimeSpan(clock + TimeSpan
                     .FromSeconds(0.08))));
-            var hop = new QuadraticEase
+            var dart = new QuadraticEase
             {
                 EasingMode = EasingMode.EaseOut
             };
             clock += TimeSpan.FromSeconds(0.3);
             left.KeyFrames.Add(new EasingDoubleKeyFrame(
-                waypoint.X, KeyTime.FromTimeSpan(clock), hop));
+                waypoint.X, KeyTime.FromTimeSpan(clock), dart));
             top.KeyFrames.Add(new EasingDoubleKeyFrame(
-                waypoint.Y, KeyTime.FromTimeSpan(clock), hop));
-            vertex = waypoint;
+                waypoint.Y, KeyTime.FromTimeSpan(clock), dart));
+            here = waypoint;
         }
 
         clock += TimeSpan.FromSeconds(BirdBetween(0.5, 1.6));
-        Vertex(clock);
+        Stay(clock);
         var fade = new DoubleAnimationUsingKeyFrames
         {
             BeginTime = delay
@@ -329,11 +329,11 @@ public partial class GameWindow : Window
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(
             0, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(
-            1, KeyTime.FromTimeSpan(spot)));
+            1, KeyTime.FromTimeSpan(fadeTime)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(
             1, KeyTime.FromTimeSpan(clock)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(
-            0, KeyTime.FromTimeSpan(clock + spot)));
+            0, KeyTime.FromTimeSpan(clock + fadeTime)));
         fade.Completed += (_, _) => FlyBird(fly,
             TimeSpan.FromSeconds(BirdBetween(1, 5)));
         var turning = (RotateTransform)((TransformGroup)
@@ -342,12 +342,12 @@ public partial class GameWindow : Window
         fly.BeginAnimation(Canvas.TopProperty, top);
         turning.BeginAnimation(RotateTransform.AngleProperty, turn);
         fly.BeginAnimation(OpacityProperty, fade);
-        void Vertex(TimeSpan at)
+        void Stay(TimeSpan at)
         {
             left.KeyFrames.Add(new LinearDoubleKeyFrame(
-                vertex.X, KeyTime.FromTimeSpan(at)));
+                here.X, KeyTime.FromTimeSpan(at)));
             top.KeyFrames.Add(new LinearDoubleKeyFrame(
-                vertex.Y, KeyTime.FromTimeSpan(at)));
+                here.Y, KeyTime.FromTimeSpan(at)));
         }
     }
 }
