@@ -10,7 +10,6 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using IslandGolf.Models;
 using IslandGolf.Services;
-using IslandGolf.ViewModels;
 
 namespace IslandGolf;
 

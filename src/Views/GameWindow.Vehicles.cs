@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using IslandGolf.Services;
-using IslandGolf.ViewModels;
 using Point = System.Windows.Point;
 
 namespace IslandGolf;
