@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
@@ -18,7 +17,7 @@ namespace IslandGolf
     /// <summary>
     /// Interaction logic for GameWindow.xaml
     /// </summary>
-    public partial class GameWindow : Window, IComponentConnector, IStyleConnector
+    public partial class GameWindow : Window
     {
         /// <summary>Starts the ambient sounds each background carries.</summary>
         private void UpdateAmbience()
