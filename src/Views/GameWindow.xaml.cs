@@ -11,14 +11,9 @@ using IslandGolf.Models;
 using IslandGolf.Services;
 using IslandGolf.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
-using CheckBox = System.Windows.Controls.CheckBox;
-using ComboBox = System.Windows.Controls.ComboBox;
-using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
-using Slider = System.Windows.Controls.Slider;
 using Point = System.Windows.Point;
 using Color = System.Windows.Media.Color;
 using Brushes = System.Windows.Media.Brushes;
-using Panel = System.Windows.Controls.Panel;
 
 namespace IslandGolf;
 
