@@ -1,23 +1,16 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using System.Windows.Threading;
-using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
-using Microsoft.Win32;
-using WinRT.Interop;
 using Path = System.Windows.Shapes.Path;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 
 namespace IslandGolf
 {
-	public partial class GameWindow : Window, IComponentConnector, IStyleConnector
+	public partial class GameWindow : Window
 	{
 		/// <summary>Builds the hidden digger: a dark post with a warm glow, a lantern, the shovelling figure and four clods of earth.</summary>
 		private static Canvas MakeDigger()
