@@ -1,5 +1,4 @@
 using IslandGolf.Services;
-using IslandGolf.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using IslandGolf.Models;
-using IslandGolf.ViewModels;
 using Color = System.Windows.Media.Color;
 using Path = System.Windows.Shapes.Path;
 using Point = System.Windows.Point;

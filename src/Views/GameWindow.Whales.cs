@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using IslandGolf.Models;
 using IslandGolf.Services;
-using IslandGolf.ViewModels;
 
 namespace IslandGolf;
 
