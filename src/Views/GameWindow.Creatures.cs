@@ -5,9 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using IslandGolf.Models;
 using IslandGolf.Services;
-using IslandGolf.ViewModels;
 
 namespace IslandGolf;
 
@@ -64,9 +62,9 @@ public partial class GameWindow
 
         butterfly.BeginAnimation(Canvas.LeftProperty, left);
         butterfly.BeginAnimation(Canvas.TopProperty, top);
-        foreach (RotateTransform wings in Turns(butterfly))
+        foreach (RotateTransform turn in Turns(butterfly))
         {
-            wings.BeginAnimation(RotateTransform.AngleProperty, heading);
+            turn.BeginAnimation(RotateTransform.AngleProperty, heading);
         }
 
         var opacity = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
