@@ -13,8 +13,7 @@ public partial class GameWindow
     private void UpdateBirds()
     {
         string key = _gameVm.Settings.Background;
-        bool flies;
-        flies = key is "Ocean" or "Swamp" or "Night" or "Space" or "Desert" or "Arctic" or "Lava" or "Sky";
+        bool flies = key is "Ocean" or "Swamp" or "Night" or "Space" or "Desert" or "Arctic" or "Lava" or "Sky";
         if (flies == _birdsFlying && key == _birdsFor) return;
         _birdsFlying = flies;
         _birdsFor = key;
@@ -22,7 +21,7 @@ public partial class GameWindow
         CloudLayer.Children.Clear();
 
         if (!flies) return;
-        for (int i = 0; i < (key == "Sky" ? 0 : 3); i++)
+        for (int i = 0; i < (key == "Sky" ? 0 : BirdCount); i++)
         {
             var bird = key switch
             {
@@ -41,14 +40,14 @@ public partial class GameWindow
 
         if (key == "Night")
         {
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < SatelliteCount; i++)
             {
                 var satellite = MakeSatellite();
                 BirdLayer.Children.Add(satellite);
                 FlyBird(satellite, TimeSpan.FromSeconds(2 + i * 15 + _birdRandom.NextDouble() * 5));
             }
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < BatCount; i++)
             {
                 var bat = MakeBat();
                 BirdLayer.Children.Add(bat);
@@ -58,27 +57,27 @@ public partial class GameWindow
 
         if (key == "Sky")
         {
-            for (int i = 0; i < 18; i++)
+            for (int i = 0; i < WhiteCloudCount + RainCloudCount; i++)
             {
-                var cloud = MakeCloud(i >= 14);
+                var cloud = MakeCloud(i >= WhiteCloudCount);
                 CloudLayer.Children.Add(cloud);
-                FlyBird(cloud, TimeSpan.FromSeconds(i < 14 ? i * 2 + _birdRandom.NextDouble() * 2 : 4 + (i - 14) * 8 + _birdRandom.NextDouble() * 6));
+                FlyBird(cloud, TimeSpan.FromSeconds(i < WhiteCloudCount ? i * 2 + _birdRandom.NextDouble() * 2 : 4 + (i - WhiteCloudCount) * 8 + _birdRandom.NextDouble() * 6));
             }
 
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < BalloonCount; i++)
             {
                 var balloon = MakeBalloon();
                 BirdLayer.Children.Add(balloon);
                 FlyBird(balloon, TimeSpan.FromSeconds(2 + i * 35 + _birdRandom.NextDouble() * 10));
             }
 
-            var airliner = MakeCraft("Airliner", AddAirliner, 0.9);
+            var airliner = MakeCraft("Airliner", AddAirliner, AirlinerSize);
             airliner.Children[0].Opacity = 0.06;
             AddContrails((Canvas)airliner.Children[1]);
             BirdLayer.Children.Add(airliner);
             FlyBird(airliner, TimeSpan.FromSeconds(20 + _birdRandom.NextDouble() * 20));
 
-            var biplane = MakeCraft("Biplane", AddBiplane, 1.1);
+            var biplane = MakeCraft("Biplane", AddBiplane, BiplaneSize);
             BirdLayer.Children.Add(biplane);
             FlyBird(biplane, TimeSpan.FromSeconds(8 + _birdRandom.NextDouble() * 12));
 
@@ -130,7 +129,7 @@ public partial class GameWindow
 
         if (key is "Night" or "Swamp")
         {
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < FireflyCount; i++)
             {
                 var firefly = MakeFirefly();
                 BirdLayer.Children.Add(firefly);
@@ -180,7 +179,7 @@ public partial class GameWindow
 
         if (!alive) return;
         bool swamp = key == "Swamp";
-        for (int i = 0; i < (swamp ? 9 : 12); i++)
+        for (int i = 0; i < (swamp ? SwampBubbleCount : BubbleCount); i++)
         {
             var bubble = MakeBubble(swamp);
             LavaLayer.Children.Add(bubble);
