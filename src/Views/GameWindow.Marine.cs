@@ -25,7 +25,7 @@ public partial class GameWindow
         this.ClearFog();
         if (ocean)
         {
-            this.FogAfter(20 * (1 + this._birdRandom.NextDouble()), showing,
+            this.FogAfter(FirstClearSpell * (1 + this._birdRandom.NextDouble()), showing,
                 () => this.GatherFog(showing));
         }
     }
@@ -65,30 +65,30 @@ public partial class GameWindow
     // lighthouse it tries again later. Once laid, the foghorn and the thinning are set going.
     private void GatherFog(Int32 showing)
     {
-        Double Sweep(Double low, Double high) => low + this._birdRandom.NextDouble() * (high - low);
+        Double Between(Double low, Double high) => low + this._birdRandom.NextDouble() * (high - low);
         if (this._gameVm.Lighthouses.FirstOrDefault() is not { } tower)
         {
             this.FogAfter(180, showing, () => this.GatherFog(showing));
             return;
         }
 
-        Double bearing = this._gameVm.ActiveHole?.WindDirection ?? Sweep(0, 360);
+        Double bearing = this._gameVm.ActiveHole?.WindDirection ?? Between(0, 360);
         Double radians = bearing * Math.PI / 180;
         this._fogWay = new Vector(Math.Cos(radians), Math.Sin(radians));
         var side = new Vector(-this._fogWay.Y, this._fogWay.X);
         var center = new Point(tower.X, tower.Y);
         var scale = 130 * tower.Scale;
-        for (var index = 0; index < 5; index++)
+        for (var index = 0; index < FogPatches; index++)
         {
             Point place = center
-                + this._fogWay * Sweep(-0.6, 1.4) * scale
-                + side * Sweep(-1, 1) * scale;
+                + this._fogWay * Between(-0.6, 1.4) * scale
+                + side * Between(-1, 1) * scale;
             var patch = new FogPatch(
                 this.MakeFogPatch(),
                 place,
-                Sweep(0.7, 1),
-                index * Sweep(2, 4),
-                Sweep(0, 2 * Math.PI));
+                Between(0.7, 1),
+                index * Between(2, 4),
+                Between(0, 2 * Math.PI));
             Canvas.SetLeft(patch.Image, place.X);
             Canvas.SetTop(patch.Image, place.Y);
             this._fogPatches.Add(patch);
@@ -101,8 +101,8 @@ public partial class GameWindow
         this._fogTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(0.125) };
         this._fogTimer.Tick += (_, _) => this.MoveFog(showing);
         this._fogTimer.Start();
-        this.FogAfter(Sweep(6, 10), showing, () => this.SoundFoghorn(showing, 0));
-        this.FogAfter(150 * Sweep(1, 1.6), showing, () => this._fogThinsAt = this._fogClock);
+        this.FogAfter(Between(6, 10), showing, () => this.SoundFoghorn(showing, 0));
+        this.FogAfter(FogStays * Between(1, 1.6), showing, () => this._fogThinsAt = this._fogClock);
     }
 
     // One frame of the fog: each patch gathers in over FogGathers seconds from its own delay and
@@ -172,7 +172,7 @@ public partial class GameWindow
     // third blow a ship's horn answers a few seconds later.
     private void SoundFoghorn(Int32 showing, Int32 count)
     {
-        Double Sweep(Double low, Double high) => low + this._birdRandom.NextDouble() * (high - low);
+        Double Between(Double low, Double high) => low + this._birdRandom.NextDouble() * (high - low);
         if (this._fogPatches.Count == 0)
         {
             return;
@@ -182,10 +182,10 @@ public partial class GameWindow
         if (count % 3 == 2)
         {
             this.BackdropSound("Ocean", SoundEffects.Kind.ShipHorn,
-                TimeSpan.FromSeconds(Sweep(5, 9)), 0.2);
+                TimeSpan.FromSeconds(Between(5, 9)), 0.2);
         }
 
-        this.FogAfter(Sweep(22, 38), showing, () => this.SoundFoghorn(showing, count + 1));
+        this.FogAfter(Between(22, 38), showing, () => this.SoundFoghorn(showing, count + 1));
     }
 
     // The height of a girder at any distance from its left end: each tilts a little, alternately
