@@ -19,7 +19,7 @@ public partial class GameWindow
             Brush trim = shade(Solid(184, 184, 176))!;
 
             // Roof frame over the open cockpit
-            Add(canvas, Geometry.Parse("M-10,-9 H10 M-10,9 H10 M-1,-9 L-4,-6 M-1,9 L-4,6"), null, trim, BiplaneSize);
+            Add(canvas, Geometry.Parse("M-10,-9 H10 M-10,9 H10 M-1,-9 L-4,-6 M-1,9 L-4,6"), null, trim, 1.1);
             // Six treads with their grooves, three along each side
             foreach (int across in new[] { -10, 0, 10 })
             {
@@ -42,11 +42,11 @@ public partial class GameWindow
             Add(canvas, Geometry.Parse("M10.4,-2.4 a.9,.9 0 1 0 .01,0 M10.4,1.6 a.9,.9 0 1 0 .01,0"), shade(Solid(16, 16, 20))!, null, 0);
             // An antenna mast with its white base
             Add(canvas, Geometry.Parse("M-7,5 L-13,12"), null, trim, 0.6);
-            Add(canvas, new EllipseGeometry(new Point(-7, 5), BiplaneSize, BiplaneSize), shade(Solid(232, 232, 226)), null, 0);
+            Add(canvas, new EllipseGeometry(new Point(-7, 5), 1.1, 1.1), shade(Solid(232, 232, 226)), null, 0);
         }
         var rover = new Canvas();
-        var shadow = new Canvas { Opacity = 0.28, RenderTransform = new TransformGroup { Children = { new ScaleTransform(1.3, 1.3), new RotateTransform(), new TranslateTransform(3.0, 4.0) } } };
-        var car = new Canvas { RenderTransform = new TransformGroup { Children = { new ScaleTransform(1.3, 1.3), new RotateTransform() } } };
+        var shadow = new Canvas { Opacity = 0.28, RenderTransform = new TransformGroup { Children = { new ScaleTransform(RoverSize, RoverSize), new RotateTransform(), new TranslateTransform(3.0, 4.0) } } };
+        var car = new Canvas { RenderTransform = new TransformGroup { Children = { new ScaleTransform(RoverSize, RoverSize), new RotateTransform() } } };
         Draw(shadow, _ => Brushes.Black);
         Draw(car, lit => lit);
         rover.Children.Add(shadow);
@@ -89,12 +89,12 @@ public partial class GameWindow
 
         double before = turns[1].Angle;
         double heading = before + Math.IEEERemainder(Math.Atan2(to.Y - start.Y, to.X - start.X) * 180.0 / Math.PI - before, 360);
-        TimeSpan turnTime = TimeSpan.FromSeconds(Math.Max(0.5, Math.Abs(heading - before) / 40.0));
-        TimeSpan driveTime = TimeSpan.FromSeconds((to - start).Length / 12.0);
-        var hold = new SineEase { EasingMode = EasingMode.EaseInOut };
+        TimeSpan turnTime = TimeSpan.FromSeconds(Math.Max(0.5, Math.Abs(heading - before) / RoverTurnRate));
+        TimeSpan driveTime = TimeSpan.FromSeconds((to - start).Length / RoverSpeed);
+        var ease = new SineEase { EasingMode = EasingMode.EaseInOut };
         foreach (var turn in turns)
             turn.BeginAnimation(RotateTransform.AngleProperty, new DoubleAnimation(before, heading, turnTime)
-            { BeginTime = delay, EasingFunction = hold, FillBehavior = FillBehavior.HoldEnd });
+            { BeginTime = delay, EasingFunction = ease, FillBehavior = FillBehavior.HoldEnd });
 
         // Its wake: two tracks along the course, unveiled as it drives and faded out a while later
         double width = 12.35;
@@ -116,7 +116,7 @@ public partial class GameWindow
             BackdropSound("Moon", IslandGolf.Services.SoundEffects.Kind.Servo, departure, 0.2);
         ((RectangleGeometry)tracks.Clip).BeginAnimation(RectangleGeometry.RectProperty,
             new RectAnimation(new Rect(0, -2 * width, 0, 4 * width), new Rect(0, -2 * width, length, 4 * width), driveTime) { BeginTime = departure });
-        var fade = new DoubleAnimation(1, 0, TimeSpan.FromSeconds(8)) { BeginTime = departure + driveTime + TimeSpan.FromSeconds(40) };
+        var fade = new DoubleAnimation(1, 0, TimeSpan.FromSeconds(8)) { BeginTime = departure + driveTime + TimeSpan.FromSeconds(TrackLife) };
         fade.Completed += (_, _) => MoonLayer.Children.Remove(tracks);
         tracks.BeginAnimation(UIElement.OpacityProperty, fade);
 
@@ -167,28 +167,28 @@ public partial class GameWindow
         foreach (var tree in _owlTrees) Overlay.Children.Remove(tree);
         _owlTrees.Clear();
         int showing = ++_owlsShowing;
-        var walls = _gameVm!.PlayArea;
-        if (walls == null || walls.Count == 0) return;
-        var random1 = this._birdRandom;
-        double Between(double low, double high) { return low + random1.NextDouble() * (high - low); }
-        foreach (var stand in walls)
+        var areas = _gameVm!.PlayArea;
+        if (areas == null || areas.Count == 0) return;
+        var random = this._birdRandom;
+        double Between(double low, double high) { return low + random.NextDouble() * (high - low); }
+        foreach (var area in areas)
         {
-        bool leans = random1.Next(2) == 0;
+        bool onRight = random.Next(2) == 0;
         // A second tree for some, on the other side
-        bool doubled = random1.Next(3) == 0;
+        bool doubled = random.Next(3) == 0;
         for (int each = 0; each < (doubled ? 2 : 1); each++)
         {
-        double grow = Math.Clamp(stand.Height / 1080.0, 0.7, 1.6) * Between(0.85, 1.15);
-        double height = random1.Next(2) == 0 ? 0 : stand.Height * Between(0.15, 0.45);
-        var tree = MakeOwlTree(OwlFamilies[random1.Next(OwlFamilies.Length)]);
-        Canvas.SetLeft(tree, leans ? stand.Right : stand.Left);
-        Canvas.SetTop(tree, stand.Top + height);
-        tree.RenderTransform = new ScaleTransform(leans ? grow : -grow, grow);
+        double scale = Math.Clamp(area.Height / 1080.0, 0.7, 1.6) * Between(0.85, 1.15);
+        double drop = random.Next(2) == 0 ? 0 : area.Height * Between(0.15, 0.45);
+        var tree = MakeOwlTree(OwlFamilies[random.Next(OwlFamilies.Length)]);
+        Canvas.SetLeft(tree, onRight ? area.Right : area.Left);
+        Canvas.SetTop(tree, area.Top + drop);
+        tree.RenderTransform = new ScaleTransform(onRight ? scale : -scale, scale);
         Overlay.Children.Insert(0, tree);
         _owlTrees.Add(tree);
         foreach (var owl in tree.Children.OfType<Canvas>().Where(c => c.Tag is "Owl" or "Owlet"))
             OwlAfter(Between(3, 16), showing, owl, WakeOwl);
-        leans = !leans;
+        onRight = !onRight;
         }
         }
     }
@@ -209,7 +209,7 @@ public partial class GameWindow
     private Canvas MakeOwlTree(bool[] family)
     {
         double Between(double bottom, double top) { return bottom + _birdRandom!.NextDouble() * (top - bottom); }
-        double BoughTop(double bough) { return AuroraGathers + 0.338 * (GhostGap - bough) + 2.0; }
+        double BoughTop(double bough) { return 18 + 0.338 * (30 - bough) + 2.0; }
 
         var tree = new Canvas { IsHitTestVisible = false };
         var wood = Solid(4, 7, 16);
@@ -219,43 +219,43 @@ public partial class GameWindow
         (string Up, string Down, double Tip, double Root)[] boughs =
         {
             ("M-120,84 C-140,60 -150,40 -175,22", "M-175,22 C-185,14 -195,10 -205,4", -200, 8),
-            ("M-210,104 C-240,96 -262,78 -280,60", "M-280,60 C-290,52 -300,50 -312,42", -312, HorizonSize),
+            ("M-210,104 C-240,96 -262,78 -280,60", "M-280,60 C-290,52 -300,50 -312,42", -312, 44),
             ("M-260,122 C-275,140 -290,160 -300,184", "M-300,184 C-306,192 -314,198 -322,204", -322, 200),
             ("M-60,62 C-70,40 -66,20 -80,0", "M-80,0 C-86,-6 -92,-8 -100,-12", -100, -6),
             ("M-300,138 C-320,120 -340,118 -362,104", "", -366, 106),
             ("M-150,96 C-160,120 -150,140 -170,160", "", -172, 162),
         };
-        var boroughs = new List<(double X, double Y, int Count, double Spread)> { (-20, 40, 10, 34) };
+        var clumps = new List<(double X, double Y, int Count, double Spread)> { (-20, 40, 10, 34) };
         foreach (var (up, down, tip, root) in boughs)
         {
             if (_birdRandom!.Next(4) == 0) continue;
             Add(growth, Geometry.Parse(up), null, wood, 4.5);
             if (down.Length > 0) Add(growth, Geometry.Parse(down), null, wood, 2.4);
-            boroughs.Add((tip + Between(-10, 10), root + Between(-8, 8), _birdRandom!.Next(10, 17), Between(26, 38)));
+            clumps.Add((tip + Between(-10, 10), root + Between(-8, 8), _birdRandom!.Next(10, 17), Between(26, 38)));
         }
         var needle = Geometry.Parse("M0,0 C5,-4.5 13,-4.5 18,0 C13,4.5 5,4.5 0,0 Z");
         var whorls = new GeometryGroup { FillRule = FillRule.Nonzero };
-        foreach (var (x, y, count, spread) in boroughs)
+        foreach (var (x, y, count, spread) in clumps)
             for (int each = 0; each < count; each++)
             {
-                var turns = new TransformGroup { Children = {
+                var placing = new TransformGroup { Children = {
                     new ScaleTransform(Between(0.8, 1.3), Between(0.8, 1.2)),
                     new RotateTransform(Between(0, 360)),
                     new TranslateTransform(x + Between(-spread, spread), y + Between(-spread * 0.7, spread * 0.7)),
                 } };
                 var whorl = needle.Clone();
-                whorl.Transform = turns;
+                whorl.Transform = placing;
                 whorls.Children.Add(whorl);
             }
         Add(growth, whorls, needles, null);
         Flatten(growth);
         tree.Children.Add(growth);
 
-        double under = Between(-205, -165);
+        double perch = Between(-205, -165);
         foreach (bool mother in family)
         {
-            tree.Children.Add(MakeOwl(under, BoughTop(under), mother));
-            under -= (mother ? 46 : 32) + Between(0, 14);
+            tree.Children.Add(MakeOwl(perch, BoughTop(perch), mother));
+            perch -= (mother ? 46 : 32) + Between(0, 14);
         }
         return tree;
     }
