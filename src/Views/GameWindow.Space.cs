@@ -32,27 +32,27 @@ public partial class GameWindow
             return;
         }
         var hole = MakeBlackHole();
-        hole.Opacity = 0.3;
+        hole.Opacity = BlackHoleOpacity;
         var spot = SomewhereInSpace();
         Canvas.SetLeft(hole, spot.X);
         Canvas.SetTop(hole, spot.Y);
         SpaceLayer.Children.Add(hole);
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < SpeckCount; i++)
         {
-            var dir = MakeStreak();
-            hole.Children.Add(dir);
-            FallIn(dir, hole, TimeSpan.FromSeconds((i * 2.5) + (_birdRandom.NextDouble() * 2)));
+            var streak = MakeStreak();
+            hole.Children.Add(streak);
+            FallIn(streak, hole, TimeSpan.FromSeconds((i * 2.5) + (_birdRandom.NextDouble() * 2)));
         }
         Drift(hole, spot);
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < AsteroidCount; i++)
         {
             var rock = MakeAsteroid();
             SpaceLayer.Children.Add(rock);
             DriftAsteroid(rock, TimeSpan.FromSeconds((i * 8) + (_birdRandom.NextDouble() * 10)));
         }
-        var sweep = MakeComet();
-        SpaceLayer.Children.Add(sweep);
-        CrossComet(sweep, TimeSpan.FromSeconds(8 + (_birdRandom.NextDouble() * 12)));
+        var comet = MakeComet();
+        SpaceLayer.Children.Add(comet);
+        CrossComet(comet, TimeSpan.FromSeconds(8 + (_birdRandom.NextDouble() * 12)));
     }
 
     private Point SomewhereInSpace()
@@ -70,7 +70,7 @@ public partial class GameWindow
             return;
         }
         var to = SomewhereInSpace();
-        var duration = TimeSpan.FromSeconds(Math.Max(20, (to - from).Length / 9));
+        var duration = TimeSpan.FromSeconds(Math.Max(20, (to - from).Length / BlackHoleDrift));
         EasingFunctionBase ease = new SineEase { EasingMode = EasingMode.EaseInOut };
         var x = new DoubleAnimation(from.X, to.X, duration) { EasingFunction = ease };
         var y = new DoubleAnimation(from.Y, to.Y, duration) { EasingFunction = ease };
@@ -181,22 +181,22 @@ public partial class GameWindow
 
         // The rocket follows the arc, turning with it and speeding up as it
         // climbs.
-        var glows = new List<(IAnimatable Target, DependencyProperty Property, AnimationTimeline Timeline)>
+        var alongArc = new List<(IAnimatable Target, DependencyProperty Property, AnimationTimeline Timeline)>
         {
             (rocket, Canvas.LeftProperty, new DoubleAnimationUsingPath { PathGeometry = bow, Source = PathAnimationSource.X }),
             (rocket, Canvas.TopProperty, new DoubleAnimationUsingPath { PathGeometry = bow, Source = PathAnimationSource.Y }),
             ((RotateTransform)((TransformGroup)rocket.RenderTransform).Children[1], RotateTransform.AngleProperty, new DoubleAnimationUsingPath { PathGeometry = bow, Source = PathAnimationSource.Angle })
         };
-        foreach (var (target, property, timeline) in glows)
+        foreach (var (target, property, timeline) in alongArc)
         {
             timeline.Duration = crossing;
             timeline.BeginTime = delay;
-            timeline.AccelerationRatio = 0.7;
+            timeline.AccelerationRatio = RocketAcceleration;
             target.BeginAnimation(property, timeline);
         }
 
         // The flame flickers and stays lit from lift-off until burnout.
-        var motor = TimeSpan.FromSeconds(crossing.TotalSeconds * 0.72);
+        var motor = TimeSpan.FromSeconds(crossing.TotalSeconds * StagingAt);
         var burnout = delay + motor;
         var booster = (Canvas)rocket.Children[0];
         var airliner = (Canvas)rocket.Children[1];
@@ -226,7 +226,7 @@ public partial class GameWindow
         cruise.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(burnout - delay + TimeSpan.FromSeconds(0.6))));
         airliner.Children[0].BeginAnimation(UIElement.OpacityProperty, cruise);
 
-        Smoke(bow, crossing, delay, view, 22, 3.4, 40, 0.72, Climbed);
+        Smoke(bow, crossing, delay, view, 22, 3.4, 40, StagingAt, Climbed);
         BackdropSound("Sky", SoundEffects.Kind.Launch, delay, 0.6);
         var gone = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
         gone.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
@@ -242,6 +242,6 @@ public partial class GameWindow
         var booster = (Canvas)rocket.Children[0];
         ((TranslateTransform)booster.RenderTransform).BeginAnimation(TranslateTransform.YProperty, null);
         booster.BeginAnimation(OpacityProperty, null);
-        FlyBird(rocket, TimeSpan.FromSeconds(BirdBetween(DarkSpell, DiskSize)));
+        FlyBird(rocket, TimeSpan.FromSeconds(BirdBetween(120, 240)));
     }
 }
