@@ -27,14 +27,14 @@ public partial class GameWindow
         }
 
         this.LayHauntedBounds();
-        for (var lantern = 0; lantern < 5; lantern++)
+        for (var lantern = 0; lantern < LanternCount; lantern++)
         {
             Canvas lamp = MakeLantern();
             this.HauntedLayer.Children.Add(lamp);
             Flicker(lamp, TimeSpan.FromSeconds(lantern * 0.8));
         }
 
-        for (var digger = 0; digger < 2; digger++)
+        for (var digger = 0; digger < DiggerCount; digger++)
         {
             Canvas plot = MakeDigger();
             this.HauntedLayer.Children.Add(plot);
@@ -49,25 +49,25 @@ public partial class GameWindow
         this.HauntedLayer.Children.Add(watcher);
         Creep(watcher, TimeSpan.FromSeconds(3 + this._birdRandom.NextDouble() * 4));
 
-        for (var hand = 0; hand < 3; hand++)
+        for (var hand = 0; hand < HandCount; hand++)
         {
             Canvas clutch = MakeHand();
             this.HauntedLayer.Children.Add(clutch);
             Claw(clutch, TimeSpan.FromSeconds(2 + hand * 3 + this._birdRandom.NextDouble() * 3));
         }
 
-        for (var cloak = 0; cloak < 3; cloak++)
+        for (var ghost = 0; ghost < GhostCount; ghost++)
         {
             Canvas draped = MakeGhost();
             this.BirdLayer.Children.Add(draped);
-            Haunt(draped, TimeSpan.FromSeconds(1 + cloak * 4 + this._birdRandom.NextDouble() * 3));
+            Haunt(draped, TimeSpan.FromSeconds(1 + ghost * 4 + this._birdRandom.NextDouble() * 3));
         }
 
-        for (var colour = 0; colour < 3; colour++)
+        for (var bat = 0; bat < BatCount; bat++)
         {
             Canvas wings = MakeBat();
             this.BirdLayer.Children.Add(wings);
-            FlyBird(wings, TimeSpan.FromSeconds(3 + colour * 3 + this._birdRandom.NextDouble() * 3));
+            FlyBird(wings, TimeSpan.FromSeconds(3 + bat * 3 + this._birdRandom.NextDouble() * 3));
         }
 
         Canvas rooks = MakeCrows();
@@ -78,11 +78,11 @@ public partial class GameWindow
         this.BirdLayer.Children.Add(rider);
         FlyWitch(rider, TimeSpan.FromSeconds(25 + this._birdRandom.NextDouble() * 20));
 
-        for (var mist = 0; mist < 5; mist++)
+        for (var fog = 0; fog < FogCount; fog++)
         {
-            Canvas mound = MakeFog();
-            this.CloudLayer.Children.Add(mound);
-            DriftFog(mound, TimeSpan.FromSeconds(mist * 4 + this._birdRandom.NextDouble() * 4), true);
+            Canvas mist = MakeFog();
+            this.CloudLayer.Children.Add(mist);
+            DriftFog(mist, TimeSpan.FromSeconds(fog * 4 + this._birdRandom.NextDouble() * 4), true);
         }
     }
 
