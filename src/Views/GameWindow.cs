@@ -183,7 +183,7 @@ public partial class GameWindow : Window
     /// </summary>
     private static Canvas MakeAirboat()
     {
-        const double scale = 1.45;
+        const double scale = AirboatSize;
 
         void Draw(Canvas canvas, Func<Brush, Brush> shade)
         {
@@ -419,17 +419,17 @@ public partial class GameWindow : Window
         for (double t = 0; t <= time.TotalSeconds + 0.05; t += 0.1)
         {
             double s = distance(t);
-            (Point spot, Vector heading_) = Along(run, s);
+            (Point spot, Vector facing) = Along(run, s);
             if (s < was)
             {
-                heading_ = -heading_;
+                facing = -facing;
             }
 
             was = s;
             KeyTime key = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(t));
             left.KeyFrames.Add(new LinearDoubleKeyFrame(spot.X, key));
             top.KeyFrames.Add(new LinearDoubleKeyFrame(spot.Y, key));
-            heading.KeyFrames.Add(new DiscreteDoubleKeyFrame(Math.Atan2(heading_.Y, heading_.X) * 180 / Math.PI, key));
+            heading.KeyFrames.Add(new DiscreteDoubleKeyFrame(Math.Atan2(facing.Y, facing.X) * 180 / Math.PI, key));
         }
 
         foreach (Timeline lane in (Timeline[])[left, top])
