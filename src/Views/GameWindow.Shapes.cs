@@ -6,7 +6,6 @@ using IslandGolf.ViewModels;
 
 namespace IslandGolf;
 
-// IslandGolf.GameWindow.cs — Window: game screen.
 public partial class GameWindow
 {
 	private static readonly Brush PelletBrush = Frozen(Color.FromRgb(247, 201, 168));
@@ -297,7 +296,7 @@ public partial class GameWindow
 		[false, false],
 	];
 
-	private static readonly ShipKind Liner = new(1.15, 120, 120, 21, 38, CruiseShadow, new Vector(-112, 16));
+	private static readonly ShipKind Liner = new(CruiseSize, 120, 120, 21, 38, CruiseShadow, new Vector(-112, 16));
 	private static readonly ShipKind Freighter = new(1.1, 140, 140, 23, 32, new Vector(5, 7), new Vector(-136, 18));
 
 	private static readonly ShipKind Tug = new(1.3, 26, 26, 10, 70, new Vector(3, 4), new Vector(-24, 8));
@@ -477,7 +476,7 @@ public partial class GameWindow
 
 	private static void ClimbLadder(int level, double x, ref double t, List<Leg> climb)
 	{
-		double duration = (GirderY(level, x) - GirderY(level - 1, x)) / 20.0;
+		double duration = (GirderY(level, x) - GirderY(level - 1, x)) / ClimbSpeed;
 		Leg item = new Leg(t, t + duration, new System.Windows.Point(x, GirderY(level, x)), new System.Windows.Point(x, GirderY(level - 1, x)), -1);
 		climb.Add(item);
 		t += duration;
@@ -493,9 +492,9 @@ public partial class GameWindow
 
 	private static void DropDown(int level, double x, ref double at, List<Leg> roll)
 	{
-		Leg item = new Leg(at, at + 0.3, new System.Windows.Point(x, GirderY(level - 1, x)), new System.Windows.Point(x, GirderY(level, x)), -1);
+		Leg item = new Leg(at, at + DropTime, new System.Windows.Point(x, GirderY(level - 1, x)), new System.Windows.Point(x, GirderY(level, x)), -1);
 		roll.Add(item);
-		at += 0.3;
+		at += DropTime;
 	}
 
 	internal static TimeSpan AfterSeconds(double seconds)
