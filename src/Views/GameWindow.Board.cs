@@ -258,7 +258,7 @@ namespace IslandGolf
             // Only a real pull becomes an aim; it cancels the pending hold-to-swing.
             if (!_golferAiming)
             {
-                if ((Mouse.GetPosition(this) - _golferPressedAt).Length < 4) return;
+                if ((Mouse.GetPosition(this) - _golferPressedAt).Length < GolferAimStart) return;
                 _golferAiming = true;
                 _golferHold?.Stop();
             }
@@ -272,13 +272,13 @@ namespace IslandGolf
         private void Player_DragStarted(object sender, DragStartedEventArgs e)
         {
             var thumb = (Thumb)sender;
-            _centerPoint = new Point(1, SnakeCell);
+            _centerPoint = new Point(1, 10);
             _startVector = Point.Subtract(Mouse.GetPosition(thumb), _centerPoint);
             _golferPressedAt = Mouse.GetPosition(this);
             _golferAiming = false;
             _golferHold?.Stop();
             // Hold the golfer without pulling and it's a swing, not a drag: the drag is cancelled and the swing starts.
-            _golferHold = new DispatcherTimer { Interval = TimeSpan.FromSeconds(0.6) };
+            _golferHold = new DispatcherTimer { Interval = TimeSpan.FromSeconds(GolferHoldSeconds) };
             _golferHold.Tick += (_, _) =>
             {
                 _golferHold?.Stop();
