@@ -469,31 +469,27 @@ public partial class GameWindow
 	private static void WalkAlong(int level, double fromX, double toX, ref double t, List<Leg> climb)
 	{
 		double duration = System.Math.Abs(toX - fromX) / WalkSpeed;
-		Leg item = new Leg(t, t + duration, new System.Windows.Point(fromX, GirderY(level, fromX)), new System.Windows.Point(toX, GirderY(level, toX)), level);
-		climb.Add(item);
+		climb.Add(new Leg(t, t + duration, new System.Windows.Point(fromX, GirderY(level, fromX)), new System.Windows.Point(toX, GirderY(level, toX)), level));
 		t += duration;
 	}
 
 	private static void ClimbLadder(int level, double x, ref double t, List<Leg> climb)
 	{
 		double duration = (GirderY(level, x) - GirderY(level - 1, x)) / ClimbSpeed;
-		Leg item = new Leg(t, t + duration, new System.Windows.Point(x, GirderY(level, x)), new System.Windows.Point(x, GirderY(level - 1, x)), -1);
-		climb.Add(item);
+		climb.Add(new Leg(t, t + duration, new System.Windows.Point(x, GirderY(level, x)), new System.Windows.Point(x, GirderY(level - 1, x)), -1));
 		t += duration;
 	}
 
 	private static void RollAlong(int level, double fromX, double toX, ref double at, List<Leg> roll)
 	{
 		double duration = System.Math.Abs(toX - fromX) / BarrelSpeed;
-		Leg item = new Leg(at, at + duration, new System.Windows.Point(fromX, GirderY(level, fromX)), new System.Windows.Point(toX, GirderY(level, toX)), level);
-		roll.Add(item);
+		roll.Add(new Leg(at, at + duration, new System.Windows.Point(fromX, GirderY(level, fromX)), new System.Windows.Point(toX, GirderY(level, toX)), level));
 		at += duration;
 	}
 
 	private static void DropDown(int level, double x, ref double at, List<Leg> roll)
 	{
-		Leg item = new Leg(at, at + DropTime, new System.Windows.Point(x, GirderY(level - 1, x)), new System.Windows.Point(x, GirderY(level, x)), -1);
-		roll.Add(item);
+		roll.Add(new Leg(at, at + DropTime, new System.Windows.Point(x, GirderY(level - 1, x)), new System.Windows.Point(x, GirderY(level, x)), -1));
 		at += DropTime;
 	}
 
