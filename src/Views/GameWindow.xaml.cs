@@ -32,7 +32,7 @@ public partial class GameWindow : Window
         for (int step = 0; step <= steps; step++)
         {
             double radius = radiusNear + (radiusFar - radiusNear) * step / steps;
-            double angle = bend - DragonSize * Math.Log(radiusNear / radius);
+            double angle = bend - 2.2 * Math.Log(radiusNear / radius);
             Point point = new(Math.Cos(angle) * radius, Math.Sin(angle) * radius);
             if (step == 0) curve.StartPoint = point;
             else curve.Segments.Add(new LineSegment(point, true));
@@ -56,17 +56,17 @@ public partial class GameWindow : Window
         {
             animation.Duration = sweep;
             animation.BeginTime = delay;
-            animation.AccelerationRatio = RocketAcceleration;
+            animation.AccelerationRatio = 0.7;
             Timeline.SetDesiredFrameRate(animation, 30);
             target.BeginAnimation(property, animation);
         }
         DoubleAnimationUsingKeyFrames fade = new() { BeginTime = delay };
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0,
             KeyTime.FromTimeSpan(TimeSpan.Zero)));
-        fade.KeyFrames.Add(new LinearDoubleKeyFrame(RocketAcceleration,
+        fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.7,
             KeyTime.FromTimeSpan(sweep * 0.3)));  // bright out of the gate
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(1,
-            KeyTime.FromTimeSpan(sweep * AirlinerSize)));
+            KeyTime.FromTimeSpan(sweep * 0.9)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(sweep)));
         fade.Completed += (_, _) => FallIn(star, hole, TimeSpan.FromSeconds(BirdBetween(1d, 6d)));
         star.BeginAnimation(OpacityProperty, fade);
@@ -91,9 +91,9 @@ public partial class GameWindow : Window
         };
         Geometry tailShape = Geometry.Parse(
             "M0,-5 C-60,-12 -160,-6 -250,18 C-230,30 -200,38 -170,42 C-110,22 -50,10 0,5 Z");
-        foreach (double progress in new double[] { 1, 0.8, 0.6, 0.4, 0.2 })
+        foreach (double breadth in new double[] { 1, 0.8, 0.6, 0.4, 0.2 })
             comet.Children.Add(new Path { Data = tailShape, Fill = headGlow, Opacity = 0.45,
-                RenderTransform = new ScaleTransform(1, progress) });
+                RenderTransform = new ScaleTransform(1, breadth) });
         // A thin trail under the glow: a translucent light blue fading out along
         // its length — the brightness under the glow, not a cyan ion stream.
         LinearGradientBrush tailGlow = new() { StartPoint = new(1, 0.5),
