@@ -34,12 +34,12 @@ public partial class GameWindow
         if (bird.Tag as string == "Bat") { FlitBat(bird, delay, view); return; }
         if (bird.Tag as string == "Saucer") { FlySaucer(bird, delay, view); return; }
         var buzzard = bird.Tag as string == "Buzzard";
-        var circling = buzzard ? BirdBetween(45, ChompSpeed) : 0; // the radius of the buzzard's circle
-        var margin = BarrelSpeed + circling;
+        var circling = buzzard ? BirdBetween(45, 75) : 0; // the radius of the buzzard's circle
+        var margin = 60 + circling;
         var from = new Point(BirdBetween(view.Left + margin, view.Right - margin), BirdBetween(view.Top + margin, view.Bottom - margin));
         var heading = BirdBetween(0, 360);
         var direction = new Vector(Math.Sin(heading * Math.PI / 180), -Math.Cos(heading * Math.PI / 180));
-        var long_ = bird.Tag as string is "Albatross" or "Phoenix" ? 70 : 30; // the great ones glide farther
+        var reach = bird.Tag as string is "Albatross" or "Phoenix" ? 70 : 30; // the great ones glide farther
         var scale = (ScaleTransform)((TransformGroup)bird.RenderTransform).Children[0];
         var angle = (RotateTransform)((TransformGroup)bird.RenderTransform).Children[1];
         if (!buzzard) angle.Angle = heading;
@@ -50,19 +50,19 @@ public partial class GameWindow
         if (buzzard && _birdRandom.Next(3) == 0) BackdropSound("Desert", SoundEffects.Kind.Hawk, delay + glide + time * _birdRandom.NextDouble(), 0.55);
         else if (bird.Tag is null && _birdRandom.Next(3) == 0) BackdropSound("Ocean", SoundEffects.Kind.Gull, delay + glide * 0.5 + time * _birdRandom.NextDouble() * 0.8, 0.4);
         else if (bird.Tag as string == "Phoenix" && _birdRandom.Next(3) == 0) BackdropSound("Lava", SoundEffects.Kind.PhoenixCry, delay + glide * 0.5 + time * _birdRandom.NextDouble() * 0.8, 0.35);
-        var out_ = new QuadraticEase { EasingMode = EasingMode.EaseOut };
-        var in_ = new QuadraticEase { EasingMode = EasingMode.EaseIn };
+        var easeOut = new QuadraticEase { EasingMode = EasingMode.EaseOut };
+        var easeIn = new QuadraticEase { EasingMode = EasingMode.EaseIn };
         var vanish = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
         vanish.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.Zero)));
-        vanish.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(glide), out_));
+        vanish.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(glide), easeOut));
         vanish.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(glide + time)));
-        vanish.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(total), in_));
+        vanish.KeyFrames.Add(new EasingDoubleKeyFrame(0, KeyTime.FromTimeSpan(total), easeIn));
         vanish.Completed += (_, _) => FlyBird(bird, TimeSpan.FromSeconds(BirdBetween(2, 8))); // and back again a little later
         var grow = new DoubleAnimationUsingKeyFrames { BeginTime = delay }; // grows in as it arrives, shrinks as it leaves
         grow.KeyFrames.Add(new LinearDoubleKeyFrame(0.35, KeyTime.FromTimeSpan(TimeSpan.Zero)));
-        grow.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(glide), out_));
+        grow.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(glide), easeOut));
         grow.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(glide + time)));
-        grow.KeyFrames.Add(new EasingDoubleKeyFrame(0.35, KeyTime.FromTimeSpan(total), in_));
+        grow.KeyFrames.Add(new EasingDoubleKeyFrame(0.35, KeyTime.FromTimeSpan(total), easeIn));
         if (buzzard)
         {
             var offset = BirdBetween(0, Math.PI * 2);
@@ -78,21 +78,21 @@ public partial class GameWindow
                 }, false),
             });
             circle.Freeze(); // shared by the left and the top, which would otherwise each copy it
-            bird.BeginAnimation(Canvas.LeftProperty, Path(PathAnimationSource.X, ref circle));
-            bird.BeginAnimation(Canvas.TopProperty, Path(PathAnimationSource.Y, ref circle));
-            angle.BeginAnimation(RotateTransform.AngleProperty, Path(PathAnimationSource.Angle, ref circle));
+            bird.BeginAnimation(Canvas.LeftProperty, AroundCircle(PathAnimationSource.X, circle));
+            bird.BeginAnimation(Canvas.TopProperty, AroundCircle(PathAnimationSource.Y, circle));
+            angle.BeginAnimation(RotateTransform.AngleProperty, AroundCircle(PathAnimationSource.Angle, circle));
         }
         else
         {
-            bird.BeginAnimation(Canvas.LeftProperty, new DoubleAnimation(from.X, from.X + direction.X * long_, total) { BeginTime = delay });
-            bird.BeginAnimation(Canvas.TopProperty, new DoubleAnimation(from.Y, from.Y + direction.Y * long_, total) { BeginTime = delay });
+            bird.BeginAnimation(Canvas.LeftProperty, new DoubleAnimation(from.X, from.X + direction.X * reach, total) { BeginTime = delay });
+            bird.BeginAnimation(Canvas.TopProperty, new DoubleAnimation(from.Y, from.Y + direction.Y * reach, total) { BeginTime = delay });
         }
         scale.BeginAnimation(ScaleTransform.ScaleXProperty, grow);
         scale.BeginAnimation(ScaleTransform.ScaleYProperty, grow);
         bird.BeginAnimation(OpacityProperty, vanish);
 
         // Once round the circle, over the whole flight
-        DoubleAnimationUsingPath Path(PathAnimationSource source, ref PathGeometry geometry) =>
+        DoubleAnimationUsingPath AroundCircle(PathAnimationSource source, PathGeometry geometry) =>
             new() { Source = source, PathGeometry = geometry, Duration = total, BeginTime = delay };
     }
 
@@ -110,21 +110,21 @@ public partial class GameWindow
     private void Sailboat_Loaded(object sender, RoutedEventArgs e)
     {
         if (sender is not FrameworkElement boat) return;
-        if (boat.DataContext is Sailboat o) Roam(boat, Sailing, o.A, new Vector(), TimeSpan.FromSeconds(_birdRandom.NextDouble() * 4)); // and not every one launches at once
+        if (boat.DataContext is Sailboat sailboat) Roam(boat, Sailing, sailboat.A, new Vector(), TimeSpan.FromSeconds(_birdRandom.NextDouble() * 4)); // and not every one launches at once
     }
 
     private void Critter_Loaded(object sender, RoutedEventArgs e)
     {
-        if (sender is FrameworkElement body && body.DataContext is Critter o)
+        if (sender is FrameworkElement body && body.DataContext is Critter critter)
         {
-            if (o.Kind is 4 or 6 or 7 or 9) return; // these stay where they were put
-            var how = o.Kind == 2 ? Creeping
-                : o.Kind is 3 or 8 or 10 ? Gliding
-                : o.Kind == 5 ? Slithering
-                : o.Kind is 12 or 13 ? Drifting
-                : o.Kind == 14 ? Plodding
+            if (critter.Kind is 4 or 6 or 7 or 9) return; // these stay where they were put
+            var how = critter.Kind == 2 ? Creeping
+                : critter.Kind is 3 or 8 or 10 ? Gliding
+                : critter.Kind == 5 ? Slithering
+                : critter.Kind is 12 or 13 ? Drifting
+                : critter.Kind == 14 ? Plodding
                 : Darting;
-            Roam(body, how, o.A, new Vector(), TimeSpan.FromSeconds(_birdRandom.NextDouble() * 4));
+            Roam(body, how, critter.A, new Vector(), TimeSpan.FromSeconds(_birdRandom.NextDouble() * 4));
         }
     }
 
@@ -147,7 +147,7 @@ public partial class GameWindow
     private void Hop(FrameworkElement frog, double heading, TimeSpan delay)
     {
         if (!frog.IsLoaded) return;
-        var next = heading + BirdBetween(-120, DarkSpell);
+        var next = heading + BirdBetween(-120, 120);
         var hop = TimeSpan.FromSeconds(0.4);
         // One time in three, the swamp hears what is out there
         if (_birdRandom.Next(3) == 0) BackdropSound("Swamp", SoundEffects.Kind.Croak, delay, 0.35);
