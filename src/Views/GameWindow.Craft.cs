@@ -84,7 +84,7 @@ public partial class GameWindow : Window
         Point start = new(view.Left + view.Width * BirdBetween(0.25, 0.75),
                           view.Top + view.Height * BirdBetween(0.25, 0.75));
         double reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height) / 2
-            + DarkSpell;
+            + 120;
         Point entry = start - forward * reach;
         Point exit = start + forward * reach;
         // The station drifts straight; the other craft bow to one side.
@@ -165,9 +165,9 @@ public partial class GameWindow : Window
         foreach (int panelY in new[] { -58, -40, 40, 58 })
         {
             double y = panelY;
-            Geometry booms = Geometry.Parse(FormattableString.Invariant(
+            Geometry panels = Geometry.Parse(FormattableString.Invariant(
                 $"M-22,{y - 5} H5 V{y + 5} H-22 Z M11,{y - 5} H38 V{y + 5} H11 Z"));
-            Add(canvas, booms, shade(panel), cell, 0.5);
+            Add(canvas, panels, shade(panel), cell, 0.5);
             Add(canvas, Geometry.Parse(FormattableString.Invariant(
                 $"M-22,{y} H5 M11,{y} H38 M-13,{y - 5} V{y + 5} M-4,{y - 5} V{y + 5} ") +
                 FormattableString.Invariant($"M20,{y - 5} V{y + 5} M29,{y - 5} V{y + 5}")), null, cell, 0.4);
@@ -207,23 +207,23 @@ public partial class GameWindow : Window
     // propeller disc at the nose.
     private static void AddBushPlane(Canvas canvas, Func<Brush, Brush> shade)
     {
-        Brush frost = shade(Solid(0xC4, 0x24, 0x1C)), fletch = shade(Solid(0x6A, 0x12, 0x0E));
-        Brush cowl = shade(Solid(0xF2, 0xB8, 0x18));
+        Brush red = shade(Solid(0xC4, 0x24, 0x1C)), redEdge = shade(Solid(0x6A, 0x12, 0x0E));
+        Brush yellow = shade(Solid(0xF2, 0xB8, 0x18));
         Add(canvas, Geometry.Parse("M-10,-8 H12 C15,-8 16,-7 16,-6.2 H-10 Z M-10,6.2 H16 C16,7 15,8 12,8 H-10 Z"),
             shade(Solid(0xE0, 0xE4, 0xE8)), shade(Solid(0x60, 0x66, 0x6C)), 0.5);
-        Add(canvas, Geometry.Parse("M-21,-12 L-27,-12 L-28.5,12 L-22.5,12 Z"), frost, fletch, 0.5);
+        Add(canvas, Geometry.Parse("M-21,-12 L-27,-12 L-28.5,12 L-22.5,12 Z"), red, redEdge, 0.5);
         Add(canvas, Geometry.Parse(
             "M19,0 C19,-4.6 15,-6.4 9,-6.4 L-18,-3.6 L-29,-1.3 L-29,1.3 L-18,3.6 L9,6.4 C15,6.4 19,4.6 19,0 Z"),
-            frost, fletch, 0.6);
+            red, redEdge, 0.6);
         Add(canvas, Geometry.Parse("M14,-4.4 L-26,-.8 M14,4.4 L-26,.8"), null,
             shade(Solid(0xF4, 0xF4, 0xF0)), 0.9);
-        Add(canvas, Geometry.Parse("M-14,-1.6 L-27,-.5 L-27,.5 L-14,1.6 Z"), null, fletch, 0.5);
+        Add(canvas, Geometry.Parse("M-14,-1.6 L-27,-.5 L-27,.5 L-14,1.6 Z"), null, redEdge, 0.5);
         Add(canvas, Geometry.Parse("M12,-5.4 L16.4,-4.2 L16.4,4.2 L12,5.4 Z M-6,-4.2 h4 v8.4 h-4 Z"),
             shade(Solid(0x2A, 0x3A, 0x50)), null);
         Add(canvas, Geometry.Parse("M-1,-33 H9 Q10,-33 10,-31 V31 Q10,33 9,33 H-1 Q-2,33 -2,31 V-31 Q-2,-33 -1,-33 Z"),
-            cowl, shade(Solid(0x8A, 0x60, 0x08)), 0.6);
+            yellow, shade(Solid(0x8A, 0x60, 0x08)), 0.6);
         Add(canvas, Geometry.Parse("M-2,-33 H10 V-28 H-2 Z M-2,28 H10 V33 H-2 Z"),
-            frost, null);
+            red, null);
         Add(canvas, Geometry.Parse("M18.6,-4.4 C21.6,-3.4 21.6,3.4 18.6,4.4 Z"),
             shade(Solid(0x30, 0x30, 0x34)), null);
         // A faint propeller disc in front of the nose.
