@@ -12,7 +12,7 @@ public partial class GameWindow
     // A bat flits between random points of the sky with a fluttering wing-sweep.
     private static Canvas MakeBat()
     {
-        Canvas c = new Canvas
+        Canvas bat = new Canvas
         {
             Opacity = 0,
             Tag = "Bat",
@@ -20,13 +20,13 @@ public partial class GameWindow
         };
         var ink = new SolidColorBrush(Color.FromRgb(12, 12, 20));
         var edge = new SolidColorBrush(Color.FromArgb(192, 138, 154, 192));
-        c.Children.Add(new Path
+        bat.Children.Add(new Path
         {
             Data = BatWings, Fill = ink, Stroke = edge, StrokeThickness = 0.5, StrokeLineJoin = PenLineJoin.Round,
             RenderTransform = new ScaleTransform(1, 1),
         });
-        c.Children.Add(new Path { Data = BatBody, Fill = ink, Stroke = edge, StrokeThickness = 0.4 });
-        return c;
+        bat.Children.Add(new Path { Data = BatBody, Fill = ink, Stroke = edge, StrokeThickness = 0.4 });
+        return bat;
     }
 
     private void FlitBat(Canvas bat, TimeSpan delay, Rect view)
@@ -60,9 +60,9 @@ public partial class GameWindow
                 target = from - forward * BirdBetween(30, 80);
                 angle += 180;
             }
-            double hop1 = BirdBetween(0.3, 0.55);
+            double hopTime = BirdBetween(0.3, 0.55);
             turn.KeyFrames.Add(new LinearDoubleKeyFrame(angle, KeyTime.FromTimeSpan(At(seconds + 0.08))));
-            seconds += hop1;
+            seconds += hopTime;
             posX.KeyFrames.Add(new SplineDoubleKeyFrame(target.X, KeyTime.FromTimeSpan(At(seconds)), new KeySpline(0.3, 0.1, 0.7, 0.9)));
             posY.KeyFrames.Add(new SplineDoubleKeyFrame(target.Y, KeyTime.FromTimeSpan(At(seconds)), new KeySpline(0.3, 0.1, 0.7, 0.9)));
             from = target;
@@ -161,29 +161,29 @@ public partial class GameWindow
     // straight line, entering from one edge and leaving by another.
     private static Canvas MakeSatellite()
     {
-        Canvas space = new Canvas { Opacity = 0, Tag = "Satellite" };
-        var turn = new Canvas { RenderTransform = new ScaleTransform(1, 1) };
-        turn.Children.Add(new Ellipse
+        Canvas satellite = new Canvas { Opacity = 0, Tag = "Satellite" };
+        var body = new Canvas { RenderTransform = new ScaleTransform(1, 1) };
+        body.Children.Add(new Ellipse
         {
             Width = 10, Height = 10,
             Fill = new RadialGradientBrush(Color.FromArgb(112, 232, 240, 255), Color.FromArgb(0, 192, 208, 255)),
             RenderTransform = new TranslateTransform(-5, -5),
         });
-        turn.Children.Add(new Ellipse
+        body.Children.Add(new Ellipse
         {
             Width = 3, Height = 3,
             Fill = new SolidColorBrush(Color.FromRgb(244, 246, 255)),
             RenderTransform = new TranslateTransform(-1.5, -1.5),
         });
-        space.Children.Add(turn);
-        return space;
+        satellite.Children.Add(body);
+        return satellite;
     }
 
     private void CrossSatellite(Canvas satellite, TimeSpan delay, Rect view)
     {
         static TimeSpan At(double seconds) => TimeSpan.FromSeconds(seconds);
-        double path = BirdBetween(0, Math.PI * 2);
-        Vector along = new Vector(Math.Cos(path), Math.Sin(path));
+        double heading = BirdBetween(0, Math.PI * 2);
+        Vector along = new Vector(Math.Cos(heading), Math.Sin(heading));
         Point through = new Point(view.Left + view.Width * BirdBetween(0.2, 0.8),
             view.Top + view.Height * BirdBetween(0.2, 0.8));
         double reach = Math.Sqrt(view.Width * view.Width + view.Height * view.Height);
@@ -202,20 +202,20 @@ public partial class GameWindow
         satellite.BeginAnimation(OpacityProperty, opacity);
 
         // One pass in three swells up briefly somewhere along the way.
-        var turn = (ScaleTransform)((Canvas)satellite.Children[0]).RenderTransform;
-        var snap = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
-        snap.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+        var swell = (ScaleTransform)((Canvas)satellite.Children[0]).RenderTransform;
+        var flare = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
+        flare.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         if (_birdRandom.Next(3) == 0)
         {
             double at = duration.TotalSeconds * BirdBetween(0.3, 0.7);
-            snap.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(At(at))));
-            snap.KeyFrames.Add(new EasingDoubleKeyFrame(3, KeyTime.FromTimeSpan(At(at + 1)),
+            flare.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromTimeSpan(At(at))));
+            flare.KeyFrames.Add(new EasingDoubleKeyFrame(3, KeyTime.FromTimeSpan(At(at + 1)),
                 new SineEase { EasingMode = EasingMode.EaseInOut }));
-            snap.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(At(at + 2.2)),
+            flare.KeyFrames.Add(new EasingDoubleKeyFrame(1, KeyTime.FromTimeSpan(At(at + 2.2)),
                 new SineEase { EasingMode = EasingMode.EaseInOut }));
         }
-        turn.BeginAnimation(ScaleTransform.ScaleXProperty, snap);
-        turn.BeginAnimation(ScaleTransform.ScaleYProperty, snap.Clone());
+        swell.BeginAnimation(ScaleTransform.ScaleXProperty, flare);
+        swell.BeginAnimation(ScaleTransform.ScaleYProperty, flare.Clone());
     }
 
     // A shooting star: a fragile trail fading behind a hot head.
