@@ -39,12 +39,12 @@ namespace IslandGolf
             double Between(double low, double high) => low + _birdRandom.NextDouble() * (high - low);
             if (!HauntedHere(fog, CloudLayer)) return;
             var area = InView();
-            var travel = Between(area.Top, area.Bottom);
+            var top = Between(area.Top, area.Bottom);
             var speed = Between(10d, 18d);
             var from = first ? Between(area.Left, area.Right) : area.Left - 400;
             var to = area.Right + 400;
             var duration = TimeSpan.FromSeconds((to - from) / speed);
-            Canvas.SetTop(fog, travel);
+            Canvas.SetTop(fog, top);
             var move = new DoubleAnimation(from, to, duration)
             {
                 BeginTime = delay
@@ -183,12 +183,12 @@ namespace IslandGolf
                 RenderTransform = new TranslateTransform(-1.2, -12.1)
             });
 
-            var wingFlap = new DoubleAnimation(-12, 12, TimeSpan.FromSeconds(1.3)) { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever, EasingFunction = new SineEase { EasingMode = EasingMode.EaseInOut } };
-            Timeline.SetDesiredFrameRate(wingFlap, 20);
-            ((SkewTransform)body.RenderTransform).BeginAnimation(SkewTransform.AngleXProperty, wingFlap);
-            var sway = new DoubleAnimation(-3, 3, TimeSpan.FromSeconds(1.1)) { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever, EasingFunction = new SineEase { EasingMode = EasingMode.EaseInOut } };
-            Timeline.SetDesiredFrameRate(sway, 20);
-            ((TranslateTransform)(((TransformGroup)ghost.RenderTransform).Children[2])).BeginAnimation(TranslateTransform.YProperty, sway);
+            var billow = new DoubleAnimation(-12, 12, TimeSpan.FromSeconds(1.3)) { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever, EasingFunction = new SineEase { EasingMode = EasingMode.EaseInOut } };
+            Timeline.SetDesiredFrameRate(billow, 20);
+            ((SkewTransform)body.RenderTransform).BeginAnimation(SkewTransform.AngleXProperty, billow);
+            var bob = new DoubleAnimation(-3, 3, TimeSpan.FromSeconds(1.1)) { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever, EasingFunction = new SineEase { EasingMode = EasingMode.EaseInOut } };
+            Timeline.SetDesiredFrameRate(bob, 20);
+            ((TranslateTransform)(((TransformGroup)ghost.RenderTransform).Children[2])).BeginAnimation(TranslateTransform.YProperty, bob);
             return ghost;
         }
 
@@ -205,29 +205,29 @@ namespace IslandGolf
                 2 => new Point(Between(view.Left, view.Right), view.Top),
                 _ => new Point(Between(view.Left, view.Right), view.Bottom),
             };
-            var path = new PathFigure { StartPoint = Enter() };
-            var here = path.StartPoint;
+            var figure = new PathFigure { StartPoint = Enter() };
+            var here = figure.StartPoint;
             var distance = 0d;
             for (int i = 0; i < 3; i++)
             {
                 var there = here + new Vector(Between(-260, 260), Between(-180, 180));
                 there = new Point(Math.Clamp(there.X, view.Left + 30, view.Right - 30), Math.Clamp(there.Y, view.Top + 30, view.Bottom - 30));
-                var o = new Point(here.X + Between(-120, 120), here.Y + Between(-120, 120));
-                var c = new Point(there.X + Between(-120, 120), there.Y + Between(-120, 120));
-                path.Segments.Add(new BezierSegment(o, c, there, true));
+                var leaving = new Point(here.X + Between(-120, 120), here.Y + Between(-120, 120));
+                var arriving = new Point(there.X + Between(-120, 120), there.Y + Between(-120, 120));
+                figure.Segments.Add(new BezierSegment(leaving, arriving, there, true));
                 distance += (there - here).Length * 1.3;
                 here = there;
             }
-            var geometry = new PathGeometry { Figures = { path } };
+            var geometry = new PathGeometry { Figures = { figure } };
             geometry.Freeze();
             var span = TimeSpan.FromSeconds(Math.Max(8, distance / 50));
             var left = new DoubleAnimationUsingPath { PathGeometry = geometry, Source = PathAnimationSource.X, Duration = span, BeginTime = delay };
             var top = new DoubleAnimationUsingPath { PathGeometry = geometry, Source = PathAnimationSource.Y, Duration = span, BeginTime = delay };
-            foreach (var a in new AnimationTimeline[] { left, top })
+            foreach (var glide in new AnimationTimeline[] { left, top })
             {
-                a.AccelerationRatio = 0.3;
-                a.DecelerationRatio = 0.3;
-                Timeline.SetDesiredFrameRate(a, 30);
+                glide.AccelerationRatio = 0.3;
+                glide.DecelerationRatio = 0.3;
+                Timeline.SetDesiredFrameRate(glide, 30);
             }
             ghost.BeginAnimation(Canvas.LeftProperty, left);
             ghost.BeginAnimation(Canvas.TopProperty, top);
@@ -257,36 +257,36 @@ namespace IslandGolf
 
          private Canvas MakeCrows()
         {
-            var pod = new Canvas { Opacity = 0, RenderTransform = new RotateTransform() };
-            var brush = Frozen(Color.FromRgb(20, 20, 24));
-            var geometry = Geometry.Parse("M0,-1 C-4,-5 -10,-5 -15,-1 L-13,0 L-15.5,1 L-12,1.2 C-8,1 -4,1.4 -1,3 L1,3 C4,1.4 8,1 12,1.2 L15.5,1 L13,0 L15,-1 C10,-5 4,-5 0,-1 Z");
+            var flock = new Canvas { Opacity = 0, RenderTransform = new RotateTransform() };
+            var black = Frozen(Color.FromRgb(20, 20, 24));
+            var wingShape = Geometry.Parse("M0,-1 C-4,-5 -10,-5 -15,-1 L-13,0 L-15.5,1 L-12,1.2 C-8,1 -4,1.4 -1,3 L1,3 C4,1.4 8,1 12,1.2 L15.5,1 L13,0 L15,-1 C10,-5 4,-5 0,-1 Z");
             for (int i = 0, count = _birdRandom.Next(2, 5); i < count; i++)
             {
-                var group = new Canvas { RenderTransform = new TransformGroup { Children = { new RotateTransform(90 + _birdRandom.NextDouble() * 12 - 6), new TranslateTransform(-i * 24 + _birdRandom.NextDouble() * 10, (_birdRandom.NextDouble() - 0.5) * 60) } } };
+                var crow = new Canvas { RenderTransform = new TransformGroup { Children = { new RotateTransform(90 + _birdRandom.NextDouble() * 12 - 6), new TranslateTransform(-i * 24 + _birdRandom.NextDouble() * 10, (_birdRandom.NextDouble() - 0.5) * 60) } } };
                 var shadow = new Path
                 {
-                    Data = geometry,
+                    Data = wingShape,
                     Fill = Frozen(Color.FromArgb(64, 0, 0, 0))
                 };
-                group.Children.Add(shadow);
-                var bird = new Path
+                crow.Children.Add(shadow);
+                var wings = new Path
                 {
-                    Data = geometry,
-                    Fill = brush,
+                    Data = wingShape,
+                    Fill = black,
                     RenderTransform = new ScaleTransform(1, 1)
                 };
-                group.Children.Add(bird);
-                group.Children.Add(new Path
+                crow.Children.Add(wings);
+                crow.Children.Add(new Path
                 {
                     Data = Geometry.Parse("M0,-7 C1.8,-6 2,-1 1.6,3 L3,8 L-3,8 L-1.6,3 C-2,-1 -1.8,-6 0,-7 Z M0,-7 L.8,-9.5 L-.8,-9.5 Z"),
-                    Fill = brush
+                    Fill = black
                 });
-                pod.Children.Add(group);
-                var scaleX = new DoubleAnimation(1, 0.3, TimeSpan.FromSeconds(0.16 + _birdRandom.NextDouble() * 0.08)) { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever };
-                Timeline.SetDesiredFrameRate(scaleX, 24);
-                bird.RenderTransform.BeginAnimation(ScaleTransform.ScaleXProperty, scaleX);
+                flock.Children.Add(crow);
+                var flap = new DoubleAnimation(1, 0.3, TimeSpan.FromSeconds(0.16 + _birdRandom.NextDouble() * 0.08)) { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever };
+                Timeline.SetDesiredFrameRate(flap, 24);
+                wings.RenderTransform.BeginAnimation(ScaleTransform.ScaleXProperty, flap);
             }
-            return pod;
+            return flock;
         }
     }
 }
