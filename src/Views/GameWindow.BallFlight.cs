@@ -142,9 +142,9 @@ public partial class GameWindow : Window
         {
             Animate(storyboard, element, axis, new DoubleAnimation(start, top, Rise) { BeginTime = delay });
             Animate(storyboard, element, axis, new DoubleAnimation(top, end, Fall) { BeginTime = delay + Rise });
-            var asphalt = RollAnimation(end, via, rest, landed, _gameVm.RollVia, rolled);
-            asphalt.BeginTime = delay + Rise + Fall;
-            Animate(storyboard, element, axis, asphalt);
+            var roll = RollAnimation(end, via, rest, landed, _gameVm.RollVia, rolled);
+            roll.BeginTime = delay + Rise + Fall;
+            Animate(storyboard, element, axis, roll);
         }
     }
 
@@ -169,9 +169,9 @@ public partial class GameWindow : Window
     {
         (Color ring, Color puff, double radius)? colors = _gameVm.LandingSurface switch
         {
-            LandedOn.Sand => (Color.FromRgb(233, 215, 160), Color.FromArgb(160, 243, 227, 181), RailSize),
+            LandedOn.Sand => (Color.FromRgb(233, 215, 160), Color.FromArgb(160, 243, 227, 181), 1.7),
             LandedOn.Rock => (Color.FromRgb(224, 224, 224), Color.FromArgb(96, 255, 255, 255), 1.2),
-            LandedOn.Leaves => (Color.FromRgb(62, 142, 65), Color.FromArgb(144, 46, 125, 50), RailSize),
+            LandedOn.Leaves => (Color.FromRgb(62, 142, 65), Color.FromArgb(144, 46, 125, 50), 1.7),
             LandedOn.Grass => (Color.FromRgb(165, 214, 107), Color.FromArgb(96, 156, 204, 101), 1.3),
             _ => null,
         };
@@ -186,7 +186,7 @@ public partial class GameWindow : Window
             {
                 SoundEffects.Play(SoundEffects.Kind.Land, _gameVm.Settings.EffectLevel * 0.8);
             });
-        var duration = System.TimeSpan.FromSeconds(RocketAcceleration);
+        var duration = System.TimeSpan.FromSeconds(0.7);
         var ease = new QuadraticEase { EasingMode = EasingMode.EaseOut };
         foreach (var property in new DependencyProperty[] { ScaleTransform.ScaleXProperty, ScaleTransform.ScaleYProperty })
             Animate(storyboard, LandingEffect, $"(UIElement.RenderTransform).({property.OwnerType.Name}.{property.Name})", new DoubleAnimation(0.2, radius, duration) { BeginTime = when, EasingFunction = ease });
