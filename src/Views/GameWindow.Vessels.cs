@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using System.Text.Json;
 
 namespace IslandGolf;
 
@@ -89,7 +87,7 @@ public partial class GameWindow : Window
         Add(shadow, new RectangleGeometry(new Rect(-106, -26, 4, 52)), Brushes.Black); // gangway
         Add(part, hull, Solid(138, 58, 46), Solid(26, 34, 48), 2.4);
         Add(part, Geometry.Parse("M136,0 C132,-9 120,-19 104,-20 L104,20 C120,19 132,9 136,0 Z"), Solid(154, 162, 168));
-        Add(part, new EllipseGeometry(new Point(122, 0), DragonSize, DragonSize), Solid(240, 240, 236), Solid(64, 64, 68), .5);
+        Add(part, new EllipseGeometry(new Point(122, 0), 2.2, 2.2), Solid(240, 240, 236), Solid(64, 64, 68), .5);
         Add(part, new EllipseGeometry(new Point(114, -6), 2, 2), Solid(64, 68, 72)); // hawsehole
         Add(part, new EllipseGeometry(new Point(114, 6), 2, 2), Solid(64, 68, 72));
         // containers: random stacks of colored blocks between deck and superstructure
@@ -107,7 +105,7 @@ public partial class GameWindow : Window
         }
         Add(part, superstructure, Solid(244, 244, 240), Solid(160, 168, 176), .6);
         Add(part, new RectangleGeometry(new Rect(-106, -26, 4, 52), 1, 1), Solid(244, 244, 240), Solid(160, 168, 176), .6); // gangway
-        Add(part, Geometry.Parse("M-103.4,-24 V24"), null, Solid(34, 58, 90), BaronLag); // railing
+        Add(part, Geometry.Parse("M-103.4,-24 V24"), null, Solid(34, 58, 90), 1.4); // railing
         Add(part, new RectangleGeometry(new Rect(-124, -6, 9, 12), 1.5, 1.5), Solid(36, 92, 168), Solid(20, 48, 96), .5); // bridge window
         Add(part, new RectangleGeometry(new Rect(-122.6, -4, 6.2, 8), 1, 1), Solid(28, 28, 32));
         Flatten(part); Flatten(shadow);
@@ -129,7 +127,7 @@ public partial class GameWindow : Window
         Add(shadow, cabin, Brushes.Black);
         Canvas bargeCanvas = new() { Name = "Barge" };
         Add(bargeCanvas, Geometry.Parse("M-20,0 C-36,1.5 -52,1.5 -68,0"), null, Solid(216, 200, 160), 1);
-        Add(bargeCanvas, barge, Solid(106, 78, 58), Solid(48, 36, 28), BarrelSize);
+        Add(bargeCanvas, barge, Solid(106, 78, 58), Solid(48, 36, 28), 1.6);
         Add(bargeCanvas, new RectangleGeometry(new Rect(-156, -13, 84, 26), 3, 3), Solid(84, 64, 50));
         // rounded heads
         RadialGradientBrush woodheadBrush = new(Color.FromRgb(0xc4, 0xb8, 0xa4), Color.FromRgb(0x8a, 0x80, 0x72));
@@ -137,16 +135,16 @@ public partial class GameWindow : Window
         Add(bargeCanvas, new EllipseGeometry(new Point(-96, 0), 20, 11.5), woodheadBrush);
         Add(bargeCanvas, Geometry.Parse("M-150,-4 l3,1 M-128,5 l3,-1 M-104,-5 l2,2 M-88,3 l3,0 M-140,6 l2,-1"), null, Solid(0x70, 0x68, 0x5c), 1);
         part.Children.Add(bargeCanvas);
-        Add(part, hull, Solid(0xc8, 0x30, 0x2a), Solid(MarchSteps, MarchSteps, 26), DiggerScale);
-        Add(part, Geometry.Parse("M22,-5.5 h.1 M24.6,-1.8 h.1 M24.6,1.8 h.1 M22,5.5 h.1"), null, Solid(MarchSteps, MarchSteps, 26), 3.4);
+        Add(part, hull, Solid(0xc8, 0x30, 0x2a), Solid(24, 24, 26), 2.6);
+        Add(part, Geometry.Parse("M22,-5.5 h.1 M24.6,-1.8 h.1 M24.6,1.8 h.1 M22,5.5 h.1"), null, Solid(24, 24, 26), 3.4);
         Add(part, Geometry.Parse("M20,0 C19,-5 15,-7.5 10,-7.5 L-19,-7.5 C-21.5,-7.5 -22,-5 -22,-3 L-22,3 C-22,5 -21.5,7.5 -19,7.5 L10,7.5 C15,7.5 19,5 20,0 Z"), Solid(142, 152, 160));
         Add(part, new RectangleGeometry(new Rect(-2, -7, 15, 14), 2, 2), Solid(246, 246, 242), Solid(128, 136, 144), .5);
-        Add(part, new RectangleGeometry(new Rect(-.5, -5.5, 12, 11), BaronLag, BaronLag), null, Solid(34, 58, 90), 1.2);
-        Add(part, new EllipseGeometry(new Point(8, 0), BarrelSize, BarrelSize), Solid(255, 232, 128), Solid(96, 96, 96), .4);
+        Add(part, new RectangleGeometry(new Rect(-.5, -5.5, 12, 11), 1.4, 1.4), null, Solid(34, 58, 90), 1.2);
+        Add(part, new EllipseGeometry(new Point(8, 0), 1.6, 1.6), Solid(255, 232, 128), Solid(96, 96, 96), .4);
         Add(part, Geometry.Parse("M3,-4 V4"), null, Solid(80, 80, 84), .8);
-        Add(part, new EllipseGeometry(new Point(-7, 0), 3.8, 3.4), Solid(232, 192, 32), Solid(MarchSteps, MarchSteps, 26), .6);
-        Add(part, new EllipseGeometry(new Point(-7, 0), DragonSize, 2), Solid(MarchSteps, MarchSteps, 26));
-        Add(part, new EllipseGeometry(new Point(-18, 0), 2, 2), Solid(58, 58, 62), Solid(MarchSteps, MarchSteps, 26), .4); // mast top
+        Add(part, new EllipseGeometry(new Point(-7, 0), 3.8, 3.4), Solid(232, 192, 32), Solid(24, 24, 26), .6);
+        Add(part, new EllipseGeometry(new Point(-7, 0), 2.2, 2), Solid(24, 24, 26));
+        Add(part, new EllipseGeometry(new Point(-18, 0), 2, 2), Solid(58, 58, 62), Solid(24, 24, 26), .4); // mast top
         Flatten(shadow); Flatten(part);
         return root;
     }
@@ -158,12 +156,12 @@ public partial class GameWindow : Window
         shadowBrush.GradientStops.Add(new(Color.FromArgb(52, 47, 74, 110), 0));
         shadowBrush.GradientStops.Add(new(Color.FromArgb(40, 47, 74, 110), .6));
         shadowBrush.GradientStops.Add(new(Color.FromArgb(0, 47, 74, 110), 1));
-        Canvas shadow = new() { RenderTransform = new TransformGroup { Children = { new ScaleTransform(1.25, 1.25), new TranslateTransform(BalloonShadow.X, BalloonShadow.Y) } } };
+        Canvas shadow = new() { RenderTransform = new TransformGroup { Children = { new ScaleTransform(BalloonSize, BalloonSize), new TranslateTransform(BalloonShadow.X, BalloonShadow.Y) } } };
         shadow.Children.Add(new Ellipse { Width = 62, Height = 56, Fill = shadowBrush, RenderTransform = new TranslateTransform(-31, -32) });
         shadow.Children.Add(new Ellipse { Width = 12, Height = 9, Fill = shadowBrush, RenderTransform = new TranslateTransform(-6, 26) });
         root.Children.Add(shadow);
 
-        Canvas payload = new() { RenderTransform = new TransformGroup { Children = { new ScaleTransform(1.25, 1.25), new RotateTransform(0, 0, 50), new TranslateTransform() } } };
+        Canvas payload = new() { RenderTransform = new TransformGroup { Children = { new ScaleTransform(BalloonSize, BalloonSize), new RotateTransform(0, 0, 50), new TranslateTransform() } } };
         payload.Children.Add(new Path { Data = BalloonEnvelope });
         Path envelope = new()
         {
