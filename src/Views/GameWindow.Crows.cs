@@ -18,15 +18,15 @@ public partial class GameWindow
         double seconds = Length(glide) / 110;
         Along(crows, glide, seconds, delay, () => FlyCrows(crows, TimeSpan.FromSeconds(15 + _birdRandom.NextDouble() * 25)), 24);
         if (_birdRandom.Next(2) == 0) HauntedSound(SoundEffects.Kind.Caw, delay + TimeSpan.FromSeconds(seconds * (0.25 + _birdRandom.NextDouble() * 0.3)), 0.5);
-        FallMoonward(glide, seconds, delay, crows.Children.OfType<Canvas>().Select(bird => (bird.Children[0], ((RotateTransform)((TransformGroup)bird.RenderTransform).Children[0]).Angle, DeerSpeed)));
+        FallMoonward(glide, seconds, delay, crows.Children.OfType<Canvas>().Select(bird => (bird.Children[0], ((RotateTransform)((TransformGroup)bird.RenderTransform).Children[0]).Angle, 24.0)));
     }
 
     // Each shadow turns with the path's heading, is pushed along the shadow direction by its
     // offset and turned back, so it always falls the same way while the flyer banks.
-    private static void FallMoonward(PathGeometry path, double seconds, TimeSpan delay, IEnumerable<(UIElement Shadow, double PathAngle, double LocalSpeed)> shadows)
+    private static void FallMoonward(PathGeometry path, double seconds, TimeSpan delay, IEnumerable<(UIElement Shadow, double PathAngle, double Offset)> shadows)
     {
         const int steps = 80;
-        var terrain = new double[steps + 1];
+        var headings = new double[steps + 1];
         for (int i = 0; i <= steps; i++)
         {
             path.GetPointAtFractionLength((double)i / steps, out _, out Point tangent);
@@ -34,27 +34,27 @@ public partial class GameWindow
             if (i > 0)
             {
                 // Keep the heading continuous so the rotation never spins the long way round.
-                while (angle - terrain[i - 1] > 180) angle -= 360;
-                while (angle - terrain[i - 1] < -180) angle += 360;
+                while (angle - headings[i - 1] > 180) angle -= 360;
+                while (angle - headings[i - 1] < -180) angle += 360;
             }
-            terrain[i] = angle;
+            headings[i] = angle;
         }
-        Vector toFront = HauntedSurface.ShadowWay / HauntedSurface.ShadowWay.Length;
-        foreach ((UIElement shadow, double pathAngle, double localSpeed) in shadows)
+        Vector shadowWay = HauntedSurface.ShadowWay / HauntedSurface.ShadowWay.Length;
+        foreach ((UIElement shadow, double pathAngle, double offset) in shadows)
         {
             var tilt = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
             var twist = new DoubleAnimationUsingKeyFrames { BeginTime = delay };
             for (int i = 0; i <= steps; i++)
             {
                 KeyTime begin = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds * i / steps));
-                tilt.KeyFrames.Add(new LinearDoubleKeyFrame(terrain[i] + pathAngle, begin));
-                twist.KeyFrames.Add(new LinearDoubleKeyFrame(-(terrain[i] + pathAngle), begin));
+                tilt.KeyFrames.Add(new LinearDoubleKeyFrame(headings[i] + pathAngle, begin));
+                twist.KeyFrames.Add(new LinearDoubleKeyFrame(-(headings[i] + pathAngle), begin));
             }
             Timeline.SetDesiredFrameRate(tilt, 24);
             Timeline.SetDesiredFrameRate(twist, 24);
             var shade = new TransformGroup
             {
-                Children = { new RotateTransform(), new TranslateTransform(toFront.X * localSpeed, toFront.Y * localSpeed), new RotateTransform() }
+                Children = { new RotateTransform(), new TranslateTransform(shadowWay.X * offset, shadowWay.Y * offset), new RotateTransform() }
             };
             shadow.RenderTransform = shade;
             shade.Children[0].BeginAnimation(RotateTransform.AngleProperty, tilt);
@@ -66,15 +66,15 @@ public partial class GameWindow
     private static Canvas MakeWitch()
     {
         var canvas = new Canvas { Opacity = 0, RenderTransform = new TransformGroup { Children = { new ScaleTransform(2.4, 2.4), new RotateTransform() } } };
-        var rider = new Canvas();
+        var shadow = new Canvas();
         var shade = Frozen(Color.FromArgb(112, 0, 0, 0));
         // Shadow of broom and rider.
-        rider.Children.Add(new Path { Data = Geometry.Parse("M24,-1 L-22,-1 L-30,-7 L-34,0 L-30,7 L-22,1 L24,1 Z M6,-8 C-4,-12 -14,-10 -18,0 C-14,10 -4,12 6,8 Z"), Fill = shade });
-        canvas.Children.Add(rider);
+        shadow.Children.Add(new Path { Data = Geometry.Parse("M24,-1 L-22,-1 L-30,-7 L-34,0 L-30,7 L-22,1 L24,1 Z M6,-8 C-4,-12 -14,-10 -18,0 C-14,10 -4,12 6,8 Z"), Fill = shade });
+        canvas.Children.Add(shadow);
         for (int i = 0; i < 8; i++)
         {
             // Sparks stream away behind the broom and fade out.
-            var puff = new Ellipse { Width = DiggerScale, Height = DiggerScale,
+            var puff = new Ellipse { Width = 2.6, Height = 2.6,
                 Fill = Frozen(i % 2 == 0 ? Color.FromRgb(0xb8, 0xff, 0x90) : Color.FromRgb(0xff, 0xe0, 0x80)),
                 RenderTransform = new TranslateTransform(-30, 0) };
             canvas.Children.Add(puff);
@@ -83,9 +83,9 @@ public partial class GameWindow
             var bob = new DoubleAnimation((i % 3 - 1) * 2, (i % 3 - 1) * 12, TimeSpan.FromSeconds(1)) { BeginTime = delay, RepeatBehavior = RepeatBehavior.Forever };
             var fade = new DoubleAnimation(1, 0, TimeSpan.FromSeconds(1)) { BeginTime = delay, RepeatBehavior = RepeatBehavior.Forever };
             foreach (var animation in new Timeline[] { streak, bob, fade }) Timeline.SetDesiredFrameRate(animation, 24);
-            var kept = (TranslateTransform)puff.RenderTransform;
-            kept.BeginAnimation(TranslateTransform.XProperty, streak);
-            kept.BeginAnimation(TranslateTransform.YProperty, bob);
+            var drift = (TranslateTransform)puff.RenderTransform;
+            drift.BeginAnimation(TranslateTransform.XProperty, streak);
+            drift.BeginAnimation(TranslateTransform.YProperty, bob);
             puff.BeginAnimation(UIElement.OpacityProperty, fade);
         }
         // Bristles at the tail of the broom.
@@ -117,11 +117,11 @@ public partial class GameWindow
     {
         if (!HauntedHere(witch, BirdLayer)) return;
         PathGeometry glide = AcrossView(200, 0.45);
-        double seconds = Length(glide) / BikeSpeed;
+        double seconds = Length(glide) / 170;
         Along(witch, glide, seconds, delay, () => FlyWitch(witch, TimeSpan.FromSeconds(45 + _birdRandom.NextDouble() * 45)), 30);
-        FallMoonward(glide, seconds, delay, new[] { (witch.Children[0], 0.0, BarrelSpeed) });
+        FallMoonward(glide, seconds, delay, new[] { (witch.Children[0], 0.0, 60.0) });
         HauntedSound(SoundEffects.Kind.Cackle, delay + TimeSpan.FromSeconds(seconds * 0.25), 0.8);
-        HauntedSound(SoundEffects.Kind.Broom, delay + TimeSpan.FromSeconds(Math.Max(0, seconds * 0.5 - BarrelSize)), 0.7);
+        HauntedSound(SoundEffects.Kind.Broom, delay + TimeSpan.FromSeconds(Math.Max(0, seconds * 0.5 - 1.6)), 0.7);
     }
 
     // A hand that bursts out of the ground: a hole, the arm with its fist, and a few flecks of earth.
