@@ -17,13 +17,13 @@ public partial class GameWindow : Window
         scene.BeginAnimation(OpacityProperty, null);
         scene.Opacity = 1;
         var ground = OpenGround(110);
-        if (ground is not { } hole)
+        if (ground is not { } centre)
         {
             After(scene, TimeSpan.FromSeconds(15), () => PlayGirders(scene));
             return;
         }
-        Canvas.SetLeft(scene, hole.X - 90);
-        Canvas.SetTop(scene, hole.Y - ChompSpeed);
+        Canvas.SetLeft(scene, centre.X - 90);
+        Canvas.SetTop(scene, centre.Y - 75);
         var girderStroke = Frozen(Color.FromRgb(255, 46, 90));
         var ladderStroke = Frozen(Color.FromRgb(60, 224, 255));
         for (var girder = 0; girder < 4; girder++)
@@ -67,17 +67,17 @@ public partial class GameWindow : Window
         }
         var climb = new List<Leg>();
         double t = 1;
-        WalkAlong(3, 8, TreeRoom, ref t, climb);
-        ClimbLadder(3, TreeRoom, ref t, climb);
-        WalkAlong(2, TreeRoom, 50, ref t, climb);
+        WalkAlong(3, 8, 140, ref t, climb);
+        ClimbLadder(3, 140, ref t, climb);
+        WalkAlong(2, 140, 50, ref t, climb);
         ClimbLadder(2, 50, ref t, climb);
-        WalkAlong(1, 50, DarkSpell, ref t, climb);
-        ClimbLadder(1, DarkSpell, ref t, climb);
-        WalkAlong(0, DarkSpell, 50, ref t, climb);
+        WalkAlong(1, 50, 120, ref t, climb);
+        ClimbLadder(1, 120, ref t, climb);
+        WalkAlong(0, 120, 50, ref t, climb);
         var impact = t;
-        var end = impact + DragonSize;
+        var end = impact + 2.2;
         var rolls = new List<List<Leg>>();
-        for (var spot = 1.2; spot < impact - 1.5; spot += Pick(JumpmanSize, 3))
+        for (var spot = 1.2; spot < impact - 1.5; spot += Pick(1.8, 3))
         {
             var roll = new List<Leg>();
             double rt = spot;
@@ -109,9 +109,9 @@ public partial class GameWindow : Window
         {
             var barrelCanvas = new Canvas();
             barrelCanvas.Children.Add(new System.Windows.Shapes.Path { Data = BarrelStanding, Fill = Frozen(Color.FromRgb(210, 120, 42)) });
-            barrelCanvas.Children.Add(new System.Windows.Shapes.Path { Data = BarrelBands, Fill = Frozen(Color.FromRgb(122, 58, (byte)SnakeLongest)) });
+            barrelCanvas.Children.Add(new System.Windows.Shapes.Path { Data = BarrelBands, Fill = Frozen(Color.FromRgb(122, 58, 16)) });
             Canvas.SetLeft(barrelCanvas, 6);
-            Canvas.SetTop(barrelCanvas, GirderY(0, 6) - 5 - index * EmberCount);
+            Canvas.SetTop(barrelCanvas, GirderY(0, 6) - 5 - index * 10);
             scene.Children.Add(barrelCanvas);
         }
         var kong = new Canvas();
@@ -121,7 +121,7 @@ public partial class GameWindow : Window
         kong.Children.Add(apeLayers[0]);
         kong.Children.Add(apeLayers[1]);
         kong.Children.Add(new System.Windows.Shapes.Path { Data = ApeFace, Fill = Frozen(Color.FromRgb(240, 192, 144)) });
-        kong.Children.Add(new System.Windows.Shapes.Path { Data = ApeEyes, Fill = Frozen(Color.FromRgb((byte)SnakeLongest, (byte)SnakeLongest, (byte)SnakeLongest)) });
+        kong.Children.Add(new System.Windows.Shapes.Path { Data = ApeEyes, Fill = Frozen(Color.FromRgb(16, 16, 16)) });
         scene.Children.Add(kong);
         var hop = new DoubleAnimationUsingKeyFrames();
         hop.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.Zero)));
@@ -141,7 +141,7 @@ public partial class GameWindow : Window
         {
             var barrelCanvas = new Canvas();
             barrelCanvas.Children.Add(new System.Windows.Shapes.Path { Data = BarrelBody, Fill = Frozen(Color.FromRgb(210, 120, 42)) });
-            barrelCanvas.Children.Add(new System.Windows.Shapes.Path { Data = BarrelHoop, Fill = Frozen(Color.FromRgb(122, 58, (byte)SnakeLongest)), RenderTransform = new ScaleTransform() });
+            barrelCanvas.Children.Add(new System.Windows.Shapes.Path { Data = BarrelHoop, Fill = Frozen(Color.FromRgb(122, 58, 16)), RenderTransform = new ScaleTransform() });
             var hoop = barrelCanvas.Children[1];
             barrelCanvas.RenderTransform = new TranslateTransform(0, -5.6);
             scene.Children.Add(barrelCanvas);
@@ -164,9 +164,9 @@ public partial class GameWindow : Window
         playerArt.Children.Add(new System.Windows.Shapes.Path { Data = JumpmanBlue, Fill = Frozen(Color.FromRgb(48, 80, 255)) });
         playerArt.Children.Add(new System.Windows.Shapes.Path { Data = JumpmanRed, Fill = Frozen(Color.FromRgb(255, 48, 48)) });
         playerArt.Children.Add(new System.Windows.Shapes.Path { Data = JumpmanSkin, Fill = Frozen(Color.FromRgb(255, 200, 144)) });
-        var rightLeg = JumpmanLegs.Select(geometry => new System.Windows.Shapes.Path { Data = geometry, Fill = Frozen(Color.FromRgb(138, 74, 26)) }).ToArray();
-        playerArt.Children.Add(rightLeg[0]);
-        playerArt.Children.Add(rightLeg[1]);
+        var legs = JumpmanLegs.Select(geometry => new System.Windows.Shapes.Path { Data = geometry, Fill = Frozen(Color.FromRgb(138, 74, 26)) }).ToArray();
+        playerArt.Children.Add(legs[0]);
+        playerArt.Children.Add(legs[1]);
         player.Children.Add(playerArt);
         scene.Children.Add(player);
         Move(player, climb);
@@ -175,8 +175,8 @@ public partial class GameWindow : Window
         stride.KeyFrames.Add(new DiscreteDoubleKeyFrame(1, KeyTime.FromTimeSpan(TimeSpan.Zero)));
         stride.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.15))));
         stride.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.3))));
-        rightLeg[1].BeginAnimation(OpacityProperty, stride);
-        rightLeg[0].BeginAnimation(OpacityProperty, Opposite(stride));
+        legs[1].BeginAnimation(OpacityProperty, stride);
+        legs[0].BeginAnimation(OpacityProperty, Opposite(stride));
         var bodySegments = ((TransformGroup)playerArt.RenderTransform).Children;
         var face = new DoubleAnimationUsingKeyFrames();
         foreach (var leg in climb) face.KeyFrames.Add(new DiscreteDoubleKeyFrame(leg.P1.X >= leg.P0.X ? 1 : -1, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(leg.T0))));
@@ -193,8 +193,8 @@ public partial class GameWindow : Window
         foreach (var leap in strikes) BackdropSound("Retro", SoundEffects.Kind.Jump, TimeSpan.FromSeconds(leap), 0.15);
         BackdropSound("Retro", SoundEffects.Kind.Pound, TimeSpan.FromSeconds(impact), 0.35);
         var collapse = new DoubleAnimationUsingKeyFrames();
-        foreach (var (stamp, breed) in new[] { (0.0, 0), (0.1, 1), (0.2, 0), (0.3, 1), (end, 1), (end + 0.1, 0), (end + 0.2, 1), (end + 0.3, 0) })
-            collapse.KeyFrames.Add(new DiscreteDoubleKeyFrame(breed, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(stamp))));
+        foreach (var (stamp, shown) in new[] { (0.0, 0), (0.1, 1), (0.2, 0), (0.3, 1), (end, 1), (end + 0.1, 0), (end + 0.2, 1), (end + 0.3, 0) })
+            collapse.KeyFrames.Add(new DiscreteDoubleKeyFrame(shown, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(stamp))));
         collapse.Completed += (_, _) => After(scene, TimeSpan.FromSeconds(Pick(40, 80)), () => PlayGirders(scene));
         scene.BeginAnimation(OpacityProperty, collapse);
 
