@@ -1,17 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
 using System.Windows.Media;
-using System.Windows.Media.Effects;
 using System.Windows.Shapes;
-using System.Windows.Threading;
-using IslandGolf.Models;
 using IslandGolf.Services;
-using IslandGolf.ViewModels;
 using WpfPoint = System.Windows.Point;
 
 namespace IslandGolf;
@@ -24,7 +17,7 @@ public partial class GameWindow : Window
         if (!_lavaAlive || !ReferenceEquals(bubble.Parent, LavaLayer)) { return; }
 
         var bead = (Ellipse)bubble.Children[0];
-        WpfPoint? at = OpenGround(GhostGap);
+        WpfPoint? at = OpenGround(30);
         if (!at.HasValue)
         {
             var resting = new System.Windows.Media.Animation.DoubleAnimation(0, 0, TimeSpan.FromSeconds(3)) { BeginTime = delay };
@@ -36,9 +29,9 @@ public partial class GameWindow : Window
         Canvas.SetTop(bubble, at.Value.Y);
 
         double longest = BirdBetween(0.6, 1.3);
-        double crest = BirdBetween(AirlinerSize, JumpmanSize);
+        double crest = BirdBetween(0.9, 1.8);
         double burst = crest + 0.12;
-        bool swimming = _lavaFor == "Swamp";
+        bool swamp = _lavaFor == "Swamp";
         if (_birdRandom.Next(2) == 0)
         {
             BackdropSound(_lavaFor, SoundEffects.Kind.Blorp, delay + TimeSpan.FromSeconds(Math.Max(0, burst - 0.16)), 0.25);
@@ -48,8 +41,8 @@ public partial class GameWindow : Window
         rise.KeyFrames.Add(new System.Windows.Media.Animation.EasingDoubleKeyFrame(longest, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(crest)), new System.Windows.Media.Animation.QuadraticEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut }));
         rise.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(longest * 1.3, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(burst))));
         var fade = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { BeginTime = delay };
-        fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(AirlinerSize, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(0))));
-        fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(AirlinerSize, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(crest))));
+        fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0.9, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(0))));
+        fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0.9, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(crest))));
         fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(burst))));
         fade.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(bubble.Parent, LavaLayer)) { _ = bubble.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(bubble.Parent, LavaLayer)) { PopBubble(bubble, TimeSpan.FromSeconds(BirdBetween(0.3, 2))); } })); } };
 
@@ -65,13 +58,13 @@ public partial class GameWindow : Window
 
             double heading = BirdBetween(0, 2 * Math.PI);
             var scatter = new Vector(Math.Cos(heading), Math.Sin(heading))
-                * (swimming ? BirdBetween(10, 20) : BirdBetween(16, WalkSpeed)) * longest;
+                * (swamp ? BirdBetween(10, 20) : BirdBetween(16, 34)) * longest;
             Fling(spark, delay + At(crest), scatter, At(0.5));
         }
 
         if (bubble.Children[^1] is Ellipse { Tag: "Ring" } ring)
         {
-            var swell = new System.Windows.Media.Animation.DoubleAnimation(0.5 * longest, DragonSize * longest, TimeSpan.FromSeconds(BaronLag))
+            var swell = new System.Windows.Media.Animation.DoubleAnimation(0.5 * longest, 2.2 * longest, TimeSpan.FromSeconds(1.4))
             {
                 BeginTime = delay + At(crest),
                 EasingFunction = new System.Windows.Media.Animation.QuadraticEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut }
@@ -80,8 +73,8 @@ public partial class GameWindow : Window
             mark.BeginAnimation(ScaleTransform.ScaleXProperty, swell);
             mark.BeginAnimation(ScaleTransform.ScaleYProperty, swell.Clone());
             var dim = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { BeginTime = delay + At(crest) };
-            dim.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(AirlinerSize, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.Zero)));
-            dim.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(BaronLag))));
+            dim.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0.9, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.Zero)));
+            dim.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(1.4))));
             ring.BeginAnimation(OpacityProperty, dim);
         }
     }
@@ -126,7 +119,7 @@ public partial class GameWindow : Window
         if (!_lavaAlive || !ReferenceEquals(fountain.Parent, LavaLayer)) { return; }
 
         var core = (Ellipse)fountain.Children[0];
-        WpfPoint? at = OpenGround(BarrelSpeed);
+        WpfPoint? at = OpenGround(60);
         if (at.HasValue)
         {
             Canvas.SetLeft(fountain, at.Value.X);
@@ -135,17 +128,17 @@ public partial class GameWindow : Window
 
         var burst = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { BeginTime = delay };
         burst.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0.2, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(0))));
-        burst.KeyFrames.Add(new System.Windows.Media.Animation.EasingDoubleKeyFrame(BarrelSize, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(0.6)), new System.Windows.Media.Animation.QuadraticEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut }));
-        burst.KeyFrames.Add(new System.Windows.Media.Animation.EasingDoubleKeyFrame(0.5, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(BarrelSize)), new System.Windows.Media.Animation.QuadraticEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseIn }));
+        burst.KeyFrames.Add(new System.Windows.Media.Animation.EasingDoubleKeyFrame(1.6, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(0.6)), new System.Windows.Media.Animation.QuadraticEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut }));
+        burst.KeyFrames.Add(new System.Windows.Media.Animation.EasingDoubleKeyFrame(0.5, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(1.6)), new System.Windows.Media.Animation.QuadraticEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseIn }));
 
         var fade = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { BeginTime = delay };
         fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(at.HasValue ? 1.0 : 0.0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(0))));
-        fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(at.HasValue ? AirlinerSize : 0.0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(0.8))));
-        fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(BarrelSize))));
+        fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(at.HasValue ? 0.9 : 0.0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(0.8))));
+        fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(At(1.6))));
 
             if (at.HasValue)
                 BackdropSound("Lava", SoundEffects.Kind.Rumble, delay, 0.3);
-        fade.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(fountain.Parent, LavaLayer)) { _ = fountain.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(fountain.Parent, LavaLayer)) { Erupt(fountain, TimeSpan.FromSeconds(BirdBetween(6, PeacockSpeed))); } })); } };
+        fade.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(fountain.Parent, LavaLayer)) { _ = fountain.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(fountain.Parent, LavaLayer)) { Erupt(fountain, TimeSpan.FromSeconds(BirdBetween(6, 14))); } })); } };
 
         var squeeze = (ScaleTransform)core.RenderTransform;
         squeeze.BeginAnimation(ScaleTransform.ScaleXProperty, burst);
@@ -158,8 +151,8 @@ public partial class GameWindow : Window
         {
             double gush = BirdBetween(0, 2 * Math.PI);
             Fling((Ellipse)fountain.Children[i], delay + At(BirdBetween(0.1, 0.5)),
-                new Vector(Math.Cos(gush), Math.Sin(gush)) * BirdBetween(25, BarrelSpeed),
-                At(BirdBetween(RocketAcceleration, 1.2)));
+                new Vector(Math.Cos(gush), Math.Sin(gush)) * BirdBetween(25, 60),
+                At(BirdBetween(0.7, 1.2)));
         }
     }
     private void DriftEmber(Ellipse ember, TimeSpan delay)
@@ -167,7 +160,7 @@ public partial class GameWindow : Window
         if (!_lavaAlive || !ReferenceEquals(ember.Parent, LavaLayer)) { return; }
 
         Rect view = _gameVm.CameraView ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
-        var start = new WpfPoint(BirdBetween(view.Left + 20, view.Right - 20), BirdBetween(view.Top + BarrelSpeed, view.Bottom - 20));
+        var start = new WpfPoint(BirdBetween(view.Left + 20, view.Right - 20), BirdBetween(view.Top + 60, view.Bottom - 20));
         var life = TimeSpan.FromSeconds(BirdBetween(3.0, 5.0));
         double climb = BirdBetween(30.0, 70.0);
         double drift = BirdBetween(-12.0, 12.0);
@@ -177,7 +170,7 @@ public partial class GameWindow : Window
 
         var bloom = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { BeginTime = delay };
         bloom.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.Zero)));
-        bloom.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(AirlinerSize, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6))));
+        bloom.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0.9, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6))));
         bloom.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(life)));
         bloom.Completed += (_, _) => { if (_lavaAlive && ReferenceEquals(ember.Parent, LavaLayer)) { _ = ember.Dispatcher.BeginInvoke(new Action(() => { if (_lavaAlive && ReferenceEquals(ember.Parent, LavaLayer)) { DriftEmber(ember, TimeSpan.FromSeconds(BirdBetween(0.2, 2))); } })); } };
         ember.BeginAnimation(OpacityProperty, bloom);
