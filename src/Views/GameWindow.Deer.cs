@@ -8,7 +8,7 @@ public partial class GameWindow
     private void Rest(System.Windows.Controls.Canvas pair, TimeSpan delay)
     {
         // Off to lie down somewhere else after a while.
-        void Timeline(System.Windows.Controls.Canvas pair) => Rest(pair, TimeSpan.FromSeconds(BirdBetween(5, 15)));
+        void RestAgain(System.Windows.Controls.Canvas pair) => Rest(pair, TimeSpan.FromSeconds(BirdBetween(5, 15)));
 
         if (!EdenHere(pair, EdenLayer)) return;
         var spot = OpenGround(60);
@@ -18,7 +18,7 @@ public partial class GameWindow
             {
                 BeginTime = delay,
             };
-            gone.Completed += (_, _) => Timeline(pair);
+            gone.Completed += (_, _) => RestAgain(pair);
             pair.BeginAnimation(OpacityProperty, gone);
             return;
         }
@@ -27,9 +27,9 @@ public partial class GameWindow
         System.Windows.Controls.Canvas.SetTop(pair, spot.Value.Y);
         Face(pair, BirdBetween(0, 360));
 
-        var time = System.TimeSpan.FromSeconds(BirdBetween(DarkSpell, 200));
-        var hex = (System.Windows.Controls.Canvas)((System.Windows.Controls.Panel)pair).Children[1];
-        var animation = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames
+        var time = System.TimeSpan.FromSeconds(BirdBetween(120, 200));
+        var lit = (System.Windows.Controls.Canvas)pair.Children[1];
+        var headTurn = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames
         {
             BeginTime = delay,
             RepeatBehavior = new System.Windows.Media.Animation.RepeatBehavior(time),
@@ -38,45 +38,45 @@ public partial class GameWindow
                  {
                      (0, 0), (5, 0), (6, 28), (9, 28),
                      (10, 0), (16, 0), (17, -22), (19, -22), (20, 0),
-                     (DeerSpeed, 0),
+                     (24, 0),
                  })
         {
-            animation.KeyFrames.Add(new System.Windows.Media.Animation.EasingDoubleKeyFrame(
+            headTurn.KeyFrames.Add(new System.Windows.Media.Animation.EasingDoubleKeyFrame(
                 turn,
                 System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds)),
                 new System.Windows.Media.Animation.SineEase()));
         }
-        System.Windows.Media.Animation.Timeline.SetDesiredFrameRate(animation, 15);
-        var outerHex = (System.Windows.Controls.Canvas)((System.Windows.Controls.Panel)hex).Children[^2];
-        ((System.Windows.Media.RotateTransform)outerHex.RenderTransform)
-            .BeginAnimation(System.Windows.Media.RotateTransform.AngleProperty, animation);
+        System.Windows.Media.Animation.Timeline.SetDesiredFrameRate(headTurn, 15);
+        var head = (System.Windows.Controls.Canvas)lit.Children[^2];
+        ((System.Windows.Media.RotateTransform)head.RenderTransform)
+            .BeginAnimation(System.Windows.Media.RotateTransform.AngleProperty, headTurn);
 
-        var length = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames
+        var tailFlick = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames
         {
             BeginTime = delay,
             RepeatBehavior = new System.Windows.Media.Animation.RepeatBehavior(time),
         };
-        foreach (var (seconds, value) in new (double, double)[]
+        foreach (var (seconds, angle) in new (double, double)[]
                  {
-                     (0, 0), (3, 0), (3.3, 30), (3.7, -SnakeCell * 0.8), (4.1, 0), (7.5, 0),
+                     (0, 0), (3, 0), (3.3, 30), (3.7, -8), (4.1, 0), (7.5, 0),
                  })
         {
-            length.KeyFrames.Add(new System.Windows.Media.Animation.EasingDoubleKeyFrame(
-                value,
+            tailFlick.KeyFrames.Add(new System.Windows.Media.Animation.EasingDoubleKeyFrame(
+                angle,
                 System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds)),
                 new System.Windows.Media.Animation.SineEase()));
         }
-        System.Windows.Media.Animation.Timeline.SetDesiredFrameRate(length, 15);
-        var body = (System.Windows.Controls.Canvas)((System.Windows.Controls.Panel)hex).Children[^1];
-        ((System.Windows.Media.RotateTransform)body.RenderTransform)
-            .BeginAnimation(System.Windows.Media.RotateTransform.AngleProperty, length);
+        System.Windows.Media.Animation.Timeline.SetDesiredFrameRate(tailFlick, 15);
+        var tail = (System.Windows.Controls.Canvas)lit.Children[^1];
+        ((System.Windows.Media.RotateTransform)tail.RenderTransform)
+            .BeginAnimation(System.Windows.Media.RotateTransform.AngleProperty, tailFlick);
 
         var fade = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { BeginTime = delay };
         fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.Zero)));
         fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(1, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromSeconds(2))));
         fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(1, System.Windows.Media.Animation.KeyTime.FromTimeSpan(time)));
         fade.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(0, System.Windows.Media.Animation.KeyTime.FromTimeSpan(time + TimeSpan.FromSeconds(2))));
-        fade.Completed += (_, _) => Timeline(pair);
+        fade.Completed += (_, _) => RestAgain(pair);
         pair.BeginAnimation(OpacityProperty, fade);
     }
 
@@ -96,9 +96,9 @@ public partial class GameWindow
     private System.Windows.Controls.Canvas MakeDeer(bool stag)
     {
         var random = new System.Random(_birdRandom.Next());
-        var spots = Enumerable.Range(0, (int)EmberCount)
+        var spots = Enumerable.Range(0, 10)
             .Select(_ => new System.Windows.Point(
-                -10 + random.NextDouble() * AuroraGathers, (random.NextDouble() - 0.5) * 8))
+                -10 + random.NextDouble() * 18, (random.NextDouble() - 0.5) * 8))
             .ToList();
         var sprite = WithShadow((c, shade) =>
         {
@@ -106,9 +106,9 @@ public partial class GameWindow
             Add(c, System.Windows.Media.Geometry.Parse("M-17,0 L-19.5,0"), null, shade(Solid(74, 48, 28)), 1.6);
             Add(c, new System.Windows.Media.EllipseGeometry(new System.Windows.Point(-1, 0), 15, 6.6), shade(Solid(168, 98, 44)), shade(Solid(106, 60, 24)), 0.6);
             Add(c, System.Windows.Media.Geometry.Parse("M-14,0 C-6,-1 4,-1 12,0"), null, shade(Solid(122, 66, 26)), 1.6);
-            foreach (var white in spots)
+            foreach (var spot in spots)
             {
-                Add(c, new System.Windows.Media.EllipseGeometry(white, 0.9, 0.9), shade(Solid(246, 238, 220)), null);
+                Add(c, new System.Windows.Media.EllipseGeometry(spot, 0.9, 0.9), shade(Solid(246, 238, 220)), null);
             }
             var head = new System.Windows.Controls.Canvas
             {
@@ -149,7 +149,7 @@ public partial class GameWindow
                 }), shade(Solid(90, 96, 32)), 0.6);
             for (var i = 0; i <= 18; i++)
             {
-                var angle = Math.PI / 2 + i * Math.PI / AuroraGathers;
+                var angle = Math.PI / 2 + i * Math.PI / 18;
                 var tip = new System.Windows.Point(-4 + Math.Cos(angle) * 41, Math.Sin(angle) * 41);
                 Add(trail, new System.Windows.Media.LineGeometry(new System.Windows.Point(-4, 0), tip), null, shade(Solid(154, 138, 58)), 0.5);
                 Add(trail, new System.Windows.Media.EllipseGeometry(tip, 3.8, 3.8), shade(Solid(184, 138, 42)), null);
