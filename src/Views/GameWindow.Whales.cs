@@ -19,10 +19,10 @@ public partial class GameWindow : Window
         var cam = _gameVm.CameraView ?? new Rect(0, 0, _gameVm.ScreenWidth, _gameVm.ScreenHeight);
         double bearing = BirdBetween(0, Math.PI * 2);
         var centre = new Point(cam.Left + cam.Width * BirdBetween(0.3, 0.7), cam.Top + cam.Height * BirdBetween(0.3, 0.7));
-        double path = Math.Max(cam.Width, cam.Height) / 2 + 220;
+        double reach = Math.Max(cam.Width, cam.Height) / 2 + 220;
         var heading = new Vector(Math.Cos(bearing), Math.Sin(bearing));
-        Point from = centre - heading * path;
-        Point to   = centre + heading * path;
+        Point from = centre - heading * reach;
+        Point to   = centre + heading * reach;
         ((RotateTransform)((TransformGroup)dragon.RenderTransform).Children[1]).Angle
             = Math.Atan2(heading.X, -heading.Y) * 180 / Math.PI;
 
@@ -34,10 +34,10 @@ public partial class GameWindow : Window
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(1.0,  KeyTime.FromTimeSpan(TimeSpan.Zero)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(1.0,  KeyTime.FromTimeSpan(glide)));
         fade.KeyFrames.Add(new LinearDoubleKeyFrame(0.0,  KeyTime.FromTimeSpan(glide + TimeSpan.FromSeconds(0.1))));
-        fade.Completed += (_, _) => FlyDragon(dragon, TimeSpan.FromSeconds(BirdBetween(GhostGap, AirlinerSpeed)));
+        fade.Completed += (_, _) => FlyDragon(dragon, TimeSpan.FromSeconds(BirdBetween(30, 70)));
         dragon.BeginAnimation(OpacityProperty, fade);
 
-        var beat = new DoubleAnimation(1.0, RocketAcceleration, TimeSpan.FromSeconds(0.45))
+        var beat = new DoubleAnimation(1.0, 0.7, TimeSpan.FromSeconds(0.45))
         {
             BeginTime = delay,
             AutoReverse = true,
@@ -47,31 +47,31 @@ public partial class GameWindow : Window
         ((ScaleTransform)dragon.Children[0].RenderTransform)
             .BeginAnimation(ScaleTransform.ScaleXProperty, beat);
 
-        var twin = (Path)dragon.Children[2];
+        var flame = (Path)dragon.Children[2];
         TimeSpan burst = delay + TimeSpan.FromSeconds(glide.TotalSeconds * BirdBetween(0.3, 0.5));
-        BackdropSound("Lava", SoundEffects.Kind.Roar,   burst - TimeSpan.FromSeconds(Math.Min(RocketAcceleration, (burst - delay).TotalSeconds)), 0.6);
+        BackdropSound("Lava", SoundEffects.Kind.Roar,   burst - TimeSpan.FromSeconds(Math.Min(0.7, (burst - delay).TotalSeconds)), 0.6);
         BackdropSound("Lava", SoundEffects.Kind.Rumble, burst + TimeSpan.FromSeconds(0.1),                                           0.4);
 
         var fire = new DoubleAnimationUsingKeyFrames { BeginTime = burst };
         fire.KeyFrames.Add(new LinearDoubleKeyFrame(0.1, KeyTime.FromTimeSpan(T(0))));
         fire.KeyFrames.Add(new EasingDoubleKeyFrame(1,   KeyTime.FromTimeSpan(T(0.25)), new QuadraticEase { EasingMode = EasingMode.EaseOut }));
         for (double t = 0.4; t < 1.2; t += 0.15)
-            fire.KeyFrames.Add(new LinearDoubleKeyFrame(BirdBetween(0.8, BiplaneSize), KeyTime.FromTimeSpan(T(t))));
-        fire.KeyFrames.Add(new EasingDoubleKeyFrame(0.3, KeyTime.FromTimeSpan(T(BarrelSize)), new QuadraticEase { EasingMode = EasingMode.EaseIn }));
+            fire.KeyFrames.Add(new LinearDoubleKeyFrame(BirdBetween(0.8, 1.1), KeyTime.FromTimeSpan(T(t))));
+        fire.KeyFrames.Add(new EasingDoubleKeyFrame(0.3, KeyTime.FromTimeSpan(T(1.6)), new QuadraticEase { EasingMode = EasingMode.EaseIn }));
 
         var flare = new DoubleAnimationUsingKeyFrames { BeginTime = burst };
-        for (double t = 0; t < BarrelSize; t += 0.1) flare.KeyFrames.Add(new LinearDoubleKeyFrame(BirdBetween(0.8, 1.2), KeyTime.FromTimeSpan(T(t))));
+        for (double t = 0; t < 1.6; t += 0.1) flare.KeyFrames.Add(new LinearDoubleKeyFrame(BirdBetween(0.8, 1.2), KeyTime.FromTimeSpan(T(t))));
 
-        var fade2 = new DoubleAnimationUsingKeyFrames { BeginTime = burst };
-        fade2.KeyFrames.Add(new LinearDoubleKeyFrame(0d,   KeyTime.FromTimeSpan(T(0))));
-        fade2.KeyFrames.Add(new LinearDoubleKeyFrame(0.5,  KeyTime.FromTimeSpan(T(0.1))));
-        fade2.KeyFrames.Add(new LinearDoubleKeyFrame(0.45, KeyTime.FromTimeSpan(T(1.2))));
-        fade2.KeyFrames.Add(new LinearDoubleKeyFrame(0d,   KeyTime.FromTimeSpan(T(BarrelSize))));
+        var flameFade = new DoubleAnimationUsingKeyFrames { BeginTime = burst };
+        flameFade.KeyFrames.Add(new LinearDoubleKeyFrame(0d,   KeyTime.FromTimeSpan(T(0))));
+        flameFade.KeyFrames.Add(new LinearDoubleKeyFrame(0.5,  KeyTime.FromTimeSpan(T(0.1))));
+        flameFade.KeyFrames.Add(new LinearDoubleKeyFrame(0.45, KeyTime.FromTimeSpan(T(1.2))));
+        flameFade.KeyFrames.Add(new LinearDoubleKeyFrame(0d,   KeyTime.FromTimeSpan(T(1.6))));
 
-        var look = (ScaleTransform)twin.RenderTransform;
-        look.BeginAnimation(ScaleTransform.ScaleYProperty, fire);
-        look.BeginAnimation(ScaleTransform.ScaleXProperty, flare);
-        twin.BeginAnimation(OpacityProperty, fade2);
+        var flameScale = (ScaleTransform)flame.RenderTransform;
+        flameScale.BeginAnimation(ScaleTransform.ScaleYProperty, fire);
+        flameScale.BeginAnimation(ScaleTransform.ScaleXProperty, flare);
+        flame.BeginAnimation(OpacityProperty, flameFade);
     }
     private void UpdateWhales()
     {
@@ -87,7 +87,7 @@ public partial class GameWindow : Window
         bool seas = water == "Ocean";
         if (seas)
         {
-            for (int p = 0; p < 2; p++)
+            for (int p = 0; p < PodCount; p++)
             {
                 var pod = MakeDolphinPod();
                 WhaleLayer.Children.Add(pod);
@@ -96,7 +96,7 @@ public partial class GameWindow : Window
             LaunchShips();
         }
 
-        for (int w = 0; w < 2; w++)
+        for (int w = 0; w < WhaleCount; w++)
         {
             var creature = seas ? MakeOrca() : MakeWhale();
             WhaleLayer.Children.Add(creature);
@@ -111,7 +111,7 @@ public partial class GameWindow : Window
         {
             new ScaleTransform(), new RotateTransform()
         }}};
-        var body = new Canvas { RenderTransform = new ScaleTransform(1.3, 1.3) };
+        var body = new Canvas { RenderTransform = new ScaleTransform(WhaleSize, WhaleSize) };
         var submerged = new Canvas { Opacity = 0 };
         var pale     = new SolidColorBrush(Color.FromRgb(78, 106, 128));
         var darkPale = new SolidColorBrush(Color.FromRgb(46, 68, 86));
@@ -123,7 +123,7 @@ public partial class GameWindow : Window
         submerged.Children.Add(new Path
         {
             Data = Geometry.Parse("M-1.6,-58 h.1 M1.6,-58 h.1"),
-            Stroke = darkPale, StrokeThickness = BarrelSize,
+            Stroke = darkPale, StrokeThickness = 1.6,
             StrokeStartLineCap = PenLineCap.Round, StrokeEndLineCap = PenLineCap.Round
         });
         var fluke = new Path { Data = WhaleFluke, Fill = pale, Stroke = darkPale, StrokeThickness = 0.8,
@@ -144,7 +144,7 @@ public partial class GameWindow : Window
         {
             new ScaleTransform(), new RotateTransform()
         }}};
-        var body = new Canvas { RenderTransform = new ScaleTransform(1.3, 1.3) };
+        var body = new Canvas { RenderTransform = new ScaleTransform(WhaleSize, WhaleSize) };
         var clear = new Canvas { Opacity = 0 };
         var black = new SolidColorBrush(Color.FromRgb(20, 24, 28));
         var dark  = new SolidColorBrush(Color.FromRgb(5, 8, 10));
@@ -155,7 +155,7 @@ public partial class GameWindow : Window
             RenderTransform = new TranslateTransform(-6, 2) });
         clear.Children.Add(new Path { Data = OrcaPatches, Fill = Brushes.White });
         clear.Children.Add(new Path { Data = Geometry.Parse("M-1,-6 L16,12 L1,10 Z"),
-            Fill = new SolidColorBrush(Color.FromArgb(56, 0, SnakeLongest, 32)) });
+            Fill = new SolidColorBrush(Color.FromArgb(56, 0, 16, 32)) });
         clear.Children.Add(new Path { Data = Geometry.Parse("M-1.6,-7 L1.6,-7 L1,10 L-1,10 Z"), Fill = dark });
         var fluke = new Path { Data = OrcaFluke, Fill = black, Stroke = dark, StrokeThickness = 0.8,
             Opacity = 0, RenderTransform = new ScaleTransform(1, 1, 0, 40) };
@@ -185,13 +185,13 @@ public partial class GameWindow : Window
                 StrokeThickness = 0.6,
                 RenderTransform = new TranslateTransform(place.X, place.Y) };
             var fins = new Path { Data = Geometry.Parse("M-4,-5 L-8,-1 M4,-5 L8,-1 M0,-2 L0,4"),
-                Stroke = new SolidColorBrush(Color.FromRgb(74, 88, 100)), StrokeThickness = JumpmanSize,
+                Stroke = new SolidColorBrush(Color.FromRgb(74, 88, 100)), StrokeThickness = 1.8,
                 StrokeStartLineCap = PenLineCap.Round, StrokeEndLineCap = PenLineCap.Round,
                 RenderTransform = new TranslateTransform(place.X, place.Y) };
             fish.Children.Add(fins);
             fish.Children.Add(body);
             var wave = new Ellipse { Width = 22, Height = 22, Opacity = 0,
-                Stroke = new SolidColorBrush(Color.FromArgb(176, 255, 255, 255)), StrokeThickness = BaronLag,
+                Stroke = new SolidColorBrush(Color.FromArgb(176, 255, 255, 255)), StrokeThickness = 1.4,
                 RenderTransform = new ScaleTransform(1, 1, 11, 11) };
             Canvas.SetLeft(wave, place.X - 11);
             Canvas.SetTop(wave, place.Y - 11 - 20);
