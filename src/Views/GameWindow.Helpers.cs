@@ -64,12 +64,6 @@ public partial class GameWindow : Window
         return pen;
     }
 
-    internal static TimeSpan SecondsSpan(double seconds) =>
-                    TimeSpan.FromSeconds(seconds);
-
-    internal static TimeSpan SecondsDelay(double seconds) =>
-                    TimeSpan.FromSeconds(seconds);
-
     private void ApplyWantedCamera()
     {
         if (_cameraWanted is { } now && !_closed)

@@ -461,11 +461,6 @@ public partial class GameWindow
 		return turn == _computerTurn && !_closed && _gameVm.IsComputerTurn && _gameVm.IsBetweenShots && _gameVm.SelectedClub is not null;
 	}
 
-	internal static double SmoothStep(double x)
-	{
-		return System.Math.Clamp(x, 0.0, 1.0) * System.Math.Clamp(x, 0.0, 1.0) * (3.0 - 2.0 * System.Math.Clamp(x, 0.0, 1.0));
-	}
-
 	private static void WalkAlong(int level, double fromX, double toX, ref double t, List<Leg> climb)
 	{
 		double duration = System.Math.Abs(toX - fromX) / WalkSpeed;
@@ -491,15 +486,5 @@ public partial class GameWindow
 	{
 		roll.Add(new Leg(at, at + DropTime, new System.Windows.Point(x, GirderY(level - 1, x)), new System.Windows.Point(x, GirderY(level, x)), -1));
 		at += DropTime;
-	}
-
-	internal static TimeSpan AfterSeconds(double seconds)
-	{
-		return System.TimeSpan.FromSeconds(seconds);
-	}
-
-	internal static TimeSpan ForSeconds(double seconds)
-	{
-		return System.TimeSpan.FromSeconds(seconds);
 	}
 }
