@@ -13,8 +13,8 @@ public class ScoreMarkConverter : IMultiValueConverter
     //Values: the strokes, then the hole's par.
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {
-        if (values.Length < 2 || values[0] is not int strokes || values[1] is not int stance || strokes <= 0) return null;
-        var kind = (strokes - stance) switch { < -1 => ScoreKind.Eagle, -1 => ScoreKind.Birdie, 0 => ScoreKind.Par, 1 => ScoreKind.Bogey, _ => ScoreKind.DoubleBogey };
+        if (values.Length < 2 || values[0] is not int strokes || values[1] is not int par || strokes <= 0) return null;
+        var kind = (strokes - par) switch { < -1 => ScoreKind.Eagle, -1 => ScoreKind.Birdie, 0 => ScoreKind.Par, 1 => ScoreKind.Bogey, _ => ScoreKind.DoubleBogey };
         return new ScoreMark(strokes, kind);
     }
 
