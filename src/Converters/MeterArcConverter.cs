@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
+using IslandGolf.Models;
 
 namespace IslandGolf;
 
@@ -24,7 +25,7 @@ public class MeterArcConverter : IValueConverter
         if (filled <= floor) return Geometry.Empty;
         var start = PointAt(floor, r);
         var end = PointAt(filled, r);
-        bool largeArc = (Math.Clamp(filled, 0, 125) - floor) / 125 * Sweep > 180;
+        bool largeArc = (Math.Clamp(filled, 0, SwingMeter.Max) - floor) / SwingMeter.Max * Sweep > 180;
         var figure = new PathFigure { StartPoint = start };
         figure.Segments.Add(new ArcSegment(end, new System.Windows.Size(r, r), 0, largeArc, SweepDirection.Clockwise, true));
         var geometry = new PathGeometry(new[] { figure });
@@ -35,14 +36,14 @@ public class MeterArcConverter : IValueConverter
     /// <summary>Dial coordinates of a percentage (125 is the dial's top end).</summary>
     public static Point PointAt(double percent, double radius)
     {
-        double rad = (StartAngle + Sweep * Math.Clamp(percent, 0, 125) / 125) * Math.PI / 180;
+        double rad = (StartAngle + Sweep * Math.Clamp(percent, 0, SwingMeter.Max) / SwingMeter.Max) * Math.PI / 180;
         return new(Size / 2 + Math.Cos(rad) * radius, Size / 2 + Math.Sin(rad) * radius);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
 
     /// <summary>The needle's turn in degrees for a percentage: 0 at 100 percent, along the bars' 270-degree sweep.</summary>
-    public static double TurnFromPerfect(double percent) => (percent - 100) / 125 * Sweep;
+    public static double TurnFromPerfect(double percent) => (percent - SwingMeter.Perfect) / SwingMeter.Max * Sweep;
 }
 
 /// <summary>The needle's turn at a given percentage of perfection: 0 when perfect, negative below,
