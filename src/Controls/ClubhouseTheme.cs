@@ -5,10 +5,9 @@ using System.Windows.Media;
 
 namespace IslandGolf;
 
-//The companion card's own colours, pulled from the island it stands with: Clubhouse.xaml holds the empty
+//The companion card's own colours, pulled from the island it stands with: ClubhouseWindow.xaml holds the empty
 //shell and this file dresses it, so the card under the toolbar reads as a separate, smaller version of the
-//perch island on the same carpet rather than as the golf screen shrunk down. Frozen once at startup, like
-//ButtonGlowConverter's own.
+//perch island on the same carpet rather than as the golf screen shrunk down. Frozen once at startup.
 public sealed class ClubhouseTheme
 {
     public Brush Surround { get; }

@@ -7,10 +7,9 @@ using System.Windows.Media.Effects;
 
 namespace IslandGolf;
 
-//The island's own light, checked against its own sky. Builds a soft coloured glow per island, the same
-//trick as the toolbar's button glow (ButtonGlowConverter), so the whole sign reads as one piece. Bound
-//through the name the card is already keyed by; frozen once built, shock effects bind to a frozen object
-//fine, they only choke on a live one.
+//The island's own light, checked against its own sky. Builds a soft coloured glow per island, so the
+//whole sign reads as one piece. Bound through the name the card is already keyed by; frozen once built,
+//shock effects bind to a frozen object fine, they only choke on a live one.
 public class IslandGlowConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value as string switch
